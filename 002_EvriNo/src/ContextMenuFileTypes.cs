@@ -1,0 +1,13 @@
+namespace EvriNo
+{
+    /// <summary>
+    /// File filter options for a context menu.
+    /// </summary>
+    public enum ContextMenuFileTypes
+    {
+        AllFilesAndFolders,
+        Folders,
+        MediaFiles,
+        Custom
+    }
+}
