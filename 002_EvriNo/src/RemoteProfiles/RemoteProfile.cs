@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Utilities;
 using System.Windows;
 using System.Windows.Controls;
 

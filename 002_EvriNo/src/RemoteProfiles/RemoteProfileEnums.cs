@@ -78,7 +78,12 @@ namespace EvriNo.RemoteProfiles
 		None,
 		Command,
 		Databinding,
-		SubMenu
+		SubMenu,
+		// How the phone lays out a list (NetworkLib.MenuBrowser)
+		MenuSelection,
+		MenuList,
+		MenuPagedList,
+		Undefined
     }
 
 	public enum MenuType

@@ -1,0 +1,10 @@
+using System.Runtime.InteropServices;
+
+namespace BTRemote.Mouse
+{
+    internal static class Module1
+    {
+        [DllImport("user32.dll")]
+        public static extern bool SetCursorPos(int x, int y);
+    }
+}
