@@ -427,7 +427,7 @@ namespace PowerPointPlugin.Control
             // updated.
             DateTime nowEnd = DateTime.Now;
             TimeSpan totalTime = nowEnd - nowStart;
-            ppLogDelegate("PowerPoint time = " + totalTime.ToString(), PluginLogCategory.Info);
+            ppLogDelegate("PowerPoint time = " + totalTime.ToString(), PluginLogCategory.General);
         }
 
         public void LoadSlide(string slideName)
@@ -822,7 +822,7 @@ namespace PowerPointPlugin.Control
         {
             try
             {
-                ppLogDelegate("Loading presentation - " + fileName, PluginLogCategory.Info);
+                ppLogDelegate("Loading presentation - " + fileName, PluginLogCategory.General);
                 var pptPath = getSettingDelegate("PresentationPath");
                 if (pptPath != null && Directory.Exists(pptPath))
                 {
@@ -850,7 +850,7 @@ namespace PowerPointPlugin.Control
                                 }
                                 catch (Exception exception)
                                 {
-                                    System.Windows.MessageBox.Show("PowerPoint Exception 2 - " + exception.Message);
+                                    System.Windows.Forms.MessageBox.Show("PowerPoint Exception 2 - " + exception.Message);
                                 }
                                 try
                                 {
@@ -863,7 +863,7 @@ namespace PowerPointPlugin.Control
                                 }
                                 catch (Exception exception)
                                 {
-                                    System.Windows.MessageBox.Show("PowerPoint Exception 3 - " + exception.Message);
+                                    System.Windows.Forms.MessageBox.Show("PowerPoint Exception 3 - " + exception.Message);
                                 }
                             }
                         }
@@ -872,7 +872,7 @@ namespace PowerPointPlugin.Control
             }
             catch (Exception exception)
             {
-                System.Windows.MessageBox.Show("PowerPoint Exception 1 - " + exception.Message);
+                System.Windows.Forms.MessageBox.Show("PowerPoint Exception 1 - " + exception.Message);
             }            
         }
 
@@ -949,7 +949,7 @@ namespace PowerPointPlugin.Control
                         // The presentation is closed and PowerPoint quit only while the
                         // application reports itself as active; every error during cleanup is
                         // ignored so shutdown always finishes.
-                        if (ppApp.Active == Microsoft.Office.Core.MsoTriState.msoCTrue)
+                        if (ppApp.Active == Microsoft.Office.Core.MsoTriState.msoTrue)
                         {
                             ppPres.Close();
                         }
@@ -957,7 +957,7 @@ namespace PowerPointPlugin.Control
                 }
                 if (ppApp != null)
                 {
-                    if (ppApp.Active == Microsoft.Office.Core.MsoTriState.msoCTrue)
+                    if (ppApp.Active == Microsoft.Office.Core.MsoTriState.msoTrue)
                     {
                         ppApp.Quit();
                     }

@@ -54,18 +54,18 @@ namespace VolumeControl
             //
             commandList = new List<CommandDescriptor>();
 
-            cmdDescriptor = new CommandDescriptor(masterVolumeUpCommandID, "Master Volume Up", "Adjusts the master volume up", CommandType.NoAdditionalData, 0);
+            cmdDescriptor = new CommandDescriptor(masterVolumeUpCommandID, "Master Volume Up", "Adjusts the master volume up", CommandType.Standard, 0);
             commandList.Add(cmdDescriptor);
 
-            cmdDescriptor = new CommandDescriptor(masterVolumeDownCommandID, "Master Volume Down", "Adjusts the master volume down", CommandType.NoAdditionalData, 0);
+            cmdDescriptor = new CommandDescriptor(masterVolumeDownCommandID, "Master Volume Down", "Adjusts the master volume down", CommandType.Standard, 0);
             commandList.Add(cmdDescriptor);
 
-            cmdDescriptor = new CommandDescriptor(masterVolumeMuteCommandID, "Master Volume Mute", "Mutes the master volume", CommandType.NoAdditionalData, DefaultEnableDelay);
+            cmdDescriptor = new CommandDescriptor(masterVolumeMuteCommandID, "Master Volume Mute", "Mutes the master volume", CommandType.Standard, DefaultEnableDelay);
             commandList.Add(cmdDescriptor);
 
             // The preset level comes from the edit dialog, so this command is marked as needing
             // selection data on edit.
-            cmdDescriptor = new CommandDescriptor(masterVolumePresetCommandID, "Master Volume Preset", "Loads a preset master volume level. The required level is selected when the command is setup", CommandType.AdditionalSelectionDataOnEdit, DefaultEnableDelay);
+            cmdDescriptor = new CommandDescriptor(masterVolumePresetCommandID, "Master Volume Preset", "Loads a preset master volume level. The required level is selected when the command is setup", CommandType.Extended, DefaultEnableDelay);
             commandList.Add(cmdDescriptor);
 
             CommandGroup commandGroup = new CommandGroup("Master Volume", commandList);
@@ -79,16 +79,16 @@ namespace VolumeControl
             {
                 commandList = new List<CommandDescriptor>();
 
-                cmdDescriptor = new CommandDescriptor(waveVolumeUpCommandID, "Wave Volume Up", "Adjusts the wave volume up", CommandType.NoAdditionalData, 0);
+                cmdDescriptor = new CommandDescriptor(waveVolumeUpCommandID, "Wave Volume Up", "Adjusts the wave volume up", CommandType.Standard, 0);
                 commandList.Add(cmdDescriptor);
 
-                cmdDescriptor = new CommandDescriptor(waveVolumeDownCommandID, "Wave Volume Down", "Adjusts the wave volume down", CommandType.NoAdditionalData, 0);
+                cmdDescriptor = new CommandDescriptor(waveVolumeDownCommandID, "Wave Volume Down", "Adjusts the wave volume down", CommandType.Standard, 0);
                 commandList.Add(cmdDescriptor);
 
-                cmdDescriptor = new CommandDescriptor(waveVolumeMuteCommandID, "Wave Volume Mute", "Mutes the wave volume", CommandType.NoAdditionalData, DefaultEnableDelay);
+                cmdDescriptor = new CommandDescriptor(waveVolumeMuteCommandID, "Wave Volume Mute", "Mutes the wave volume", CommandType.Standard, DefaultEnableDelay);
                 commandList.Add(cmdDescriptor);
 
-                cmdDescriptor = new CommandDescriptor(waveVolumePresetCommandID, "Wave Volume Preset", "Loads a preset wave volume level. The required level is selected when the command is setup", CommandType.AdditionalSelectionDataOnEdit, DefaultEnableDelay);
+                cmdDescriptor = new CommandDescriptor(waveVolumePresetCommandID, "Wave Volume Preset", "Loads a preset wave volume level. The required level is selected when the command is setup", CommandType.Extended, DefaultEnableDelay);
                 commandList.Add(cmdDescriptor);
 
                 commandGroup = new CommandGroup("Wave Volume", commandList);

@@ -270,6 +270,9 @@ namespace VolumeControl
         // Closing
         public virtual unsafe void Close()
         {
+            // Stop the volume monitor
+            volumeMonitorTimer.Stop();
+
             // Close master volume
             if (mixerHand != IntPtr.Zero)
                 mixerClose(mixerHand);

@@ -38,7 +38,10 @@ namespace PluginHost
             }
 
             Assembly assembly = Assembly.LoadFrom(Path.GetFullPath(args[0]));
-            Type type = assembly.GetTypes().First(t => typeof(IVectir).IsAssignableFrom(t) && !t.IsAbstract);
+            Type[] types;
+            try { types = assembly.GetTypes(); }
+            catch (ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray(); } // WPF types do not load under Mono
+            Type type = types.First(t => t.GetInterfaces().Contains(typeof(IVectir)) && !t.IsAbstract);
             plugin = (IVectir)Activator.CreateInstance(type);
 
             plugin.BindGetSettingDelegate(key => settings.TryGetValue(key, out string value) ? value : null);
