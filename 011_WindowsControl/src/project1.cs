@@ -18,6 +18,18 @@ private VisibleWindowFoundDelegate visibleWindowFoundDelegate;
 
 private GCHandle gch;
 
+unsafe public VisibleWindowFinder() {
+  WindowFoundDelegate windowFoundDelegate = new WindowFoundDelegate(this.OnVisibleWindowFound);
+  // The handle keeps the delegate alive while the native finder holds its function pointer.
+  this.gch = GCHandle.Alloc(windowFoundDelegate);
+  this.windowFinder = WindowFinder.Create(Marshal.GetFunctionPointerForDelegate(windowFoundDelegate));
+}
+// Calls the delegate once per visible top-level window, on the caller's thread.
+unsafe public void FindVisibleWindows(VisibleWindowFoundDelegate visibleWindowFoundDlgt) {
+  this.visibleWindowFoundDelegate = visibleWindowFoundDlgt;
+  this.windowFinder->FindWindows();
+}
+
 /// <summary>
 /// The field is cleared before the native object is deleted, so a second call finds null and never
 /// deletes twice.

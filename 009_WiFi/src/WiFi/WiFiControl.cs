@@ -112,12 +112,12 @@ namespace WiFi
         }
 
         /// <summary>
-        /// Reports success without sending anything to the client.
+        /// Sends the bad request frame: the phone is answered, so the server reads on.
         /// </summary>
         [return: MarshalAs(UnmanagedType.U1)]
         public override bool SendBadRequest()
         {
-            return true;
+            return base.SendBadRequest();
         }
 
         /// <summary>

@@ -9,10 +9,7 @@ using BTRemote;
 using NetworkLib;
 using EvriNo;
 using EvriNo.RemoteProfiles;
-using EvriNo.UserLevels;
 using Microsoft.Win32;
-using BTdotNetCommon;
-using BTLogFileGenerator;
 using System.Text.RegularExpressions;
 using System.Timers;
 
@@ -295,7 +292,7 @@ namespace WiFi
 		// sends log messages to CCBTD
 		public virtual void StackMessage(string logMessge)
 		{
-			bTLogMessageDelegate(logMessge, PluginLogCategory.Transmit);
+			bTLogMessageDelegate(logMessge, PluginLogCategory.General);
 		}
 
 		public virtual List<string> GetProfileList() 
@@ -571,7 +568,7 @@ namespace WiFi
                {
                    if (IsValidIP(ip.Address.ToString()))
                    {
-                       if (!availableIPs.Contains(ip.Address.ToString()) && ip.Address.ToString() != "127.0.0.1")
+                       if (!availableIPs.Contains(ip.Address.ToString()))
                        {
                            availableIPs.Add(ip.Address.ToString());
                        }

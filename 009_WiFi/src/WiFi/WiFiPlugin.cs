@@ -144,7 +144,7 @@ namespace WiFi
                 {
                     if (!this.wifiController.StartTcpIpServer(true))
                     {
-                        this.OnBTLogMessage("WiFi controller failed to initialise!", PluginLogCategory.BlueText);
+                        this.OnBTLogMessage("WiFi controller failed to initialise!", PluginLogCategory.General);
                     }
                 }
             }
@@ -168,7 +168,7 @@ namespace WiFi
 
         public PluginType TypeOfPlugin
         {
-            get { return PluginType.Connection; }
+            get { return PluginType.Hardware; }
         }
 
         public String PluginName
@@ -471,14 +471,14 @@ namespace WiFi
                 case BTRemote.ClientCommandType.ClientCmd_FormCommand: //need to convert this into a plugin command
                     {
                         PluginEventArgs pArgs = new PluginEventArgs(remoteCommand.CommandCode.ToString(), remoteCommand.ProfileName,
-                            RemoteProfileEventType.Form, null, null);
+                            RemoteProfileEventType.Key, null, null);
                         raise_PluginEvent(this, pArgs);
                         break;
                     }
                 case BTRemote.ClientCommandType.ClientCmd_FormMenuCommand:  //just fire the already arranged menu command event
                     {
                         PluginEventArgs pArgs = new PluginEventArgs(remoteCommand.CommandCode.ToString(), remoteCommand.ProfileName,
-                            RemoteProfileEventType.FormMenu, remoteCommand.MenuName, remoteCommand.MenuItemName);
+                            RemoteProfileEventType.Menu, remoteCommand.MenuName, remoteCommand.MenuItemName);
                         raise_PluginEvent(this, pArgs);
                         break;
                     }
@@ -498,7 +498,7 @@ namespace WiFi
                 case BTRemote.ClientCommandType.ClientCmd_SendRemoteCommand:
                     {
                         PluginEventArgs pArgs = new PluginEventArgs(remoteCommand.CommandCode.ToString(), remoteCommand.ProfileName,
-                            RemoteProfileEventType.Remote, null, null);
+                            RemoteProfileEventType.Profile, null, null);
                         raise_PluginEvent(this, pArgs);
                         break;
                     }

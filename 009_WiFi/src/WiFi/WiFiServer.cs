@@ -370,7 +370,7 @@ namespace WiFi
         /// </summary>
         private void AsyncReadCallBack(IAsyncResult asyncResult)
         {
-            if (!closingSockets)
+            if (!closingSockets && ((ClientResult)asyncResult.AsyncState).skt == clientSocket)
             {
                 this.serverMessageDelegate("Client message received");
                 var bytesRead = 0;
@@ -403,9 +403,9 @@ namespace WiFi
 
         /// <summary>
         /// Arms a single six-second window, made fresh after ReStart. If no AsyncReadCallBack stops
-        /// it in time, OnReceiveTimeout restarts the accept.
+        /// it in time, OnReceiveTimeout reports the phone gone.
         /// </summary>
-        private void ListenForMessage()
+        public void ListenForMessage()
         {
             if (receiveTimeoutTimer == null)
             {
@@ -446,7 +446,12 @@ namespace WiFi
         private void OnReceiveTimeout(Object source, ElapsedEventArgs e)
         {
             this.serverMessageDelegate("Timeout waiting for client message");
-            this.ReStart();
+            // The silent phone is dropped (its late read is ignored) and reported gone, as a close is.
+            Socket skt = clientSocket;
+            clientSocket = null;
+            if (skt != null)
+                skt.Close();
+            messageReceivedDelegate(clientResult.data, 0);
         }
 
         /// <summary>

@@ -44,27 +44,24 @@ namespace WindowsControl
 
             // These IDs are the values passed to RunCommand; their order in the list is only the
             // display order, so changing an ID changes which action runs.
-            desktopGroup.Add(new CommandDescriptor(0,"Shutdown PC", "Shuts down your PC", CommandType.Boolean, CommandDescriptors.DefaultEnableDelay));
-            desktopGroup.Add(new CommandDescriptor(3, "Restart PC", "Restarts your PC", CommandType.Boolean, CommandDescriptors.DefaultEnableDelay));
-            desktopGroup.Add(new CommandDescriptor(1, "Log off", "Logs off windows", CommandType.Boolean, CommandDescriptors.DefaultEnableDelay));
-            desktopGroup.Add(new CommandDescriptor(2, "Standby", "Puts your PC into standby mode", CommandType.Boolean, CommandDescriptors.DefaultEnableDelay));
-            desktopGroup.Add(new CommandDescriptor(4, "Toggle screensaver", "Turns your screensaver on or off", CommandType.Boolean, CommandDescriptors.DefaultEnableDelay));
-            // ID 5 is the only String command, and it is the ID that the plugin routes to the
-            // extended command-line handlers.
-            desktopGroup.Add(new CommandDescriptor(5, "Command line", "Runs a command line command", CommandType.String, CommandDescriptors.DefaultEnableDelay));
+            desktopGroup.Add(new CommandDescriptor(0,"Shutdown PC", "Shuts down your PC", CommandType.Standard, CommandDescriptors.DefaultEnableDelay));
+            desktopGroup.Add(new CommandDescriptor(3, "Restart PC", "Restarts your PC", CommandType.Standard, CommandDescriptors.DefaultEnableDelay));
+            desktopGroup.Add(new CommandDescriptor(1, "Log off", "Logs off windows", CommandType.Standard, CommandDescriptors.DefaultEnableDelay));
+            desktopGroup.Add(new CommandDescriptor(2, "Standby", "Puts your PC into standby mode", CommandType.Standard, CommandDescriptors.DefaultEnableDelay));
+            desktopGroup.Add(new CommandDescriptor(4, "Toggle screensaver", "Turns your screensaver on or off", CommandType.Standard, CommandDescriptors.DefaultEnableDelay));
+            // ID 5 is the ID that the plugin routes to the extended command-line handlers.
+            desktopGroup.Add(new CommandDescriptor(5, "Command line", "Runs a command line command", CommandType.Extended, CommandDescriptors.DefaultEnableDelay));
             
             CommandGroup deskGroup = new CommandGroup("Windows", desktopGroup);
             commandGroups.Add(deskGroup);
 
             List<CommandDescriptor> fileGroup = new List<CommandDescriptor>();
 
-            fileGroup.Add(new CommandDescriptor(100, "Open", "Open selected file", CommandType.ExtendedCommand, CommandDescriptors.DefaultEnableDelay, ContextMenuCommandType.Open));
-            fileGroup.Add(new CommandDescriptor(101, "Copy", "Copy selected file", CommandType.ExtendedCommand, CommandDescriptors.DefaultEnableDelay, ContextMenuCommandType.Copy));
-            // Paste, Cut and Delete all carry ID 102; only their ContextMenuCommandType tells them
-            // apart.
-            fileGroup.Add(new CommandDescriptor(102, "Paste", "Paste copied file into selected folder", CommandType.ExtendedCommand, CommandDescriptors.DefaultEnableDelay, ContextMenuCommandType.Paste));
-            fileGroup.Add(new CommandDescriptor(102, "Cut", "Cut selected file", CommandType.ExtendedCommand, CommandDescriptors.DefaultEnableDelay, ContextMenuCommandType.Cut));
-            fileGroup.Add(new CommandDescriptor(102, "Delete", "Delete selected file", CommandType.ExtendedCommand, CommandDescriptors.DefaultEnableDelay, ContextMenuCommandType.Delete));
+            fileGroup.Add(new CommandDescriptor(100, "Open", "Open selected file", CommandType.Extended, CommandDescriptors.DefaultEnableDelay, ContextMenuCommandType.Open));
+            fileGroup.Add(new CommandDescriptor(101, "Copy", "Copy selected file", CommandType.Extended, CommandDescriptors.DefaultEnableDelay, ContextMenuCommandType.Copy));
+            fileGroup.Add(new CommandDescriptor(102, "Paste", "Paste copied file into selected folder", CommandType.Extended, CommandDescriptors.DefaultEnableDelay, ContextMenuCommandType.Paste));
+            fileGroup.Add(new CommandDescriptor(103, "Cut", "Cut selected file", CommandType.Extended, CommandDescriptors.DefaultEnableDelay, ContextMenuCommandType.Cut));
+            fileGroup.Add(new CommandDescriptor(104, "Delete", "Delete selected file", CommandType.Extended, CommandDescriptors.DefaultEnableDelay, ContextMenuCommandType.Delete));
 
             CommandGroup fileGrp = new CommandGroup("File Browser", fileGroup);
             commandGroups.Add(fileGrp);

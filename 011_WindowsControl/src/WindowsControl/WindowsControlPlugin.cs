@@ -87,7 +87,7 @@ namespace WindowsControl
             get
             {
                 // The plugin reports itself as a packaged plugin.
-                return PluginType.Packaged;
+                return PluginType.System;
             }
         }
 
@@ -307,12 +307,18 @@ namespace WindowsControl
             if (winController != null)
             {
 
-                // Only ID 5 is handled; any other ID, including the file-browser IDs, returns
-                // false.
+                // Any ID other than the command line and the file-browser IDs returns false.
                 switch (commandID)
                 {
                     case 5:                                  // command line
                         return winController.RunCommandLine(payload);
+
+                    case 100:                                // file browser: open, copy, paste, cut, delete
+                    case 101:
+                    case 102:
+                    case 103:
+                    case 104:
+                        return winController.RunFileCommand(commandID, payload);
                 }
             }
             return false;

@@ -1,0 +1,11 @@
+namespace NetworkLib
+{
+    /// <summary>
+    /// The link a phone is connected over.
+    /// </summary>
+    public enum ClientType
+    {
+        WiFi,
+        BT_CLNT_COMPORT
+    }
+}
