@@ -10,6 +10,7 @@ using System.IO;
 using System.Xml;
 
 using EvriNo;
+using RemoteProfiles = EvriNo.RemoteProfiles;
 using iTunesPlugin.Commands;
 using iTunesPlugin.Events;
 
@@ -107,7 +108,7 @@ namespace iTunesPlugin
         {
             get
             {
-                return PluginType.DataHandler;
+                return PluginType.Application;
             }
         }
 
@@ -551,61 +552,61 @@ namespace iTunesPlugin
                 case 100:
                     if (!iTunesController.LoadITunesPlaylist(data))
                     {
-                        ITunesLogMessage("iTunes plugin failed to load playlist '" + data + "'.", EvriNo.PluginLogCategory.Network);
+                        ITunesLogMessage("iTunes plugin failed to load playlist '" + data + "'.", EvriNo.PluginLogCategory.General);
                     }
                     break;
                 case 101:
                     if (!iTunesController.LoadPlaylistItem(data))
                     {
-                        ITunesLogMessage("iTunes plugin failed to load item '" + data + "'.", EvriNo.PluginLogCategory.Network);
+                        ITunesLogMessage("iTunes plugin failed to load item '" + data + "'.", EvriNo.PluginLogCategory.General);
                     }
                     break;
                 case 104:
                     if (!iTunesController.LoadAlbum(data))
                     {
-                        ITunesLogMessage("iTunes plugin failed to load album '" + data + "'.", EvriNo.PluginLogCategory.Network);
+                        ITunesLogMessage("iTunes plugin failed to load album '" + data + "'.", EvriNo.PluginLogCategory.General);
                     }
                     break;
                 case 105:
                     if (!iTunesController.LoadArtist(data))
                     {
-                        ITunesLogMessage("iTunes plugin failed to load artist '" + data + "'.", EvriNo.PluginLogCategory.Network);
+                        ITunesLogMessage("iTunes plugin failed to load artist '" + data + "'.", EvriNo.PluginLogCategory.General);
                     }
                     break;
                 case 107:
                     if (!iTunesController.LoadPreviewPlaylistAndItem(data))
                     {
-                        ITunesLogMessage("iTunes plugin failed to load playlist preview item'" + data + "'.", EvriNo.PluginLogCategory.Network);
+                        ITunesLogMessage("iTunes plugin failed to load playlist preview item'" + data + "'.", EvriNo.PluginLogCategory.General);
                     }
                     break;
                 case 108:
                     if (!iTunesController.LoadPlaylistPreview(data))
                     {
-                        ITunesLogMessage("iTunes plugin failed to load playlist preview '" + data + "'.", EvriNo.PluginLogCategory.Network);
+                        ITunesLogMessage("iTunes plugin failed to load playlist preview '" + data + "'.", EvriNo.PluginLogCategory.General);
                     }
                     break;
                 case 109:
                     if (!iTunesController.LoadAlbumPreview(data))
                     {
-                        ITunesLogMessage("iTunes plugin failed to load album preview '" + data + "'.", EvriNo.PluginLogCategory.Network);
+                        ITunesLogMessage("iTunes plugin failed to load album preview '" + data + "'.", EvriNo.PluginLogCategory.General);
                     }
                     break;
                 case 110:
                     if (!iTunesController.LoadArtistPreview(data))
                     {
-                        ITunesLogMessage("iTunes plugin failed to load artist preview '" + data + "'.", EvriNo.PluginLogCategory.Network);
+                        ITunesLogMessage("iTunes plugin failed to load artist preview '" + data + "'.", EvriNo.PluginLogCategory.General);
                     }
                     break;
                 case 112:
                     if (!iTunesController.LoadComposerPreview(data))
                     {
-                        ITunesLogMessage("iTunes plugin failed to load composer preview '" + data + "'.", EvriNo.PluginLogCategory.Network);
+                        ITunesLogMessage("iTunes plugin failed to load composer preview '" + data + "'.", EvriNo.PluginLogCategory.General);
                     }
                     break;
                 case 111:
                     if (!iTunesController.LoadGenrePreview(data))
                     {
-                        ITunesLogMessage("iTunes plugin failed to load genre preview '" + data + "'.", EvriNo.PluginLogCategory.Network);
+                        ITunesLogMessage("iTunes plugin failed to load genre preview '" + data + "'.", EvriNo.PluginLogCategory.General);
                     }
                     break;
                 default:

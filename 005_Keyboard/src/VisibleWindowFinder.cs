@@ -12,6 +12,19 @@ public class VisibleWindowFinder : IDisposable
     private VisibleWindowFinder.VisibleWindowFoundDelegate visibleWindowFoundDelegate;
     private GCHandle gch;
 
+    public unsafe VisibleWindowFinder()
+    {
+        VisibleWindowFinder.WindowFoundDelegate windowFoundDelegate = new VisibleWindowFinder.WindowFoundDelegate(this.OnVisibleWindowFound);
+        this.gch = GCHandle.Alloc(windowFoundDelegate);
+        this.windowFinder = WindowFinder.Create(Marshal.GetFunctionPointerForDelegate(windowFoundDelegate));
+    }
+
+    public unsafe void FindVisibleWindows(VisibleWindowFinder.VisibleWindowFoundDelegate visibleWindowFoundDelegate)
+    {
+        this.visibleWindowFoundDelegate = visibleWindowFoundDelegate;
+        this.windowFinder->FindVisibleWindows();
+    }
+
     private unsafe void ReleaseWindowFinder()
     {
         bool checkVsan;

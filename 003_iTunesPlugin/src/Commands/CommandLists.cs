@@ -29,7 +29,7 @@ namespace iTunesPlugin.Commands
                 ID = CommandID.PLAY_PAUSE,
                 Name = "Play/Pause",
                 Description = "Plays or pauses the current track",
-                Type = CommandType.NORMAL,
+                Type = CommandType.Standard,
                 EnableDelay = DefaultEnableDelay
             },
             new CommandDescriptor()
@@ -37,7 +37,7 @@ namespace iTunesPlugin.Commands
                 ID = CommandID.PLAY,
                 Name = "Play",
                 Description = "Plays the current track",
-                Type = CommandType.NORMAL,
+                Type = CommandType.Standard,
                 EnableDelay = DefaultEnableDelay
             },
             new CommandDescriptor()
@@ -45,7 +45,7 @@ namespace iTunesPlugin.Commands
                 ID = CommandID.PAUSE,
                 Name = "Pause",
                 Description = "Pauses the current track",
-                Type = CommandType.NORMAL,
+                Type = CommandType.Standard,
                 EnableDelay = DefaultEnableDelay
             },
             new CommandDescriptor()
@@ -53,7 +53,7 @@ namespace iTunesPlugin.Commands
                 ID = CommandID.STOP,
                 Name = "Stop",
                 Description = "Stops playback",
-                Type = CommandType.NORMAL,
+                Type = CommandType.Standard,
                 EnableDelay = DefaultEnableDelay
             },
             new CommandDescriptor()
@@ -61,7 +61,7 @@ namespace iTunesPlugin.Commands
                 ID = CommandID.NEXT_TRACK,
                 Name = "Next Track",
                 Description = "Starts playback of the next track",
-                Type = CommandType.NORMAL,
+                Type = CommandType.Standard,
                 EnableDelay = DefaultEnableDelay
             },
             new CommandDescriptor()
@@ -69,7 +69,7 @@ namespace iTunesPlugin.Commands
                 ID = CommandID.PREVIOUS_TRACK,
                 Name = "Previous Track",
                 Description = "Starts playback of the previous track",
-                Type = CommandType.NORMAL,
+                Type = CommandType.Standard,
                 EnableDelay = DefaultEnableDelay
             },
             new CommandDescriptor()
@@ -77,7 +77,7 @@ namespace iTunesPlugin.Commands
                 ID = CommandID.FWD_10S,
                 Name = "Forward 10s",
                 Description = "Skips forwards 10s in the current track",
-                Type = CommandType.NORMAL,
+                Type = CommandType.Standard,
                 EnableDelay = DefaultEnableDelay
             },
             new CommandDescriptor()
@@ -85,7 +85,7 @@ namespace iTunesPlugin.Commands
                 ID = CommandID.BACK_10S,
                 Name = "Back 10s",
                 Description = "Skips back 10s in the current track",
-                Type= CommandType.NORMAL,
+                Type= CommandType.Standard,
                 EnableDelay = DefaultEnableDelay
             },
             new CommandDescriptor()
@@ -93,7 +93,7 @@ namespace iTunesPlugin.Commands
                 ID = CommandID.TOGGLE_SHUFFLE,
                 Name = "Toggle Shuffle",
                 Description = "Turns shuffle on or off",
-                Type = CommandType.NORMAL,
+                Type = CommandType.Standard,
                 EnableDelay = DefaultEnableDelay
             },
             new CommandDescriptor()
@@ -101,7 +101,7 @@ namespace iTunesPlugin.Commands
                 ID = CommandID.TOGGLE_REPEAT,
                 Name = "Toggle Repeat",
                 Description = "Turns repeat on or off",
-                Type = CommandType.NORMAL,
+                Type = CommandType.Standard,
                 EnableDelay = DefaultEnableDelay
             }
         };
@@ -118,7 +118,7 @@ namespace iTunesPlugin.Commands
                 ID = CommandID.LOAD_PLAYLIST,
                 Name = "Load Playlist",
                 Description = "Loads a specified playlist. This is selected when the command is setup.",
-                Type = CommandType.UTILITY,
+                Type = CommandType.Extended,
                 EnableDelay = DefaultEnableDelay
             },
             new CommandDescriptor()
@@ -126,7 +126,7 @@ namespace iTunesPlugin.Commands
                 ID = CommandID.NEXT_PLAYLIST,
                 Name = "Next Playlist",
                 Description = "Loads the next playlist",
-                Type = CommandType.NORMAL,
+                Type = CommandType.Standard,
                 EnableDelay = DefaultEnableDelay
             },
             new CommandDescriptor()
@@ -134,7 +134,7 @@ namespace iTunesPlugin.Commands
                 ID = CommandID.PREVIOUS_PLAYLIST,
                 Name = "Previous Playlist",
                 Description = "Loads the previous playlist",
-                Type = CommandType.NORMAL,
+                Type = CommandType.Standard,
                 EnableDelay = DefaultEnableDelay
             }
         };
@@ -150,7 +150,7 @@ namespace iTunesPlugin.Commands
                 ID = CommandID.VOLUME_UP,
                 Name = "Volume Up",
                 Description = "Adjusts the iTunes volume up",
-                Type = CommandType.NORMAL,
+                Type = CommandType.Standard,
                 EnableDelay = 0
             },
             new CommandDescriptor()
@@ -158,7 +158,7 @@ namespace iTunesPlugin.Commands
                 ID = CommandID.VOLUME_DOWN,
                 Name = "Volume Down",
                 Description = "Adjusts the iTunes volume down",
-                Type = CommandType.NORMAL,
+                Type = CommandType.Standard,
                 EnableDelay = 0
             },
             new CommandDescriptor()
@@ -166,7 +166,7 @@ namespace iTunesPlugin.Commands
                 ID = CommandID.MUTE,
                 Name = "Mute",
                 Description = "Mutes the iTunes volume",
-                Type = CommandType.NORMAL,
+                Type = CommandType.Standard,
                 EnableDelay = DefaultEnableDelay
             },
             new CommandDescriptor()
@@ -174,7 +174,7 @@ namespace iTunesPlugin.Commands
                 ID = CommandID.PRESET_VOLUME,
                 Name = "Preset Volume",
                 Description = "Sets the iTunes volume to a preset level. The level is selected when the command is setup.",
-                Type = CommandType.UTILITY,
+                Type = CommandType.Extended,
                 EnableDelay = DefaultEnableDelay
             }
         };
@@ -191,7 +191,7 @@ namespace iTunesPlugin.Commands
                 ID = CommandID.FULL_SCREEN_ON_OFF,
                 Name = "Toggle Full Screen",
                 Description = "Toggles between Full Screen mode and the last display mode",
-                Type = CommandType.NORMAL,
+                Type = CommandType.Standard,
                 EnableDelay = DefaultEnableDelay
             },
             new CommandDescriptor()
@@ -199,7 +199,7 @@ namespace iTunesPlugin.Commands
                 ID = CommandID.WINDOW_MIN_RESTORE,
                 Name = "Window Min/Restore",
                 Description = "Minimises or restores the iTunes window",
-                Type = CommandType.NORMAL,
+                Type = CommandType.Standard,
                 EnableDelay = DefaultEnableDelay
             },
             new CommandDescriptor()
@@ -207,7 +207,7 @@ namespace iTunesPlugin.Commands
                 ID = CommandID.WINDOW_MAX_RESTORE,
                 Name = "Window Max/Restore",
                 Description = "Maximises or restores the iTunes window",
-                Type = CommandType.NORMAL,
+                Type = CommandType.Standard,
                 EnableDelay = DefaultEnableDelay
             },
             new CommandDescriptor()
@@ -215,7 +215,7 @@ namespace iTunesPlugin.Commands
                 ID = CommandID.OPEN_ITUNES,
                 Name = "Open iTunes",
                 Description = "Opens the iTunes application",
-                Type = CommandType.NORMAL,
+                Type = CommandType.Standard,
                 EnableDelay = DefaultEnableDelay
             },
             new CommandDescriptor()
@@ -223,7 +223,7 @@ namespace iTunesPlugin.Commands
                 ID = CommandID.CLOSE_ITUNES,
                 Name = "Close iTunes",
                 Description = "Closes the iTunes application",
-                Type = CommandType.NORMAL,
+                Type = CommandType.Standard,
                 EnableDelay = DefaultEnableDelay
             }
         };

@@ -14,6 +14,8 @@ using Vectir.ControlLib.Controls;
 using EvriNo;
 
 using iTunesLib;
+using iTunesPlugin.Commands;
+using iTunesPlugin.DataSinkSource;
 
 using Graphics = Vectir.ControlLib.Utility.Graphics;
 
@@ -214,7 +216,7 @@ namespace iTunesPlugin.Control
         {
             shutdownRequest = false;
 
-            itunesLogDelegate("Closing iTunes controller", PluginLogCategory.Diagnostic);                      
+            itunesLogDelegate("Closing iTunes controller", PluginLogCategory.General);                      
 
             //stop the polling player timer
             if (playerStatusTimer != null)
@@ -240,7 +242,7 @@ namespace iTunesPlugin.Control
             Boolean result = true;
 
             // commands that don't require a connection to iTunes
-            if (commandID == (int)ITunesCommandID.Open)
+            if (commandID == (int)CommandID.OPEN_ITUNES)
             {
                 // The open command is ignored while the state is Opening or Open. It always
                 // reports success because the launch happens asynchronously.
@@ -270,68 +272,68 @@ namespace iTunesPlugin.Control
                     switch (commandID)
                     {
                         // general iTunes commands
-                        case (int)ITunesCommandID.Quit:
+                        case (int)CommandID.CLOSE_ITUNES:
                             // The app reference is dropped after Quit so that later calls do not
                             // use the released COM object.
                             app.Quit();
                             app = null;
                             break;
-                        case (int)ITunesCommandID.ToggleMute:
+                        case (int)CommandID.MUTE:
                             app.Mute = !app.Mute;
                             break;
-                        case (int)ITunesCommandID.ToggleRepeat:
+                        case (int)CommandID.TOGGLE_REPEAT:
                             ToggleRepeat();
                             break;
-                        case (int)ITunesCommandID.ToggleShuffle:
+                        case (int)CommandID.TOGGLE_SHUFFLE:
                             ToggleShuffle();
                             break;
-                        case (int)ITunesCommandID.Play:
+                        case (int)CommandID.PLAY_PAUSE:
                             app.PlayPause();
                             break;
-                        case (int)ITunesCommandID.Play2:
+                        case (int)CommandID.PLAY:
                             app.Play();
                             break;
-                        case (int)ITunesCommandID.Pause:
+                        case (int)CommandID.PAUSE:
                             app.Pause();
                             break;
-                        case (int)ITunesCommandID.Stop:
+                        case (int)CommandID.STOP:
                             app.Stop();
                             break;
-                        case (int)ITunesCommandID.NextTrack:
+                        case (int)CommandID.NEXT_TRACK:
                             app.NextTrack();
                             break;
-                        case (int)ITunesCommandID.PreviousTrack:
+                        case (int)CommandID.PREVIOUS_TRACK:
                             app.PreviousTrack();
                             break;
-                        case (int)ITunesCommandID.Forward10:
+                        case (int)CommandID.FWD_10S:
                             // The player position is in seconds, so this moves 10 seconds. The
                             // value written back is whatever iTunes accepts for that position.
                             app.PlayerPosition = app.PlayerPosition + 10;
                             break;
-                        case (int)ITunesCommandID.Back10:
+                        case (int)CommandID.BACK_10S:
                             app.PlayerPosition = app.PlayerPosition - 10;
                             break;
-                        case (int)ITunesCommandID.SelectPrevPlaylist:
+                        case (int)CommandID.PREVIOUS_PLAYLIST:
                             LoadPreviousPlaylist();
                             break;
-                        case (int)ITunesCommandID.SelectNextPlaylist:
+                        case (int)CommandID.NEXT_PLAYLIST:
                             LoadNextPlaylist();
                             break;
-                        case (int)ITunesCommandID.ToggleVisible:
+                        case (int)CommandID.WINDOW_MIN_RESTORE:
                             // The visibility toggle works by minimizing or restoring the browser
                             // window, not by hiding it.
                             app.BrowserWindow.Minimized = !app.BrowserWindow.Minimized;
                             break;
-                        case (int)ITunesCommandID.ToggleMaximized:
+                        case (int)CommandID.WINDOW_MAX_RESTORE:
                             app.BrowserWindow.Maximized = !app.BrowserWindow.Maximized;
                             break;                        
-                        case (int)ITunesCommandID.ToggleFullScreenVisual:
+                        case (int)CommandID.FULL_SCREEN_ON_OFF:
                             ToggleFullScreen();
                             break;
-                        case (int)ITunesCommandID.AdjustVolumeUp:
+                        case (int)CommandID.VOLUME_UP:
                             AdjustVolume(true);
                             break;
-                        case (int)ITunesCommandID.AdjustVolumeDown:
+                        case (int)CommandID.VOLUME_DOWN:
                             AdjustVolume(false);
                             break;
 
@@ -344,7 +346,7 @@ namespace iTunesPlugin.Control
                 catch (Exception mssg)
                 {
                     result = false;
-                    itunesLogDelegate("Exception running iTunes command - " + mssg.Message, PluginLogCategory.System);
+                    itunesLogDelegate("Exception running iTunes command - " + mssg.Message, PluginLogCategory.General);
                 }
             }
             else
@@ -368,7 +370,7 @@ namespace iTunesPlugin.Control
                 {
                     switch (commandID)
                     {
-                        case (int)ITunesCommandID.LoadPlaylist:
+                        case (int)CommandID.LOAD_PLAYLIST:
                             // A missing or empty payload does nothing, but the command still
                             // reports success.
                             if (payload != null)
@@ -380,7 +382,7 @@ namespace iTunesPlugin.Control
                             }
 
                             break;
-                        case (int)ITunesCommandID.SetVolumeLevel:
+                        case (int)CommandID.PRESET_VOLUME:
                             if (payload != null)
                             {
                                 if (payload.Count > 0)
@@ -395,7 +397,7 @@ namespace iTunesPlugin.Control
                 catch (Exception mssg)
                 {
                     result = false;
-                    itunesLogDelegate("Exception running iTunes command - " + mssg.Message, PluginLogCategory.System);
+                    itunesLogDelegate("Exception running iTunes command - " + mssg.Message, PluginLogCategory.General);
                 }
             }
 
@@ -405,7 +407,7 @@ namespace iTunesPlugin.Control
         }
         private void OpenITunesAsyncMethod()
         {
-            itunesLogDelegate("Opening iTunes", PluginLogCategory.Normal);            
+            itunesLogDelegate("Opening iTunes", PluginLogCategory.General);            
             
             bool iTunesConnected = CheckiTunesApp();
 
@@ -422,11 +424,11 @@ namespace iTunesPlugin.Control
         {
             ExtendedCommand result = null;
 
-            if (commandID == (int)ITunesCommandID.SetVolumeLevel)
+            if (commandID == (int)CommandID.PRESET_VOLUME)
             {
                 result = GetPresetVolumeCommand(null);
             }
-            else if (commandID == (int)ITunesCommandID.LoadPlaylist)
+            else if (commandID == (int)CommandID.LOAD_PLAYLIST)
             {
                 result = GetLoadPlaylistCommand(null);
             }
@@ -440,11 +442,11 @@ namespace iTunesPlugin.Control
         {
             ExtendedCommand result = null;
 
-            if (commandID == (int)ITunesCommandID.SetVolumeLevel)
+            if (commandID == (int)CommandID.PRESET_VOLUME)
             {
                 result = GetPresetVolumeCommand(existingCommand);
             }
-            else if (commandID == (int)ITunesCommandID.LoadPlaylist)
+            else if (commandID == (int)CommandID.LOAD_PLAYLIST)
             {                
                 result = GetLoadPlaylistCommand(existingCommand);
             }
@@ -481,7 +483,7 @@ namespace iTunesPlugin.Control
                     }
                     catch (Exception mssg)
                     {
-                        itunesLogDelegate("Playlist name exception - " + mssg.Message, PluginLogCategory.System);
+                        itunesLogDelegate("Playlist name exception - " + mssg.Message, PluginLogCategory.General);
                     }
                 }
 
@@ -582,85 +584,85 @@ namespace iTunesPlugin.Control
 
             switch (dataID)
             {
-                case (int)ITunesDataID.CurrentPlaylist:
-                    eventArgs = new DataSourceEventArgs((int)ITunesDataID.CurrentPlaylist, currentPlaylistName);
+                case (int)DataID.ACTIVE_PLAYLIST_NAME_SOURCE:
+                    eventArgs = new DataSourceEventArgs((int)DataID.ACTIVE_PLAYLIST_NAME_SOURCE, currentPlaylistName);
                     break;
-                case (int)ITunesDataID.TrackArtist:
-                    eventArgs = new DataSourceEventArgs((int)ITunesDataID.TrackArtist, artistName);
+                case (int)DataID.ARTIST_NAME_SOURCE:
+                    eventArgs = new DataSourceEventArgs((int)DataID.ARTIST_NAME_SOURCE, artistName);
                     break;
-                case (int)ITunesDataID.PlaylistSource:
+                case (int)DataID.PLAYER_PLAYLIST_SOURCE:
                     // The playlist source publishes its own event, so eventArgs stays null here.
                     RefreshITunesPlaylistSource();
                     break;
-                case (int)ITunesDataID.PlaylistItemSource:
+                case (int)DataID.PLAYLIST_ITEMS_SOURCE:
                     // The item source is refreshed on a pool thread, which publishes its own
                     // event. That leaves eventArgs null here, so nothing is sent from this method.
                     playlistitemsRefreshMethodDelegate.BeginInvoke(null, null);
                     break;                    
-                case (int)ITunesDataID.TrackAndArtist:
+                case (int)DataID.TRACK_ARTIST_NAME_SOURCE:
                     temp = trackName;
                     if (artistName.Length > 0)
                     {
                         temp += " - " + artistName;
                     }
-                    eventArgs = new DataSourceEventArgs((int)ITunesDataID.TrackAndArtist, temp);
+                    eventArgs = new DataSourceEventArgs((int)DataID.TRACK_ARTIST_NAME_SOURCE, temp);
                     break;
-                case (int)ITunesDataID.TrackName:
-                    eventArgs = new DataSourceEventArgs((int)ITunesDataID.TrackName, trackName);
+                case (int)DataID.TRACK_NAME_SOURCE:
+                    eventArgs = new DataSourceEventArgs((int)DataID.TRACK_NAME_SOURCE, trackName);
                     break;
-                case (int)ITunesDataID.TrackPosMMSS:
-                    eventArgs = new DataSourceEventArgs((int)ITunesDataID.TrackPosMMSS, trackPosMMSS);
+                case (int)DataID.TRACK_POS_MMSS_SOURCE:
+                    eventArgs = new DataSourceEventArgs((int)DataID.TRACK_POS_MMSS_SOURCE, trackPosMMSS);
                     break;
-                case (int)ITunesDataID.TrackPosPercent:
-                    eventArgs = new DataSourceEventArgs((int)ITunesDataID.TrackPosPercent, trackPosPercent);
+                case (int)DataID.TRACK_POS_PERCENT_SOURCE:
+                    eventArgs = new DataSourceEventArgs((int)DataID.TRACK_POS_PERCENT_SOURCE, trackPosPercent);
                     break;
-                case (int)ITunesDataID.TrackLeftMMSS:
-                    eventArgs = new DataSourceEventArgs((int)ITunesDataID.TrackLeftMMSS, remainingTrackTime);
+                case (int)DataID.REMAINING_TRACK_TIME:
+                    eventArgs = new DataSourceEventArgs((int)DataID.REMAINING_TRACK_TIME, remainingTrackTime);
                     break;
-                case (int)ITunesDataID.VolumeValue:
-                    eventArgs = new DataSourceEventArgs((int)ITunesDataID.VolumeValue, volume);
+                case (int)DataID.VOLUME_SOURCE:
+                    eventArgs = new DataSourceEventArgs((int)DataID.VOLUME_SOURCE, volume);
                     break;
-                case (int)ITunesDataID.VolumePercent:
-                    eventArgs = new DataSourceEventArgs((int)ITunesDataID.VolumePercent, volume.ToString() + "%");
+                case (int)DataID.VOLUME_TEXT:
+                    eventArgs = new DataSourceEventArgs((int)DataID.VOLUME_TEXT, volume.ToString() + "%");
                     break;
-                case (int)ITunesDataID.AlbumArt:
-                    eventArgs = new DataSourceEventArgs((int)ITunesDataID.AlbumArt, albumArtImage);
+                case (int)DataID.ALBUM_ART_SOURCE:
+                    eventArgs = new DataSourceEventArgs((int)DataID.ALBUM_ART_SOURCE, albumArtImage);
                     break;
-                case (int)ITunesDataID.CurrentTrackAlbum:
-                    eventArgs = new DataSourceEventArgs((int)ITunesDataID.CurrentTrackAlbum, albumName);
+                case (int)DataID.ALBUM_NAME_SOURCE:
+                    eventArgs = new DataSourceEventArgs((int)DataID.ALBUM_NAME_SOURCE, albumName);
                     break;
-                case (int)ITunesDataID.PlaylistItemIndex:
-                    eventArgs = new DataSourceEventArgs((int)ITunesDataID.PlaylistItemIndex, trackPosInPlaylist);
+                case (int)DataID.POSITION_IN_PLAYLIST_SOURCE:
+                    eventArgs = new DataSourceEventArgs((int)DataID.POSITION_IN_PLAYLIST_SOURCE, trackPosInPlaylist);
                     break;
-                 case (int)ITunesDataID.CurrentTrackBitRate:
-                    eventArgs = new DataSourceEventArgs((int)ITunesDataID.CurrentTrackBitRate, bitRate);
+                 case (int)DataID.BIT_RATE_SOURCE:
+                    eventArgs = new DataSourceEventArgs((int)DataID.BIT_RATE_SOURCE, bitRate);
                     break;
-                case (int)ITunesDataID.AlbumSource:
-                    eventArgs = new DataSourceEventArgs((int)ITunesDataID.AlbumSource, albumNames);
+                case (int)DataID.ALBUM_MENU_SOURCE:
+                    eventArgs = new DataSourceEventArgs((int)DataID.ALBUM_MENU_SOURCE, albumNames);
                     break;
-                case (int)ITunesDataID.ArtistSource:
-                    eventArgs = new DataSourceEventArgs((int)ITunesDataID.ArtistSource, artists);
+                case (int)DataID.ARTIST_MENU_SOURCE:
+                    eventArgs = new DataSourceEventArgs((int)DataID.ARTIST_MENU_SOURCE, artists);
                     break;
-                case (int)ITunesDataID.ComposerSource:
-                    eventArgs = new DataSourceEventArgs((int)ITunesDataID.ComposerSource, composers);
+                case (int)DataID.COMPOSER_MENU_SOURCE:
+                    eventArgs = new DataSourceEventArgs((int)DataID.COMPOSER_MENU_SOURCE, composers);
                     break;
-                case (int)ITunesDataID.GenreSource:
-                    eventArgs = new DataSourceEventArgs((int)ITunesDataID.GenreSource, genres);
+                case (int)DataID.GENRE_MENU_SOURCE:
+                    eventArgs = new DataSourceEventArgs((int)DataID.GENRE_MENU_SOURCE, genres);
                     break;
-                case (int)ITunesDataID.iTunesInstalled:
-                    eventArgs = new DataSourceEventArgs((int)ITunesDataID.iTunesInstalled, iTunesInstalled);
+                case (int)DataID.IS_APP_INSTALLED:
+                    eventArgs = new DataSourceEventArgs((int)DataID.IS_APP_INSTALLED, iTunesInstalled);
                     break;
-                case (int)ITunesDataID.IsOpen:
-                    eventArgs = new DataSourceEventArgs((int)ITunesDataID.IsOpen, IsITunesRunning());
+                case (int)DataID.IS_APP_OPEN:
+                    eventArgs = new DataSourceEventArgs((int)DataID.IS_APP_OPEN, IsITunesRunning());
                     break;
-                case (int)ITunesDataID.IsOpening:
-                    eventArgs = new DataSourceEventArgs((int)ITunesDataID.IsOpening, appState == ApplicationState.Opening);
+                case (int)DataID.IS_APP_OPENING:
+                    eventArgs = new DataSourceEventArgs((int)DataID.IS_APP_OPENING, appState == ApplicationState.Opening);
                     break;
-                case (int)ITunesDataID.IsClosing:
-                    eventArgs = new DataSourceEventArgs((int)ITunesDataID.IsClosing, appState == ApplicationState.Closing);
+                case (int)DataID.IS_APP_CLOSING:
+                    eventArgs = new DataSourceEventArgs((int)DataID.IS_APP_CLOSING, appState == ApplicationState.Closing);
                     break;
-                case (int)ITunesDataID.AppName:
-                    eventArgs = new DataSourceEventArgs((int)ITunesDataID.AppName, "iTunes");
+                case (int)DataID.APP_NAME:
+                    eventArgs = new DataSourceEventArgs((int)DataID.APP_NAME, "iTunes");
                     break;
             }
 
@@ -750,7 +752,7 @@ namespace iTunesPlugin.Control
             }
             catch (Exception mssg)
             {
-                itunesLogDelegate("CurrentPlaylist exception - " + mssg.Message, PluginLogCategory.System);                
+                itunesLogDelegate("CurrentPlaylist exception - " + mssg.Message, PluginLogCategory.General);                
             }
         }
         private void ToggleRepeat()
@@ -777,7 +779,7 @@ namespace iTunesPlugin.Control
             }
             catch (Exception mssg)
             {
-                itunesLogDelegate("CurrentPlaylist exception - " + mssg.Message, PluginLogCategory.System);
+                itunesLogDelegate("CurrentPlaylist exception - " + mssg.Message, PluginLogCategory.General);
             }
         }
         private void ToggleFullScreen()
@@ -834,7 +836,7 @@ namespace iTunesPlugin.Control
                                 }
                                 catch (Exception mssg)
                                 {
-                                    itunesLogDelegate("Playlist name exception - " + mssg.Message, PluginLogCategory.System);
+                                    itunesLogDelegate("Playlist name exception - " + mssg.Message, PluginLogCategory.General);
                                 }
                             }
                             playlistNames = tempPlaylistNames;
@@ -864,13 +866,13 @@ namespace iTunesPlugin.Control
                     }
                     catch (Exception mssg)
                     {
-                        itunesLogDelegate("Error in RefreshITunesPlaylistSource - " + mssg.Message, PluginLogCategory.System);
+                        itunesLogDelegate("Error in RefreshITunesPlaylistSource - " + mssg.Message, PluginLogCategory.General);
                     }
                 }
 
                 // Even when the COM calls fail, the last known limited list is still published, so
                 // the host always receives a value.
-                DataSourceEventArgs e = new DataSourceEventArgs((int)ITunesDataID.PlaylistSource, limitedPlaylistNames);
+                DataSourceEventArgs e = new DataSourceEventArgs((int)DataID.PLAYER_PLAYLIST_SOURCE, limitedPlaylistNames);
                 itunesDataEventDelegate(e);
 
                 Monitor.Exit(PlaylistsLock);
@@ -878,7 +880,7 @@ namespace iTunesPlugin.Control
         }
         private void OnRefreshITunesPlaylistSourceComplete(IAsyncResult result)
         {
-            itunesLogDelegate("Playlist source updated", PluginLogCategory.Diagnostic);
+            itunesLogDelegate("Playlist source updated", PluginLogCategory.General);
 
             // This runs on the pool thread that finished the playlist refresh and queues the item
             // refresh after it.
@@ -926,7 +928,7 @@ namespace iTunesPlugin.Control
                         IITTrackCollection tracks = app.LibraryPlaylist.Tracks;
                         if (tracks.Count == 0)
                         {
-                            itunesLogDelegate("iTunes returned 0 tracks for the library playlist. You may need to restart iTunes.", PluginLogCategory.System);
+                            itunesLogDelegate("iTunes returned 0 tracks for the library playlist. You may need to restart iTunes.", PluginLogCategory.General);
                         }
 
                         foreach (IITTrack track in tracks)
@@ -1036,20 +1038,20 @@ namespace iTunesPlugin.Control
                 }
                 catch (Exception mssg)
                 {
-                    itunesLogDelegate("CurrentPlaylist exception - " + mssg.Message, PluginLogCategory.System);
+                    itunesLogDelegate("CurrentPlaylist exception - " + mssg.Message, PluginLogCategory.General);
                 }
             }
 
-            DataSourceEventArgs e = new DataSourceEventArgs((int)ITunesDataID.AlbumSource, albumNames);
+            DataSourceEventArgs e = new DataSourceEventArgs((int)DataID.ALBUM_MENU_SOURCE, albumNames);
             itunesDataEventDelegate(e);
 
-            e = new DataSourceEventArgs((int)ITunesDataID.ArtistSource, artists);
+            e = new DataSourceEventArgs((int)DataID.ARTIST_MENU_SOURCE, artists);
             itunesDataEventDelegate(e);
 
-            e = new DataSourceEventArgs((int)ITunesDataID.ComposerSource, composers);
+            e = new DataSourceEventArgs((int)DataID.COMPOSER_MENU_SOURCE, composers);
             itunesDataEventDelegate(e);
 
-            e = new DataSourceEventArgs((int)ITunesDataID.GenreSource, genres);
+            e = new DataSourceEventArgs((int)DataID.GENRE_MENU_SOURCE, genres);
             itunesDataEventDelegate(e);
         }
         public void RefreshITunesPlaylistItemsSource()
@@ -1108,12 +1110,12 @@ namespace iTunesPlugin.Control
                     }
                     catch (Exception mssg)
                     {
-                        itunesLogDelegate("CurrentPlaylist exception - " + mssg.Message, PluginLogCategory.System);
+                        itunesLogDelegate("CurrentPlaylist exception - " + mssg.Message, PluginLogCategory.General);
                     }
                 }
 
                 // Even if reading the playlist throws, the previous item list is published.
-                DataSourceEventArgs e = new DataSourceEventArgs((int)ITunesDataID.PlaylistItemSource, playlistItemNames);
+                DataSourceEventArgs e = new DataSourceEventArgs((int)DataID.PLAYLIST_ITEMS_SOURCE, playlistItemNames);
                 itunesDataEventDelegate(e);
 
                 Monitor.Exit(PlaylistItemsLock);
@@ -1150,7 +1152,7 @@ namespace iTunesPlugin.Control
                                 break;
                         }
 
-                        string vectirTempDir = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "\\Vectir\\Temp";
+                        string vectirTempDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Vectir", "Temp");
                         if (!Directory.Exists(vectirTempDir))
                         {
                             Directory.CreateDirectory(vectirTempDir);
@@ -1158,7 +1160,7 @@ namespace iTunesPlugin.Control
 
                         // There is one fixed file per extension, overwritten on every track
                         // change, so only the newest artwork stays on disk.
-                        string artPath = vectirTempDir + "\\iTunesArt" + ext;
+                        string artPath = Path.Combine(vectirTempDir, "iTunesArt" + ext);
 
                         artwork[1].SaveArtworkToFile(artPath);
 
@@ -1174,13 +1176,13 @@ namespace iTunesPlugin.Control
                         }
                         else
                         {
-                            itunesLogDelegate("itunes null artwork image from file - ", PluginLogCategory.System);
+                            itunesLogDelegate("itunes null artwork image from file - ", PluginLogCategory.General);
                         }
                     }
                 }
                 catch (Exception mssg)
                 {
-                    itunesLogDelegate("Artwork exception - " + mssg.Message, PluginLogCategory.System);
+                    itunesLogDelegate("Artwork exception - " + mssg.Message, PluginLogCategory.General);
                 }
             }
 
@@ -1194,7 +1196,7 @@ namespace iTunesPlugin.Control
 
             if (albumArtImage != null)
             {
-                DataSourceEventArgs artArgs = new DataSourceEventArgs((int)ITunesDataID.AlbumArt, albumArtImage);
+                DataSourceEventArgs artArgs = new DataSourceEventArgs((int)DataID.ALBUM_ART_SOURCE, albumArtImage);
                 itunesDataEventDelegate(artArgs);
             }
         }
@@ -1238,7 +1240,7 @@ namespace iTunesPlugin.Control
                                 }
                                 catch (Exception e)
                                 {
-                                    itunesLogDelegate(e.Message, PluginLogCategory.System);
+                                    itunesLogDelegate(e.Message, PluginLogCategory.General);
                                 }
 
                                 result = true;
@@ -1248,7 +1250,7 @@ namespace iTunesPlugin.Control
                 }
                 catch (Exception mssg)
                 {
-                    itunesLogDelegate("CurrentPlaylist exception - " + mssg.Message, PluginLogCategory.System);
+                    itunesLogDelegate("CurrentPlaylist exception - " + mssg.Message, PluginLogCategory.General);
                 }
             }
 
@@ -1308,7 +1310,7 @@ namespace iTunesPlugin.Control
             playlistPreviewSource = PlaylistPreviewSource.Playlist;
             playlistPreviewName = playlist;
                         
-            DataSourceEventArgs e = new DataSourceEventArgs((int)ITunesDataID.DisplayPreview, playlistPreviewItems);
+            DataSourceEventArgs e = new DataSourceEventArgs((int)DataID.PLAYLIST_PREVIEW_SOURCE, playlistPreviewItems);
             itunesDataEventDelegate(e);
 
             return true;
@@ -1320,7 +1322,7 @@ namespace iTunesPlugin.Control
             playlistPreviewSource = PlaylistPreviewSource.Album;
             playlistPreviewName = album;
             
-            DataSourceEventArgs e = new DataSourceEventArgs((int)ITunesDataID.DisplayPreview, playlistPreviewItems);
+            DataSourceEventArgs e = new DataSourceEventArgs((int)DataID.PLAYLIST_PREVIEW_SOURCE, playlistPreviewItems);
             itunesDataEventDelegate(e);
             
             return true;
@@ -1336,10 +1338,10 @@ namespace iTunesPlugin.Control
             playlistPreviewName = artist;
 
             // For artists, the album list is published before the track preview.
-            DataSourceEventArgs af = new DataSourceEventArgs((int)ITunesDataID.AlbumArtistSource, artistAlbumPreviewItems);
+            DataSourceEventArgs af = new DataSourceEventArgs((int)DataID.ARTIST_ALBUM_PREVIEW_SOURCE, artistAlbumPreviewItems);
             itunesDataEventDelegate(af);
 
-            DataSourceEventArgs e = new DataSourceEventArgs((int)ITunesDataID.DisplayPreview, playlistPreviewItems);
+            DataSourceEventArgs e = new DataSourceEventArgs((int)DataID.PLAYLIST_PREVIEW_SOURCE, playlistPreviewItems);
             itunesDataEventDelegate(e);
             
             return true;
@@ -1351,7 +1353,7 @@ namespace iTunesPlugin.Control
             playlistPreviewSource = PlaylistPreviewSource.Composer;
             playlistPreviewName = composer;
             
-            DataSourceEventArgs e = new DataSourceEventArgs((int)ITunesDataID.DisplayPreview, playlistPreviewItems);
+            DataSourceEventArgs e = new DataSourceEventArgs((int)DataID.PLAYLIST_PREVIEW_SOURCE, playlistPreviewItems);
             itunesDataEventDelegate(e);
             
             return true;
@@ -1363,7 +1365,7 @@ namespace iTunesPlugin.Control
             playlistPreviewSource = PlaylistPreviewSource.Genre;
             playlistPreviewName = genre;
             
-            DataSourceEventArgs e = new DataSourceEventArgs((int)ITunesDataID.DisplayPreview, playlistPreviewItems);
+            DataSourceEventArgs e = new DataSourceEventArgs((int)DataID.PLAYLIST_PREVIEW_SOURCE, playlistPreviewItems);
             itunesDataEventDelegate(e);
                         
             return true;
@@ -1441,12 +1443,12 @@ namespace iTunesPlugin.Control
                 {
                     // If the current playlist's name is not in the list, no playlist is loaded and
                     // only a diagnostic message is logged.
-                    itunesLogDelegate(app.CurrentPlaylist.Name + " not found", PluginLogCategory.Diagnostic);
+                    itunesLogDelegate(app.CurrentPlaylist.Name + " not found", PluginLogCategory.General);
                 }
             }
             catch (Exception mssg)
             {
-                itunesLogDelegate("LoadNextPlaylist exception - " + mssg.Message, PluginLogCategory.System);
+                itunesLogDelegate("LoadNextPlaylist exception - " + mssg.Message, PluginLogCategory.General);
             }
         }
         private void LoadPreviousPlaylist()
@@ -1500,39 +1502,38 @@ namespace iTunesPlugin.Control
                 }
                 else
                 {
-                    itunesLogDelegate(app.CurrentPlaylist.Name + " not found", PluginLogCategory.Diagnostic);
+                    itunesLogDelegate(app.CurrentPlaylist.Name + " not found", PluginLogCategory.General);
                 }
             }
             catch (Exception mssg)
             {
-                itunesLogDelegate("LoadPreviousPlaylist exception - " + mssg.Message, PluginLogCategory.System);
+                itunesLogDelegate("LoadPreviousPlaylist exception - " + mssg.Message, PluginLogCategory.General);
             }
         }
         private void RefreshAllDatasources()
         {
-            // IDs without a case in RefreshDataSource, such as TrackLengthMMSS and DisplayPreview,
-            // publish nothing.
-            RefreshDataSource((int)ITunesDataID.PlaylistSource);
-            RefreshDataSource((int)ITunesDataID.PlaylistItemSource);
-            RefreshDataSource((int)ITunesDataID.VolumeValue);
-            RefreshDataSource((int)ITunesDataID.TrackPosMMSS);
-            RefreshDataSource((int)ITunesDataID.TrackPosPercent);
-            RefreshDataSource((int)ITunesDataID.TrackName);
-            RefreshDataSource((int)ITunesDataID.TrackArtist);
-            RefreshDataSource((int)ITunesDataID.TrackAndArtist);
-            RefreshDataSource((int)ITunesDataID.CurrentPlaylist);
-            RefreshDataSource((int)ITunesDataID.TrackLengthMMSS);
-            RefreshDataSource((int)ITunesDataID.VolumePercent);
-            RefreshDataSource((int)ITunesDataID.TrackLeftMMSS);
-            RefreshDataSource((int)ITunesDataID.AlbumSource);
-            RefreshDataSource((int)ITunesDataID.ArtistSource);
-            RefreshDataSource((int)ITunesDataID.ComposerSource);
-            RefreshDataSource((int)ITunesDataID.AlbumArt);
-            RefreshDataSource((int)ITunesDataID.CurrentTrackAlbum);
-            RefreshDataSource((int)ITunesDataID.PlaylistItemIndex);
-            RefreshDataSource((int)ITunesDataID.CurrentTrackBitRate);
-            RefreshDataSource((int)ITunesDataID.DisplayPreview);
-            RefreshDataSource((int)ITunesDataID.GenreSource);
+            // IDs without a case in RefreshDataSource, such as DisplayPreview, publish
+            // nothing.
+            RefreshDataSource((int)DataID.PLAYER_PLAYLIST_SOURCE);
+            RefreshDataSource((int)DataID.PLAYLIST_ITEMS_SOURCE);
+            RefreshDataSource((int)DataID.VOLUME_SOURCE);
+            RefreshDataSource((int)DataID.TRACK_POS_MMSS_SOURCE);
+            RefreshDataSource((int)DataID.TRACK_POS_PERCENT_SOURCE);
+            RefreshDataSource((int)DataID.TRACK_NAME_SOURCE);
+            RefreshDataSource((int)DataID.ARTIST_NAME_SOURCE);
+            RefreshDataSource((int)DataID.TRACK_ARTIST_NAME_SOURCE);
+            RefreshDataSource((int)DataID.ACTIVE_PLAYLIST_NAME_SOURCE);
+            RefreshDataSource((int)DataID.VOLUME_TEXT);
+            RefreshDataSource((int)DataID.REMAINING_TRACK_TIME);
+            RefreshDataSource((int)DataID.ALBUM_MENU_SOURCE);
+            RefreshDataSource((int)DataID.ARTIST_MENU_SOURCE);
+            RefreshDataSource((int)DataID.COMPOSER_MENU_SOURCE);
+            RefreshDataSource((int)DataID.ALBUM_ART_SOURCE);
+            RefreshDataSource((int)DataID.ALBUM_NAME_SOURCE);
+            RefreshDataSource((int)DataID.POSITION_IN_PLAYLIST_SOURCE);
+            RefreshDataSource((int)DataID.BIT_RATE_SOURCE);
+            RefreshDataSource((int)DataID.PLAYLIST_PREVIEW_SOURCE);
+            RefreshDataSource((int)DataID.GENRE_MENU_SOURCE);
         }
         /// <summary>
         /// Check whether an iTunes process is running and update the application state
@@ -1633,22 +1634,22 @@ namespace iTunesPlugin.Control
                 // own AlbumArt event.
                 RefreshArtworkSource(track.Artwork);
 
-                itunesDataEventDelegate(new DataSourceEventArgs((int)ITunesDataID.TrackName, trackName));
-                itunesDataEventDelegate(new DataSourceEventArgs((int)ITunesDataID.TrackArtist, artistName));
+                itunesDataEventDelegate(new DataSourceEventArgs((int)DataID.TRACK_NAME_SOURCE, trackName));
+                itunesDataEventDelegate(new DataSourceEventArgs((int)DataID.ARTIST_NAME_SOURCE, artistName));
 
                 string trackAndArtist = trackName;
                 if (artistName.Length > 0)
                 {
                     trackAndArtist += " - " + artistName;
                 }
-                itunesDataEventDelegate(new DataSourceEventArgs((int)ITunesDataID.TrackAndArtist, trackAndArtist));
-                itunesDataEventDelegate(new DataSourceEventArgs((int)ITunesDataID.CurrentTrackAlbum, albumName));
-                itunesDataEventDelegate(new DataSourceEventArgs((int)ITunesDataID.CurrentTrackBitRate, bitRate));
-                itunesDataEventDelegate(new DataSourceEventArgs((int)ITunesDataID.PlaylistItemIndex, trackPosInPlaylist));
+                itunesDataEventDelegate(new DataSourceEventArgs((int)DataID.TRACK_ARTIST_NAME_SOURCE, trackAndArtist));
+                itunesDataEventDelegate(new DataSourceEventArgs((int)DataID.ALBUM_NAME_SOURCE, albumName));
+                itunesDataEventDelegate(new DataSourceEventArgs((int)DataID.BIT_RATE_SOURCE, bitRate));
+                itunesDataEventDelegate(new DataSourceEventArgs((int)DataID.POSITION_IN_PLAYLIST_SOURCE, trackPosInPlaylist));
             }
             catch (Exception mssg)
             {
-                itunesLogDelegate("app_OnPlayerPlayEvent exception " + mssg.Message, PluginLogCategory.Diagnostic);
+                itunesLogDelegate("app_OnPlayerPlayEvent exception " + mssg.Message, PluginLogCategory.General);
             }
         }
         private void app_OnSoundVolumeChangedEvent(int iVolume)
@@ -1658,22 +1659,22 @@ namespace iTunesPlugin.Control
             {
                 volume = iVolume;
 
-                DataSourceEventArgs e = new DataSourceEventArgs((int)ITunesDataID.VolumeValue, volume);
+                DataSourceEventArgs e = new DataSourceEventArgs((int)DataID.VOLUME_SOURCE, volume);
                 itunesDataEventDelegate(e);
 
-                e = new DataSourceEventArgs((int)ITunesDataID.VolumePercent, volume.ToString() + "%");
+                e = new DataSourceEventArgs((int)DataID.VOLUME_TEXT, volume.ToString() + "%");
                 itunesDataEventDelegate(e);
             }
         }
         private void app_OnCOMCallsDisabledEvent(ITCOMDisabledReason reason)
         {
             iTunesCOMCallsEnabled = false;
-            itunesLogDelegate("iTunes COM calls disabled - " + reason.ToString(), PluginLogCategory.Diagnostic);
+            itunesLogDelegate("iTunes COM calls disabled - " + reason.ToString(), PluginLogCategory.General);
         }
         private void app_OnCOMCallsEnabledEvent()
         {
             iTunesCOMCallsEnabled = true;
-            itunesLogDelegate("iTunes COM calls enabled", PluginLogCategory.Diagnostic);
+            itunesLogDelegate("iTunes COM calls enabled", PluginLogCategory.General);
 
             // Once COM calls come back, playlists are refreshed first. The completion callback
             // then refreshes the current playlist's items, so the two run in that order.
@@ -1745,7 +1746,7 @@ namespace iTunesPlugin.Control
                             {
                                 currentPlaylistName = newPlaylistName;
 
-                                DataSourceEventArgs temp = new DataSourceEventArgs((int)ITunesDataID.CurrentPlaylist, currentPlaylistName);
+                                DataSourceEventArgs temp = new DataSourceEventArgs((int)DataID.ACTIVE_PLAYLIST_NAME_SOURCE, currentPlaylistName);
                                 itunesDataEventDelegate(temp);
 
                                 playlistitemsRefreshMethodDelegate.BeginInvoke(null, null);                                
@@ -1775,7 +1776,7 @@ namespace iTunesPlugin.Control
                 }
                 catch (Exception mssg)
                 {
-                    itunesLogDelegate("OnPlayerStatusTimerTick exception " + state.ToString() + " " + mssg.Message, PluginLogCategory.Diagnostic);
+                    itunesLogDelegate("OnPlayerStatusTimerTick exception " + state.ToString() + " " + mssg.Message, PluginLogCategory.General);
                 }
             }
 
@@ -1793,6 +1794,7 @@ namespace iTunesPlugin.Control
             {
                 fullLength = app.CurrentTrack.Duration;
                 playerPosition = app.PlayerPosition;
+                trackTime = (int)playerPosition;
             }
 
             // Minutes are not padded and seconds are padded to two digits. For example, 125 s
@@ -1805,7 +1807,7 @@ namespace iTunesPlugin.Control
             // flood the host. The cached value is updated either way.
             if (trackPosTemp != trackPosMMSS)
             {
-                DataSourceEventArgs mmPosArgs = new DataSourceEventArgs((int)ITunesDataID.TrackPosMMSS, trackPosTemp);
+                DataSourceEventArgs mmPosArgs = new DataSourceEventArgs((int)DataID.TRACK_POS_MMSS_SOURCE, trackPosTemp);
                 itunesDataEventDelegate(mmPosArgs);
             }
                         
@@ -1826,7 +1828,7 @@ namespace iTunesPlugin.Control
 
             if (valTemp != trackPosPercent)
             {
-                DataSourceEventArgs prPosArgs = new DataSourceEventArgs((int)ITunesDataID.TrackPosPercent, valTemp);
+                DataSourceEventArgs prPosArgs = new DataSourceEventArgs((int)DataID.TRACK_POS_PERCENT_SOURCE, valTemp);
                 itunesDataEventDelegate(prPosArgs);
             }
             
@@ -1842,7 +1844,7 @@ namespace iTunesPlugin.Control
 
             if (timeLeftTemp != remainingTrackTime)
             {
-                DataSourceEventArgs leftArgs = new DataSourceEventArgs((int)ITunesDataID.TrackLeftMMSS, timeLeftTemp);
+                DataSourceEventArgs leftArgs = new DataSourceEventArgs((int)DataID.REMAINING_TRACK_TIME, timeLeftTemp);
                 itunesDataEventDelegate(leftArgs);
             }
             
@@ -1882,11 +1884,11 @@ namespace iTunesPlugin.Control
             // not available".
             if (iTunesPath != null)
             {
-                logDlgt("iTunes available", PluginLogCategory.Normal);
+                logDlgt("iTunes available", PluginLogCategory.General);
             }
             else
             {
-                logDlgt("iTunes not available", PluginLogCategory.Normal);
+                logDlgt("iTunes not available", PluginLogCategory.General);
             }
 
             return iTunesPath;

@@ -278,6 +278,60 @@ namespace iTunesPlugin.Control
         }
 
         /// <summary>
+        /// Replace the Vectir playlist with the library tracks whose field equals the item (an
+        /// album in track order), and play it if asked. False when no track matches.
+        /// </summary>
+        public bool CreatePlaylist(string item, ITPlaylistSearchField field, bool play)
+        {
+            Func<IITTrack, string> value = t => field == ITPlaylistSearchField.ITPlaylistSearchFieldAlbums ? t.Album
+                : field == ITPlaylistSearchField.ITPlaylistSearchFieldArtists ? t.Artist : t.Composer;
+            return CreateVectirPlaylist(item, field, t => value(t) == item, play);
+        }
+
+        public bool CreatePlaylistForGenre(string genre, bool play)
+        {
+            return CreateVectirPlaylist(genre, ITPlaylistSearchField.ITPlaylistSearchFieldAll, t => t.Genre == genre, play);
+        }
+
+        private bool CreateVectirPlaylist(string item, ITPlaylistSearchField field, Func<IITTrack, bool> matches, bool play)
+        {
+            if (app == null)
+            {
+                return false;
+            }
+
+            try
+            {
+                List<IITTrack> tracks = app.LibraryPlaylist.Search(item, field).Cast<IITTrack>().Where(matches).ToList();
+                if (tracks.Count == 0)
+                {
+                    return false;
+                }
+                if (field == ITPlaylistSearchField.ITPlaylistSearchFieldAlbums)
+                {
+                    tracks = tracks.OrderBy(t => t.TrackNumber).ToList();
+                }
+
+                DeleteVectirPlaylist();
+                IITUserPlaylist playlist = (IITUserPlaylist)app.CreatePlaylist("Vectir Playlist - " + item);
+                foreach (IITTrack track in tracks)
+                {
+                    playlist.AddTrack(track);
+                }
+                if (play)
+                {
+                    playlist.PlayFirstTrack();
+                }
+                return true;
+            }
+            catch (System.Exception e)
+            {
+                itunesLogDlgt("CreatePlaylist exception - " + e.Message, EvriNo.PluginLogCategory.General);
+                return false;
+            }
+        }
+
+        /// <summary>
         /// Stops playback before deleting, because the playlist being removed may be the one
         /// playing.
         /// </summary>

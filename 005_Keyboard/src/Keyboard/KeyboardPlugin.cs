@@ -62,7 +62,7 @@ namespace Keyboard {
 		public virtual global::EvriNo.PluginType TypeOfPlugin
 		{
 			// Return the type of plugin, Input, Output or Mapping.
-			get { return global::EvriNo.PluginType.Output; }
+			get { return global::EvriNo.PluginType.System; }
 		}
 
 		public virtual string PluginName
@@ -141,7 +141,7 @@ namespace Keyboard {
                 System.Collections.Generic.List<global::EvriNo.CommandDescriptor> commandList = new List<global::EvriNo.CommandDescriptor>();
 				// ID 0 must match the checks in GetExtendedCommand, EditExtendedCommand and
 				// RunExtendedCommand; 300 is passed through to the host as given.
-				commandList.Add(new global::EvriNo.CommandDescriptor(0, "Keyboard macro", "Creates a keyboard macro", CommandType.ExtendedCommand, 300));
+				commandList.Add(new global::EvriNo.CommandDescriptor(0, "Keyboard macro", "Creates a keyboard macro", CommandType.Extended, 300));
 
 				CommandGroup commandGroup = new CommandGroup("", commandList);
 

@@ -19,5 +19,8 @@ namespace Keyboard
         {
             KeybdEventNative(bVk, bScan, dwFlags, (UIntPtr)dwExtraInfo);
         }
+
+        [DllImport("user32.dll")]
+        public static extern bool SetForegroundWindow(IntPtr hWnd);
     }
 }
