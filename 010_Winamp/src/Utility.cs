@@ -454,6 +454,7 @@ namespace Winamp
                     newTask.WriteLine("#EXTINF:" + trackLength.ToString() + "," + track.Artist + " - " + track.Title); 
                     newTask.WriteLine(track.FileName);
 				}
+				result = true;
 			}
 			catch(Exception)
 			{
@@ -467,7 +468,7 @@ namespace Winamp
 				}
 			}
 			
-			// Always false; the value is never set to true, even when the write succeeds.
+			// True once every track is written.
 			return result;
 		}
 		#endregion

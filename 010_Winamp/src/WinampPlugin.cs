@@ -96,7 +96,7 @@ namespace Winamp
         {
             get
             {
-                return PluginType.DataSourcePlugin;
+                return PluginType.Application;
             }
         }
 
@@ -471,13 +471,13 @@ namespace Winamp
             // Unknown data IDs are ignored and still return true.
             switch (dataID)
             {
-                case DataList.DATASINK_WINAMP_VOLUME_SIZE:
+                case DataID.VOLUME:
 
                     // The controller will change the winamp volume
                     winampController.SetWinampVolumeSink(data);
                     break;
 
-                case DataList.DATASINK_WINAMP_BALANCE:
+                case DataID.BALANCE_SINK:
 
                     // The controller will change the winamp balance
                     winampController.SetWinampBalanceSink(data);
@@ -512,7 +512,7 @@ namespace Winamp
             {
                 // Each case logs on failure and then breaks; the return value is true for every ID
                 // and outcome, so callers learn of failures only through the log event.
-                case DataList.PLAYLIST_DATASINK_FILE:
+                case DataID.PLAYLIST:
 
                     // Load the playlist
                     if (winampController.LoadPlaylist(data, true))
@@ -526,7 +526,7 @@ namespace Winamp
 
                     break;
 
-                case DataList.PLAYLIST_DATASINK_PLAYLIST_ITEM:
+                case DataID.PLAYLIST_ITEM_SINK:
 
                     // Load the playlist
                     if (winampController.LoadPlaylistItem(data))
@@ -539,7 +539,7 @@ namespace Winamp
 
                     break;
 
-                case DataList.PLAYLIST_DATASINK_MEDIA_LIBRARY:
+                case DataID.MEDIA_LIB_PLAYLIST_SINK:
 
                     // Load the playlist
                     if (winampController.LoadMLPlaylist(data, true))
@@ -552,7 +552,7 @@ namespace Winamp
 
                     break;
 
-                case DataList.PLAYLIST_DATASINK_PREVIEWITEM:
+                case DataID.PLAYLIST_AND_ITEM_SINK:
 
                     // Load the playlist
                     if (winampController.LoadPreviewPlaylistAndItem(data))
@@ -565,10 +565,10 @@ namespace Winamp
 
                     break;
 
-                case DataList.PLAYLIST_DATASINK_PREVIEW_ML:
+                case DataID.PREVIEW_ML_PLAYLIST_SINK:
 
                     // Load the playlist
-                    WinampLogMessage("Loading ML playlist preview for '" + data + "'", PluginLogCategory.Information);
+                    WinampLogMessage("Loading ML playlist preview for '" + data + "'", PluginLogCategory.General);
                     if (winampController.LoadMLPlaylistPreview(data))
                     {
                     }
@@ -579,10 +579,10 @@ namespace Winamp
 
                     break;
 
-                case DataList.PLAYLIST_DATASINK_PREVIEW_FILE_PLAYLIST:
+                case DataID.PREVIEW_FILE_PLAYLIST_SINK:
 
                     // Load the playlist
-                    WinampLogMessage("Loading file playlist preview for '" + data + "'", PluginLogCategory.Information);
+                    WinampLogMessage("Loading file playlist preview for '" + data + "'", PluginLogCategory.General);
                     if (winampController.LoadFilePlaylistPreview(data))
                     {
                     }
@@ -593,10 +593,10 @@ namespace Winamp
 
                     break;
 
-                case DataList.PLAYLIST_DATASINK_PREVIEW_ALBUM:
+                case DataID.PREVIEW_ALBUMS_SINK:
 
                     // Load the playlist
-                    WinampLogMessage("Loading album preview for '" + data + "'", PluginLogCategory.Information);
+                    WinampLogMessage("Loading album preview for '" + data + "'", PluginLogCategory.General);
                     if (winampController.LoadAlbumPlaylistPreview(data))
                     {
                     }
@@ -607,10 +607,10 @@ namespace Winamp
 
                     break;
 
-                case DataList.PLAYLIST_DATASINK_PREVIEW_ARTIST:
+                case DataID.PREVIEW_ARTISTS_SINK:
 
                     // Load the playlist
-                    WinampLogMessage("Loading artist preview for '" + data + "'", PluginLogCategory.Information);
+                    WinampLogMessage("Loading artist preview for '" + data + "'", PluginLogCategory.General);
                     if (winampController.LoadArtistPlaylistPreview(data))
                     {
                     }
@@ -621,10 +621,10 @@ namespace Winamp
 
                     break;
 
-                case DataList.PLAYLIST_DATASINK_PREVIEW_GENRE:
+                case DataID.PREVIEW_GENRES_SINK:
 
                     // Load the playlist
-                    WinampLogMessage("Loading genre preview for '" + data + "'", PluginLogCategory.Information);
+                    WinampLogMessage("Loading genre preview for '" + data + "'", PluginLogCategory.General);
                     if (winampController.LoadGenrePlaylistPreview(data))
                     {
                     }
@@ -635,10 +635,10 @@ namespace Winamp
 
                     break;
 
-                case DataList.PLAYLIST_DATASINK_PREVIEW_COMPOSER:
+                case DataID.PREVIEW_COMPOSERS_SINK:
 
                     // Load the playlist
-                    WinampLogMessage("Loading composer preview for '" + data + "'", PluginLogCategory.Information);
+                    WinampLogMessage("Loading composer preview for '" + data + "'", PluginLogCategory.General);
                     if (winampController.LoadComposerPlaylistPreview(data))
                     {
                     }

@@ -37,6 +37,13 @@ namespace PluginHost
                 }
             }
 
+            // A plugin's own dependencies lie beside it in its plugin folder.
+            string pluginFolder = Path.GetDirectoryName(Path.GetFullPath(args[0]));
+            AppDomain.CurrentDomain.AssemblyResolve += (s, e) =>
+            {
+                string file = Path.Combine(pluginFolder, new AssemblyName(e.Name).Name + ".dll");
+                return File.Exists(file) ? Assembly.LoadFrom(file) : null;
+            };
             Assembly assembly = Assembly.LoadFrom(Path.GetFullPath(args[0]));
             Type[] types;
             try { types = assembly.GetTypes(); }

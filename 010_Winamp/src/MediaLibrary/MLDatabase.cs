@@ -80,7 +80,7 @@ namespace Winamp.MediaLibrary
             }
 
             List<TrackRecord> trackList = new List<TrackRecord>();
-            IndexRecord[] index = GetIndexRecords();
+            IndexRecord[] index = GetIndexRecords() ?? new IndexRecord[0];
             // Column definitions persist across index entries, so a column's header chain must
             // come before any record that uses its ID. Until then, that field's values are
             // dropped.

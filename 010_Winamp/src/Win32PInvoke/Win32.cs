@@ -56,14 +56,15 @@ namespace Win32PInvoke
         #endregion
 
         /// <summary>
-        /// Fields are 32-bit ints, so lpData holds a pointer only where pointers are 32 bits wide.
+        /// dwData and lpData are pointer-sized, laid out as the native structure in 32 and 64-bit
+        /// processes.
         /// </summary>
-        [StructLayout(LayoutKind.Sequential, Pack = 1)]
+        [StructLayout(LayoutKind.Sequential)]
         public struct COPYDATASTRUCT
         {
-            public int dwData;		// function identifier
+            public System.IntPtr dwData;		// function identifier
             public int cpData;	    // byte size of array lpData
-            public int lpData;      // address of array containing data
+            public System.IntPtr lpData;      // address of array containing data
         }
 
 
