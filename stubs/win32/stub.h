@@ -36,6 +36,9 @@ stub_window *stub_window_at(int index);
 /* Prints "[win32] ..." and a newline to standard error. */
 void stub_log(const char *fmt, ...);
 
+/* Closes a serial port opened through CreateFile (bluetooth.c); other handles are left alone. */
+int stub_close_port(intptr_t handle);
+
 /* UTF-16 helpers */
 void stub_to_utf16(const char *src, WCHAR *dst, int max);
 void stub_from_utf16(const WCHAR *src, char *dst, int max);

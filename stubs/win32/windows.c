@@ -344,7 +344,7 @@ static stub_window *by_pid(intptr_t pid)
 }
 
 intptr_t OpenProcess(unsigned access, BOOL inherit, unsigned pid) { return by_pid(pid) ? (intptr_t)pid : 0; }
-BOOL CloseHandle(intptr_t handle) { return 1; }
+BOOL CloseHandle(intptr_t handle) { stub_close_port(handle); return 1; }
 
 unsigned GetModuleBaseNameW(intptr_t process, intptr_t module, WCHAR *buf, unsigned max)
 {

@@ -8,7 +8,6 @@ using System.Windows.Documents;
 
 using Vectir.ControlLib.Controls;
 using Vectir.ControlLib;
-using Vectir.ControlLib.Properties;
 
 using EvriNo;
 using System.Diagnostics;

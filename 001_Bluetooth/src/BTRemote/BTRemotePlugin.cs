@@ -232,7 +232,7 @@ namespace BTRemote
 
         public PluginType TypeOfPlugin
         {
-            get { return PluginType.Connectivity; }
+            get { return PluginType.Hardware; }
         }
 
         public string PluginName
@@ -471,45 +471,45 @@ namespace BTRemote
         }
 
         /// <summary>
-        /// Maps phone commands to host events; KeyPress, ClientClosing, ImageRequest and
-        /// ImageReceived are received but not forwarded. CommandCode is sent as its decimal string.
+        /// Maps phone commands to host events; SendComPort and the three Screenshot kinds are
+        /// received but not forwarded. CommandCode is sent as its decimal string.
         /// </summary>
         private void OnNewCommand(RemoteCommand remoteCommand)
         {
             switch (remoteCommand.TypeOfCommand)
             {
-                case ClientCommandType.CommandSet:
+                case ClientCommandType.ClientCmd_FormCommand:
                     int commandID = remoteCommand.CommandCode;
-                    PluginEventArgs eventCommandArgs = new PluginEventArgs(commandID.ToString(), remoteCommand.ProfileName, RemoteProfileEventType.COMMAND, null, null);
+                    PluginEventArgs eventCommandArgs = new PluginEventArgs(commandID.ToString(), remoteCommand.ProfileName, RemoteProfileEventType.Key, null, null);
                     raise_PluginEvent(this, eventCommandArgs);
                     break;
-                case ClientCommandType.EventSet:
+                case ClientCommandType.ClientCmd_FormMenuCommand:
                     int eventID = remoteCommand.CommandCode;
-                    PluginEventArgs eventSetArgs = new PluginEventArgs(eventID.ToString(), remoteCommand.ProfileName, RemoteProfileEventType.EVENT, remoteCommand.MenuName, remoteCommand.MenuItemName);
+                    PluginEventArgs eventSetArgs = new PluginEventArgs(eventID.ToString(), remoteCommand.ProfileName, RemoteProfileEventType.Menu, remoteCommand.MenuName, remoteCommand.MenuItemName);
                     raise_PluginEvent(this, eventSetArgs);
                     break;
-                case ClientCommandType.KeyPress:
+                case ClientCommandType.ClientCmd_SendComPort:
                     break;
-                case ClientCommandType.DataSource:
+                case ClientCommandType.ClientCmd_SendDataSource:
                     DataSourceEventArgs dataArgs = new DataSourceEventArgs(remoteCommand.DataSourceID, remoteCommand.DataSourceData);
                     dataArgs.RemoteProfileDataSource = true;
                     dataArgs.RemoteProfileName = remoteCommand.ProfileName;
                     raise_DataSourceEvent(this, dataArgs);
                     break;
-                case ClientCommandType.ProfileExecute:
+                case ClientCommandType.ClientCmd_SendRemoteCommand:
                     int remoteProfileID = remoteCommand.CommandCode;
-                    PluginEventArgs eventTriggerArgs = new PluginEventArgs(remoteProfileID.ToString(), remoteCommand.ProfileName, RemoteProfileEventType.PROFILE, null, null);
+                    PluginEventArgs eventTriggerArgs = new PluginEventArgs(remoteProfileID.ToString(), remoteCommand.ProfileName, RemoteProfileEventType.Profile, null, null);
                     raise_PluginEvent(this, eventTriggerArgs);
                     break;
-                case ClientCommandType.ClientClosing:
+                case ClientCommandType.ClientCmd_ScreenshotComplete:
                     break;
-                case ClientCommandType.ImageRequest:
+                case ClientCommandType.ClientCmd_ScreenshotIni:
                     break;
-                case ClientCommandType.ImageReceived:
+                case ClientCommandType.ClientCmd_ScreenshotPacket:
                     break;
-                case ClientCommandType.Ping:
+                case ClientCommandType.ClientCmd_TriggerMenuCommand:
                     int actionID = remoteCommand.CommandCode;
-                    // Ping uses the PluginEventArgs overload that carries menu names and
+                    // TriggerMenuCommand uses the PluginEventArgs overload that carries menu names and
                     // Data1/Data2 instead of a RemoteProfileEventType.
                     PluginEventArgs eventActionArgs = new PluginEventArgs(actionID.ToString(), remoteCommand.ProfileName, remoteCommand.MenuName, remoteCommand.MenuItemName, remoteCommand.Data1, remoteCommand.Data2);
                     raise_PluginEvent(this, eventActionArgs);

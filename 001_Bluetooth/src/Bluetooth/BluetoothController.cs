@@ -8,7 +8,6 @@ using Bluetooth.MS;
 using NetworkLib;
 using EvriNo;
 using EvriNo.RemoteProfiles;
-using Vectir;
 using System.Windows.Forms;
 using System.Reflection;
 using Microsoft.Win32;
@@ -118,6 +117,63 @@ namespace Bluetooth
             return r;
         }
 
+        /// <summary>
+        /// Closes any stack and starts the Bluetooth stack that is present: the Microsoft stack, else
+        /// Widcomm. BlueSoleil and Toshiba need a COM port connection. True when a stack is online.
+        /// </summary>
+        [return: MarshalAs(UnmanagedType.U1)]
+        public Boolean StartAutoConnection()
+        {
+            StackMessage("Starting auto-connection");
+            BTStack stack = btStack;
+            if (stack != null)
+            {
+                stack.Close();
+                btStack = null;
+            }
+            comPortConnectionActive = false;
+            serverOnline = false;
+            clientOnline = false;
+            stack = null;
+
+            if (Bluetooth.BlueSoleil.BlueSoleilTest.IsBlueSoleilActive())
+                btStackName = "BlueSoleil - COM Port connection required";
+            else if (Bluetooth.Toshiba.ToshibaTest.IsToshibaActive())
+                btStackName = "Toshiba - COM Port connection required";
+            else
+            {
+                MicrosoftControl ms = new MicrosoftControl(this);
+                if (ms.Initialise())
+                {
+                    stack = ms;
+                    btStackName = "Microsoft";
+                }
+                else if (WidcommControl.IsStackActive())
+                {
+                    WidcommControl widcomm = new WidcommControl(this);
+                    if (widcomm.Initialise())
+                    {
+                        stack = widcomm;
+                        btStackName = "Widcomm";
+                    }
+                }
+            }
+
+            if (stack == null)
+            {
+                StackMessage("No Bluetooth stack started");
+                return false;
+            }
+
+            btStack = stack;
+            stack.SetPacketSize(GetPacketSize());
+            stack.SetFlowControl(IsFlowControlEnabled());
+            stack.SetClientType(ClientType.BT_CLNT_AUTO);
+            serverOnline = true;
+            StackMessage(btStackName + " stack online");
+            return true;
+        }
+
         public void RegisterClientConnectDelegate(ClientConnectedDelegate clientConnectDelegate)
         {
             this.clientConnectedDelegate = clientConnectDelegate;
@@ -183,7 +239,7 @@ namespace Bluetooth
 
         public virtual void StackMessage(String logMessge)
         {
-            bTLogMessageDelegate(logMessge, PluginLogCategory.PLOG_Bluetooth);
+            bTLogMessageDelegate(logMessge, PluginLogCategory.General);
         }
 
         public virtual List<String> GetProfileList()

@@ -6,6 +6,7 @@ namespace NetworkLib
     public enum ClientType
     {
         WiFi,
-        BT_CLNT_COMPORT
+        BT_CLNT_COMPORT,
+        BT_CLNT_AUTO
     }
 }

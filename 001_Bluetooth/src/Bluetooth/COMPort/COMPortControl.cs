@@ -3,7 +3,6 @@ using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows.Forms;
 using NetworkLib;
-using Vectir;
 using System.Timers;
 
 namespace Bluetooth.COMPort
@@ -72,6 +71,7 @@ namespace Bluetooth.COMPort
             // This is cleared first so that a timer tick that is already running will not reopen
             // the port during the close.
             comPortControlActive = false;
+            serialThread = null;
 
             if (portMonitorTimer != null)
             {
@@ -174,10 +174,10 @@ namespace Bluetooth.COMPort
                     btController.StackMessage(portName + " failed to open");
             }
             // The name is stored even when the open fails, so the monitor timer keeps retrying
-            // that port. The method always returns true.
+            // that port.
             comPortName = portName;
 
-            return true;
+            return mComPort.IsPortOpen();
         }
 
         public void StartSerialThread()
