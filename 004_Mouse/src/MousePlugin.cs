@@ -57,7 +57,7 @@ namespace Mouse {
 
 		public virtual int PluginID
 		{
-			get { return 20002; }
+			get { return 20003; }
 		}
 
 		public virtual System.Drawing.Image Icon
