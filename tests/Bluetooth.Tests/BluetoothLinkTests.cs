@@ -96,7 +96,7 @@ namespace Bluetooth.Tests
                 Assert.True(host.Controller.IsServerOnline);
                 Assert.Equal(stackName, host.Controller.BTStackName);
 
-                Assert.Equal(Accepted, host.Phone.Request(PtyPhone.Hello("Nokia N95")));
+                Assert.Equal(Accepted, host.Phone.Request(PhoneFrames.Hello("", "Nokia N95")));
                 Assert.True(host.Controller.IsClientOnline);
                 Assert.Equal(("Nokia N95", "2.1", 3, 240, 320), (host.Connected.DeviceName, host.Connected.MidletVersion,
                     host.Connected.MidletReleaseType, host.Connected.ScreenWidthPortrait, host.Connected.ScreenHeightPortrait));
@@ -112,11 +112,11 @@ namespace Bluetooth.Tests
 
                 Assert.Equal(Encoding.UTF8.GetBytes("iTunes\0Winamp\0"), host.Phone.Request('L').Skip(7));
 
-                host.Phone.Send(PtyPhone.Frame('X'));
+                host.Phone.Send(PhoneFrames.Frame('X'));
                 Assert.True(host.Offline.WaitOne(5000));
                 Assert.False(host.Controller.IsClientOnline);
 
-                Assert.Equal(Accepted, host.Phone.Request(PtyPhone.Hello("second")));
+                Assert.Equal(Accepted, host.Phone.Request(PhoneFrames.Hello("", "second")));
                 Assert.Equal("second", host.Connected.DeviceName);
             }
         }
@@ -130,7 +130,7 @@ namespace Bluetooth.Tests
             using (Host host = new Host())
             {
                 Assert.True(host.Start(link));
-                Assert.Equal(Accepted, host.Phone.Request(PtyPhone.Hello("Nokia N95")));
+                Assert.Equal(Accepted, host.Phone.Request(PhoneFrames.Hello("", "Nokia N95")));
 
                 host.Phone.Dispose();
                 Assert.True(host.Offline.WaitOne(5000));
@@ -149,12 +149,12 @@ namespace Bluetooth.Tests
             using (Host host = new Host())
             {
                 Assert.True(host.Start(link));
-                Assert.Equal(Accepted, host.Phone.Request(PtyPhone.Hello("Nokia N95")));
+                Assert.Equal(Accepted, host.Phone.Request(PhoneFrames.Hello("", "Nokia N95")));
 
                 host.Power(PowerModes.Suspend);
                 // a read already waiting (at most a second) still ends
                 Thread.Sleep(1500);
-                host.Phone.Send(PtyPhone.Frame('P'));
+                host.Phone.Send(PhoneFrames.Frame('P'));
                 Assert.Null(host.Phone.Reply(1000));
 
                 host.Power(PowerModes.Resume);
@@ -218,7 +218,7 @@ namespace Bluetooth.Tests
                 try
                 {
                     Assert.True(port.OpenComPort(host.Phone.Path));
-                    Assert.Equal(Accepted, host.Phone.Request(PtyPhone.Hello("Nokia N95")));
+                    Assert.Equal(Accepted, host.Phone.Request(PhoneFrames.Hello("", "Nokia N95")));
 
                     List<byte> page = new List<byte>();
                     byte[] packet = host.Phone.Request('M', "Music", "Albums", (ushort)0);

@@ -39,29 +39,6 @@ namespace Bluetooth.Tests
             Path = Marshal.PtrToStringAnsi(ptsname(master));
         }
 
-        /// <summary>
-        /// A frame: 0xA0, length, then each field (byte as is, string UTF-8 with 0, ushort 2 bytes, int 4 bytes).
-        /// </summary>
-        public static byte[] Frame(params object[] fields)
-        {
-            List<byte> payload = new List<byte>();
-            foreach (object field in fields)
-            {
-                if (field is byte b) payload.Add(b);
-                else if (field is char c) payload.Add((byte)c);
-                else if (field is string s) payload.AddRange(Encoding.UTF8.GetBytes(s + "\0"));
-                else if (field is ushort u) payload.AddRange(new[] { (byte)(u >> 8), (byte)u });
-                else if (field is int i) payload.AddRange(new[] { (byte)(i >> 24), (byte)(i >> 16), (byte)(i >> 8), (byte)i });
-            }
-            int length = payload.Count + 3;
-            return new byte[] { 0xA0, (byte)(length >> 8), (byte)length }.Concat(payload).ToArray();
-        }
-
-        public static byte[] Hello(string device)
-        {
-            return Frame('H', "", device, "2.1", (byte)3, "MIDP-2.0", (ushort)240, (ushort)320, (ushort)320, (ushort)240);
-        }
-
         public void Send(byte[] bytes)
         {
             Assert.Equal(bytes.Length, (int)write(master, bytes, (IntPtr)bytes.Length));
@@ -69,7 +46,7 @@ namespace Bluetooth.Tests
 
         public byte[] Request(params object[] fields)
         {
-            return Request(Frame(fields));
+            return Request(PhoneFrames.Frame(fields));
         }
 
         public byte[] Request(byte[] frame)

@@ -42,7 +42,8 @@ namespace Keyboard.Tests
         // Runs the macro and returns what the native stand-in printed.
         List<string> Run(List<CommandPayload> payload)
         {
-            return NativeStderr.Capture(() => Assert.True(plugin.RunExtendedCommand(0, payload)));
+            return NativeStderr.Capture(() => Assert.True(plugin.RunExtendedCommand(0, payload)))
+                .Split('\n').Where(l => l.StartsWith("[win32] ")).Select(l => l.Substring(8)).ToList();
         }
 
         [Fact]
@@ -144,36 +145,6 @@ namespace Keyboard.Tests
         {
             Assert.Equal(new[] { "SetForegroundWindow notepad.exe \"Untitled - Notepad\"", "keybd_event vk=0x41 down", "keybd_event vk=0x41 up" }, Run(Macro("A", "notepad", 0, 1)));
             Assert.Equal(new[] { "keybd_event vk=0x41 down", "keybd_event vk=0x41 up" }, Run(Macro("A", "notepad", 1, 0)));
-        }
-    }
-
-    // Native standard error (where the stand-in prints) redirected to a file while an action runs.
-    static class NativeStderr
-    {
-        [DllImport("libc")] static extern int dup(int fd);
-        [DllImport("libc")] static extern int dup2(int fd, int fd2);
-        [DllImport("libc")] static extern int open(string path, int flags);
-        [DllImport("libc")] static extern int close(int fd);
-
-        public static List<string> Capture(Action action)
-        {
-            string path = Path.GetTempFileName();
-            int saved = dup(2);
-            int file = open(path, 1);
-            dup2(file, 2);
-            close(file);
-            try
-            {
-                action();
-            }
-            finally
-            {
-                dup2(saved, 2);
-                close(saved);
-            }
-            List<string> lines = File.ReadAllLines(path).Where(l => l.StartsWith("[win32] ")).Select(l => l.Substring(8)).ToList();
-            File.Delete(path);
-            return lines;
         }
     }
 }

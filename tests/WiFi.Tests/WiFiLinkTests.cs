@@ -122,7 +122,7 @@ namespace WiFi.Tests
             using (Host host = new Host().Started())
             using (Phone phone = new Phone(host.Port))
             {
-                Assert.Equal(Accepted, phone.Request(Phone.Hello("")));
+                Assert.Equal(Accepted, phone.Request(PhoneFrames.Hello("")));
 
                 Assert.True(host.Controller.IsClientOnline);
                 ClientDetails d = host.Connected;
@@ -140,13 +140,13 @@ namespace WiFi.Tests
             using (Host host = new Host("WiFiPwEnabled", "True", "WiFiH", "dcb").Started())
             using (Phone phone = new Phone(host.Port))
             {
-                Assert.Equal(Refused, phone.Request(Phone.Hello("abd")));
+                Assert.Equal(Refused, phone.Request(PhoneFrames.Hello("abd")));
                 Assert.Null(host.Connected);
                 Assert.Equal(Refused, phone.Request((byte)0x10, "iTunes", (ushort)1));
                 Assert.Equal(Refused, phone.Request('L'));
                 Assert.Empty(host.Commands);
 
-                Assert.Equal(Accepted, phone.Request(Phone.Hello("abc")));
+                Assert.Equal(Accepted, phone.Request(PhoneFrames.Hello("abc")));
                 Assert.Equal("Nokia N95", host.Connected.DeviceName);
             }
         }
@@ -157,7 +157,7 @@ namespace WiFi.Tests
             using (Host host = new Host().Started())
             using (Phone phone = new Phone(host.Port))
             {
-                phone.Request(Phone.Hello(""));
+                phone.Request(PhoneFrames.Hello(""));
                 object[][] messages =
                 {
                     new object[] { (byte)0x10, "iTunes", (ushort)0x0102 },
@@ -196,7 +196,7 @@ namespace WiFi.Tests
             using (Host host = new Host().Started())
             using (Phone phone = new Phone(host.Port))
             {
-                phone.Request(Phone.Hello(""));
+                phone.Request(PhoneFrames.Hello(""));
                 byte[] reply = phone.Request('L');
 
                 byte[] body = new byte[] { 0, 3 }.Concat(Encoding.UTF8.GetBytes("iTunes\0Winamp\0Desktop\0")).ToArray();
@@ -210,7 +210,7 @@ namespace WiFi.Tests
             using (Host host = new Host().Started())
             using (Phone phone = new Phone(host.Port))
             {
-                byte[] hello = Phone.Hello("");
+                byte[] hello = PhoneFrames.Hello("");
                 phone.Send(hello.Take(10).ToArray());
                 Thread.Sleep(300);
                 phone.Send(hello.Skip(10).ToArray());
@@ -229,8 +229,8 @@ namespace WiFi.Tests
             {
                 using (Phone phone = new Phone(host.Port))
                 {
-                    phone.Request(Phone.Hello(""));
-                    phone.Send(Phone.Frame('X'));
+                    phone.Request(PhoneFrames.Hello(""));
+                    phone.Send(PhoneFrames.Frame('X'));
                 }
                 Assert.True(host.Offline.WaitOne(5000));
                 Assert.False(host.Controller.IsClientOnline);
@@ -238,7 +238,7 @@ namespace WiFi.Tests
                 host.Offline.Reset();
                 using (Phone phone = new Phone(host.Port))
                 {
-                    Assert.Equal(Accepted, phone.Request(Phone.Hello("", "second")));
+                    Assert.Equal(Accepted, phone.Request(PhoneFrames.Hello("", "second")));
                     Assert.Equal("second", host.Connected.DeviceName);
                 }
                 Assert.True(host.Offline.WaitOne(5000));
@@ -251,13 +251,13 @@ namespace WiFi.Tests
             using (Host host = new Host().Started())
             using (Phone phone = new Phone(host.Port))
             {
-                phone.Request(Phone.Hello(""));
+                phone.Request(PhoneFrames.Hello(""));
                 Assert.False(host.Offline.WaitOne(5000));
                 Assert.True(host.Offline.WaitOne(3000));
                 Assert.False(host.Controller.IsClientOnline);
 
                 using (Phone next = new Phone(host.Port))
-                    Assert.Equal(Accepted, next.Request(Phone.Hello("", "next")));
+                    Assert.Equal(Accepted, next.Request(PhoneFrames.Hello("", "next")));
             }
         }
     }

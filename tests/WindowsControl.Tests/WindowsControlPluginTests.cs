@@ -13,8 +13,6 @@ namespace WindowsControl.Tests
 {
     public class WindowsControlPluginTests : IDisposable
     {
-        [DllImport("libc")] static extern int dup(int fd);
-        [DllImport("libc")] static extern int dup2(int fd, int fd2);
         [DllImport("user32.dll")] static extern IntPtr GetForegroundWindow();
         [DllImport("user32.dll", EntryPoint = "FindWindowW", CharSet = CharSet.Unicode)] static extern IntPtr FindWindow(string cls, string title);
 
@@ -47,22 +45,6 @@ namespace WindowsControl.Tests
             return values.Select(v => new CommandPayload { StringData = v }).ToList();
         }
 
-        // What the native stand-in prints to standard error while the action runs.
-        static string StandInLog(Action action)
-        {
-            string file = Path.GetTempFileName();
-            int saved = dup(2);
-            using (FileStream log = new FileStream(file, FileMode.Create))
-            {
-                dup2((int)log.SafeFileHandle.DangerousGetHandle(), 2);
-                try { action(); }
-                finally { dup2(saved, 2); }
-            }
-            string text = File.ReadAllText(file);
-            File.Delete(file);
-            return text;
-        }
-
         [Theory]
         [InlineData(0, "ExitWindowsEx shutdown")]
         [InlineData(3, "ExitWindowsEx restart")]
@@ -71,7 +53,7 @@ namespace WindowsControl.Tests
         public void PowerAndSessionCommandsReachWindows(int id, string request)
         {
             bool ran = false;
-            string log = StandInLog(() => ran = plugin.RunStandardCommand(id));
+            string log = NativeStderr.Capture(() => ran = plugin.RunStandardCommand(id));
             Assert.True(ran);
             Assert.Contains(request, log);
         }
@@ -79,8 +61,8 @@ namespace WindowsControl.Tests
         [Fact]
         public void ScreensaverCommandTogglesTheSetting()
         {
-            string first = StandInLog(() => Assert.True(plugin.RunStandardCommand(4)));
-            string second = StandInLog(() => Assert.True(plugin.RunStandardCommand(4)));
+            string first = NativeStderr.Capture(() => Assert.True(plugin.RunStandardCommand(4)));
+            string second = NativeStderr.Capture(() => Assert.True(plugin.RunStandardCommand(4)));
             Assert.Contains("screensaver", first);
             Assert.Equal(first.Contains("screensaver off"), second.Contains("screensaver on"));
             Assert.NotEqual(first, second);
@@ -92,7 +74,7 @@ namespace WindowsControl.Tests
         [InlineData(100)]
         public void OtherIdsAreNotStandardCommands(int id)
         {
-            Assert.Equal("", StandInLog(() => Assert.False(plugin.RunStandardCommand(id))));
+            Assert.Equal("", NativeStderr.Capture(() => Assert.False(plugin.RunStandardCommand(id))));
         }
 
         [Fact]
