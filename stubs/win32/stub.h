@@ -39,7 +39,7 @@ void stub_log(const char *fmt, ...);
 /* Closes a serial port opened through CreateFile (bluetooth.c); other handles are left alone. */
 int stub_close_port(intptr_t handle);
 
-/* UTF-16 helpers */
-void stub_to_utf16(const char *src, WCHAR *dst, int max);
+/* UTF-16 helpers; stub_to_utf16 returns the characters written */
+int stub_to_utf16(const char *src, WCHAR *dst, int max);
 void stub_from_utf16(const WCHAR *src, char *dst, int max);
 #endif

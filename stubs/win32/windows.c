@@ -32,7 +32,7 @@ void stub_log(const char *fmt, ...)
     va_end(ap);
 }
 
-void stub_to_utf16(const char *src, WCHAR *dst, int max)
+int stub_to_utf16(const char *src, WCHAR *dst, int max)
 {
     int n = 0;
     const unsigned char *s = (const unsigned char *)src;
@@ -43,6 +43,7 @@ void stub_to_utf16(const char *src, WCHAR *dst, int max)
         dst[n++] = (WCHAR)c;
     }
     if (max > 0) dst[n] = 0;
+    return n;
 }
 
 void stub_from_utf16(const WCHAR *src, char *dst, int max)
@@ -173,10 +174,7 @@ int GetWindowTextW(intptr_t hwnd, WCHAR *buf, int max)
 {
     stub_window *w = stub_find((int)hwnd);
     if (!w || max <= 0) return 0;
-    stub_to_utf16(w->title, buf, max);
-    int n = 0;
-    while (buf[n]) n++;
-    return n;
+    return stub_to_utf16(w->title, buf, max);
 }
 
 int GetWindowTextA(intptr_t hwnd, char *buf, int max)
@@ -197,10 +195,7 @@ int GetClassNameW(intptr_t hwnd, WCHAR *buf, int max)
 {
     stub_window *w = stub_find((int)hwnd);
     if (!w || max <= 0) return 0;
-    stub_to_utf16(w->cls, buf, max);
-    int n = 0;
-    while (buf[n]) n++;
-    return n;
+    return stub_to_utf16(w->cls, buf, max);
 }
 
 intptr_t FindWindowA(const char *cls, const char *title)
@@ -350,10 +345,7 @@ unsigned GetModuleBaseNameW(intptr_t process, intptr_t module, WCHAR *buf, unsig
 {
     stub_window *w = by_pid(process);
     if (!w || !max) return 0;
-    stub_to_utf16(w->process, buf, (int)max);
-    unsigned n = 0;
-    while (buf[n]) n++;
-    return n;
+    return (unsigned)stub_to_utf16(w->process, buf, (int)max);
 }
 
 BOOL QueryFullProcessImageNameW(intptr_t process, unsigned flags, WCHAR *buf, unsigned *size)
@@ -362,9 +354,6 @@ BOOL QueryFullProcessImageNameW(intptr_t process, unsigned flags, WCHAR *buf, un
     if (!w || !size) return 0;
     char path[128];
     snprintf(path, sizeof path, "C:\\Program Files\\%s", w->process);
-    stub_to_utf16(path, buf, (int)*size);
-    unsigned n = 0;
-    while (buf[n]) n++;
-    *size = n;
+    *size = (unsigned)stub_to_utf16(path, buf, (int)*size);
     return 1;
 }
