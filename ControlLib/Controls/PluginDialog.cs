@@ -36,7 +36,7 @@ namespace Vectir.ControlLib.Controls
             PluginTabControl.Items.Add(new TabItem { Header = "About", Content = about });
 
             Button ok = new Button { Content = "OK", Width = 75, Margin = new Thickness(5), IsDefault = true };
-            Button cancel = new Button { Content = "Cancel", Width = 75, Margin = new Thickness(5), IsCancel = true };
+            Button cancel = new Button { Content = "Cancel", Width = 75, Margin = new Thickness(5) };
             applyButton = new Button { Content = "Apply", Width = 75, Margin = new Thickness(5) };
             ok.Click += (s, e) => OkButtonClicked?.Invoke(s, e);
             cancel.Click += (s, e) => CancelButtonClicked?.Invoke(s, e);
@@ -60,7 +60,19 @@ namespace Vectir.ControlLib.Controls
         public string PluginVersion { get { return pluginVersion; } set { pluginVersion = value; UpdateAbout(); } }
         public string DeveloperName { get { return developerName; } set { developerName = value; UpdateAbout(); } }
         public DateTime BuildDate { get { return buildDate; } set { buildDate = value; UpdateAbout(); } }
-        public Hyperlink Link { get { return link; } set { link = value; UpdateAbout(); } }
+        public Hyperlink Link
+        {
+            get { return link; }
+            set
+            {
+                link = value;
+                if (link != null)
+                {
+                    link.RequestNavigate += (s, e) => System.Diagnostics.Process.Start(e.Uri.AbsoluteUri);
+                }
+                UpdateAbout();
+            }
+        }
 
         public System.Drawing.Image PluginImage
         {
