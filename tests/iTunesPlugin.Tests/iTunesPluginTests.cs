@@ -37,6 +37,7 @@ namespace iTunesPlugin.Tests
                 "track|Copper Sky|The Wires|Static|Rock|Sam Holt|200|320|2",
                 "track|Paper Boats|Mila Ford|Rivers|Folk|Mila Ford|174|192|1",
                 "track|Long Road|Mila Ford|Rivers|Folk|Tom Reed|212|192|2",
+                "track|Quiet Stone|Mila Ford Trio|Deltas|Folk|Mila Ford|150|192|1",
                 "playlist|Favourites|Night Drive|Blue Morning|Paper Boats",
                 "playlist|Evening|Long Road|Harbour Song",
             });
@@ -221,8 +222,8 @@ namespace iTunesPlugin.Tests
         public void LibraryMenusAndPreviewsListTheLibrary()
         {
             Run(8);
-            Expect(12, "First Light, Rivers, Static");
-            Expect(13, "Ada Lane, Mila Ford, The Wires");
+            Expect(12, "Deltas, First Light, Rivers, Static");
+            Expect(13, "Ada Lane, Mila Ford, Mila Ford Trio, The Wires");
             Expect(20, "Ada Lane, Mila Ford, Sam Holt, Tom Reed");
             Expect(19, "Folk, Jazz, Rock");
             plugin.SetStringData(110, "Mila Ford");
@@ -281,6 +282,14 @@ namespace iTunesPlugin.Tests
             Expect(25, "iTunes");
             Run(8);
             Expect(22, "True");
+
+            // Closing while iTunes says it is quitting and its process still runs, not once it is gone.
+            iTunesApp player = Player();
+            string closing = null;
+            player.OnQuittingEvent += () => { plugin.RefreshDataSource(24); closing = Value(24); };
+            player.Quit();
+            Assert.Equal("True", closing);
+            Expect(24, "False");
         }
 
         [Fact]

@@ -1546,9 +1546,9 @@ namespace iTunesPlugin.Control
 
             if (iTunesProcesses.Length > 0)
             {
-                // Polling never overwrites Opening. Only the async open method moves the state out
-                // of Opening, to Open or Closed.
-                if (appState != ApplicationState.Opening)
+                // Polling never overwrites Opening or Closing. Only the async open method moves the
+                // state out of Opening, to Open or Closed; Closing lasts until the process is gone.
+                if ((appState != ApplicationState.Opening) && (appState != ApplicationState.Closing))
                 {
                     appState = ApplicationState.Open;
                 }
@@ -1683,6 +1683,7 @@ namespace iTunesPlugin.Control
         }
         private void app_OnQuittingEvent()
         {
+            appState = ApplicationState.Closing;
         }
         private void OnPlayerStatusTimerTick(Object source, ElapsedEventArgs e)
         {                        

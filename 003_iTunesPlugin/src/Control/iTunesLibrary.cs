@@ -35,15 +35,14 @@ namespace iTunesPlugin.Control
 
             try
             {
-                // The artist search can match more than the exact artist name, so results may
-                // include albums from artists whose names only partly match.
                 IITTrackCollection foundTracks = app.LibraryPlaylist.Search(artistName, ITPlaylistSearchField.ITPlaylistSearchFieldArtists);
 
                 foreach (IITTrack cur_track in foundTracks)
                 {
                     string album = cur_track.Album;
 
-                    if (!String.IsNullOrEmpty(album))
+                    // Only albums of tracks with the exact artist name, as the search also matches partly
+                    if (cur_track.Artist == artistName && !String.IsNullOrEmpty(album))
                     {
                         if (!AlbumNames.Contains(album))
                             AlbumNames.Add(album);
