@@ -337,13 +337,13 @@ namespace PowerPointPlugin.Control
 
         private void GetSlideImage(Slide slide)
         {
-            string vectirPath = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "\\Vectir\\Temp";
+            string vectirPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Vectir", "Temp");
             if (!Directory.Exists(vectirPath))
             {
                 Directory.CreateDirectory(vectirPath);
             }
 
-            string ppTempPath = vectirPath + "\\ppImage.png";
+            string ppTempPath = Path.Combine(vectirPath, "ppImage.png");
             bool exportImage = true;
             try
             {

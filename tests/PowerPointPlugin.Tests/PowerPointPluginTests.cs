@@ -160,6 +160,8 @@ namespace PowerPointPlugin.Tests
             Assert.Equal("Sales went up.", Last(DataSourceList.SlideNotes).StringData);
             Assert.Equal("2 of 3", Last(DataSourceList.SlideProgress).StringData);
             Assert.Equal(800, Last(DataSourceList.SlideImagePp).ImageData.Width);
+            // The exported image reached the host: the blank fallback comes only after a logged error.
+            Assert.DoesNotContain(log, l => l.Category == PluginLogCategory.Error);
         }
 
         [Fact]
