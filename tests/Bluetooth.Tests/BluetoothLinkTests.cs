@@ -163,10 +163,11 @@ namespace Bluetooth.Tests
         }
 
         [Fact]
-        public void APortThatDoesNotExistIsReportedOffline()
+        public void APortThatDoesNotExistIsReportedOfflineAfterAWorkingOne()
         {
             using (Host host = new Host())
             {
+                Assert.True(host.Start("ComPort"));
                 Assert.False(host.Controller.StartCOMPortConnection("COM9"));
                 Assert.False(host.Controller.IsServerOnline);
             }

@@ -246,6 +246,34 @@ namespace WiFi.Tests
         }
 
         [Fact]
+        public void APhoneThatResetsItsConnectionGoesOfflineAndTheNextMustSayHelloWithThePassword()
+        {
+            using (Host host = new Host("WiFiPwEnabled", "True", "WiFiH", "dcb").Started())
+            {
+                using (Phone phone = new Phone(host.Port))
+                {
+                    Assert.Equal(Accepted, phone.Request(PhoneFrames.Hello("abc")));
+                    phone.Client.LingerState = new LingerOption(true, 0);
+                    // The host waits on its log until the reset is there, so its answer to the ping fails.
+                    lock (host.Log)
+                    {
+                        phone.Send(PhoneFrames.Frame('P'));
+                        phone.Client.Close();
+                        Thread.Sleep(200);
+                    }
+                }
+                Assert.True(host.Offline.WaitOne(5000));
+                Assert.False(host.Controller.IsClientOnline);
+
+                using (Phone next = new Phone(host.Port))
+                {
+                    Assert.Equal(Refused, next.Request((byte)0x10, "iTunes", (ushort)1));
+                    Assert.Empty(host.Commands);
+                }
+            }
+        }
+
+        [Fact]
         public void ASilentPhoneGoesOfflineAfterSixSecondsAndTheServerServesTheNextOne()
         {
             using (Host host = new Host().Started())

@@ -106,6 +106,7 @@ namespace Bluetooth
                 else
                 {
                     StackMessage(portName + " failed to open!");
+                    serverOnline = false;
                 }
             }
             // The client type is set even when opening fails, as long as a stack exists.

@@ -179,8 +179,8 @@ namespace WiFi
 
         /// <summary>
         /// Sends the whole message in pieces of at most 2048 bytes. After a good send it arms the
-        /// six-second timeout and waits for the client's reply. After a failed send, or with no
-        /// client, it goes back to accepting.
+        /// six-second timeout and waits for the client's reply. After a failed send the phone is
+        /// dropped and reported gone; with no client it goes back to accepting.
         /// </summary>
         public bool SendMessageManaged(Byte[] message)
         {
@@ -224,7 +224,7 @@ namespace WiFi
                     ListenForMessage();
                 }
                 else
-                    ReStart();
+                    DropClient();
             }
             else
             {
@@ -436,7 +436,7 @@ namespace WiFi
             catch (Exception e)
             {
                 serverMessageDelegate("BeginReceive exception - " + e.Message);
-                ReStart();
+                DropClient();
             }
         }
 
@@ -446,7 +446,14 @@ namespace WiFi
         private void OnReceiveTimeout(Object source, ElapsedEventArgs e)
         {
             this.serverMessageDelegate("Timeout waiting for client message");
-            // The silent phone is dropped (its late read is ignored) and reported gone, as a close is.
+            DropClient();
+        }
+
+        /// <summary>
+        /// The phone is dropped (its late read is ignored) and reported gone, as a close is.
+        /// </summary>
+        private void DropClient()
+        {
             Socket skt = clientSocket;
             clientSocket = null;
             if (skt != null)
