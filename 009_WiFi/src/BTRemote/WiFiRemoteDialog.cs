@@ -9,6 +9,7 @@ using Bitmap = System.Drawing.Bitmap;
 using System.Resources;
 using System.IO;
 using System.Windows.Interop;
+using System.Runtime.InteropServices;
 using System.Text.RegularExpressions;
 using System.Windows.Documents;
 using System.Diagnostics;
@@ -846,6 +847,9 @@ namespace BTRemote
             return RemoteSym;
         }
 
+        [DllImport("gdi32.dll")]
+        private static extern bool DeleteObject(IntPtr hObject);
+
         // Method to convert a System.Drawing.Bitmap to a WPF System.Windows.Media.ImageSource object.
         public static System.Windows.Media.ImageSource GetWPFImageSource(Bitmap bmp)
         {
@@ -853,7 +857,15 @@ namespace BTRemote
             // Int32Rect.Empty converts the whole bitmap.
             Int32Rect sourceRect = Int32Rect.Empty;
 
-            return Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, sourceRect, System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
+            // The pixels are copied, so the GDI handle is deleted once the source is made.
+            try
+            {
+                return Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, sourceRect, System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
+            }
+            finally
+            {
+                DeleteObject(hBitmap);
+            }
         }
 
         private void CheckBoxWiFiEnabled_Checked(object sender, RoutedEventArgs e)

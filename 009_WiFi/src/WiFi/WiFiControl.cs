@@ -196,7 +196,8 @@ namespace WiFi
 
         /// <summary>
         /// autoStart only stops the warning dialog from showing; the message still goes to the
-        /// controller log. Any other exception is swallowed, so the method returns false.
+        /// controller log. Any other exception goes to the controller log, and the method returns
+        /// false.
         /// </summary>
         [return: MarshalAs(UnmanagedType.U1)]
         public bool StartServer(string portNumber, [MarshalAs(UnmanagedType.U1)] bool autoStart)
@@ -226,7 +227,10 @@ namespace WiFi
                     VectirMessageBoxes.ShowWarning(versionMessage);
                 btController.StackMessage(versionMessage);
             }
-            catch(Exception){}
+            catch(Exception e)
+            {
+                btController.StackMessage("WiFi server start exception - " + e.Message);
+            }
 
             return result;
         }

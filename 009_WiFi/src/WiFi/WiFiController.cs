@@ -308,6 +308,7 @@ namespace WiFi
             if (profile != null && profile.ProfileName != profileName)
             {
                 this.activeProfile.ProfileActive = false;
+                this.activeProfile = null;
             }
 
             RemoteProfile remoteProfile = getRemoteProfileDelegate(profileName);
@@ -487,71 +488,77 @@ namespace WiFi
 
             if(Monitor.TryEnter(readNetworksLock))
             {
-                // If there is no list of networks created then create one
-                if(this.knownNetworksNames == null)
+                try
                 {
-                    this.knownNetworksNames = new List<string>();
-                }
-
-                // Update the list of names
-                this.knownNetworksNames = GetAvailableNetworkNames();
-                
-                // Check to see if the WiFi option is actually enabled
-                if (getSettingDelegate("WiFiEnabled") == "True")
-                {
-
-                    if (getSettingDelegate("UseHostName") == "True")
+                    // If there is no list of networks created then create one
+                    if(this.knownNetworksNames == null)
                     {
-                        // If the server is not online then start the server
-                       
-                        if (!this.serverOnline)
-                        {
-                            StartTcpIpServer(true);
-                        }
+                        this.knownNetworksNames = new List<string>();
                     }
-                    else
-                    { 
-						// Get the ip address from the plugin set
-						string ipAddress = getSettingDelegate("IpAddress");
-						bool ipAddressFound = false;
 
-						// Check the list of networks for the ipaddress the plugin is suppsed to be using
-						foreach(string name in this.knownNetworksNames)
-						{
-							if(name == ipAddress)
-							{
-								ipAddressFound = true;
-								if (!this.serverOnline)
-                                {
-									StartTcpIpServer(true);
-								} 
-							}
-						}
-						
-						// The desired/default ip address has not been found in the list of networks
-						if(!ipAddressFound)
-						{
-                            this.serverOnlineStatusDelegate(false);
-                            // If the network is down turn the server off
-                            if (this.btStack != null && serverOnline == desktopTest)
+                    // Update the list of names
+                    this.knownNetworksNames = GetAvailableNetworkNames();
+                
+                    // Check to see if the WiFi option is actually enabled
+                    if (getSettingDelegate("WiFiEnabled") == "True")
+                    {
+
+                        if (getSettingDelegate("UseHostName") == "True")
+                        {
+                            // If the server is not online then start the server
+                       
+                            if (!this.serverOnline)
                             {
-                                StackMessage("TCP/IP network has gone offline. Closing connection.");
+                                StartTcpIpServer(true);
+                            }
+                        }
+                        else
+                        { 
+							// Get the ip address from the plugin set
+							string ipAddress = getSettingDelegate("IpAddress");
+							bool ipAddressFound = false;
 
-                                if (knownNetworksNames.Count == 0)
+							// Check the list of networks for the ipaddress the plugin is suppsed to be using
+							foreach(string name in this.knownNetworksNames)
+							{
+								if(name == ipAddress)
+								{
+									ipAddressFound = true;
+									if (!this.serverOnline)
+                                    {
+										StartTcpIpServer(true);
+									} 
+								}
+							}
+						
+							// The desired/default ip address has not been found in the list of networks
+							if(!ipAddressFound)
+							{
+                                this.serverOnlineStatusDelegate(false);
+                                // If the network is down turn the server off
+                                if (this.btStack != null && serverOnline == desktopTest)
                                 {
-                                    StackMessage("No networks available");
+                                    StackMessage("TCP/IP network has gone offline. Closing connection.");
+
+                                    if (knownNetworksNames.Count == 0)
+                                    {
+                                        StackMessage("No networks available");
+                                    }
+
+                                    this.btStack.Close();
                                 }
 
-                                this.btStack.Close();
-                            }
-
-                            serverOnline = false;
+                                serverOnline = false;
+							}
 						}
 					}
-				}
 				
-                // Finished with list of networks so relase the lock
-                Monitor.Exit(readNetworksLock);	
+                }
+                finally
+                {
+                    // Finished with list of networks so relase the lock
+                    Monitor.Exit(readNetworksLock);
+                }
             }
         }
 
@@ -582,35 +589,38 @@ namespace WiFi
         // On network down close the server an on network up restart the server
         private void OnAvaiabilityChanged(object sender, NetworkAvailabilityEventArgs args)
         {
-            
-            if (args.IsAvailable)
+            // The network timer tick changes the same fields under this lock.
+            lock (readNetworksLock)
             {
-                if (getSettingDelegate("WiFiEnabled") == "True")
+                if (args.IsAvailable)
                 {
-                    StackMessage("Network online. Restarting WiFi server...");
-
-                    // This timer will poll the available networks
-                    this.checkNetworksTimer = new System.Timers.Timer(3000);
-                    this.checkNetworksTimer.Elapsed += new ElapsedEventHandler(OnNetworkTimerTick);
-                    this.checkNetworksTimer.Enabled = true;
-                }
-            }
-            else
-            {
-                // If the network is down turn the server off
-                if (this.checkNetworksTimer != null) 
-                {
-
-                    try
+                    if (getSettingDelegate("WiFiEnabled") == "True")
                     {
-                        this.checkNetworksTimer.Enabled = false;
-                    }
-                    catch (Exception)
-                    { }
-                }
+                        StackMessage("Network online. Restarting WiFi server...");
 
-                StackMessage("Network offline. Closing WiFi server...");
-                Close();
+                        // This timer will poll the available networks
+                        this.checkNetworksTimer = new System.Timers.Timer(3000);
+                        this.checkNetworksTimer.Elapsed += new ElapsedEventHandler(OnNetworkTimerTick);
+                        this.checkNetworksTimer.Enabled = true;
+                    }
+                }
+                else
+                {
+                    // If the network is down turn the server off
+                    if (this.checkNetworksTimer != null) 
+                    {
+
+                        try
+                        {
+                            this.checkNetworksTimer.Enabled = false;
+                        }
+                        catch (Exception)
+                        { }
+                    }
+
+                    StackMessage("Network offline. Closing WiFi server...");
+                    Close();
+                }
             }
         }
 

@@ -61,6 +61,7 @@ namespace WiFi
 
         private UpdateClientLogDelegate updatelogDelegate;
         private int logLineCntr;
+        private readonly object logLock = new object();
 
         public WiFiPlugin()
         {
@@ -419,25 +420,32 @@ namespace WiFi
         /// </summary>
         private void OnBTLogMessage(String mssg, PluginLogCategory category)
         {
-            //populate client log here
-            if (this.logStr.Length == 0)
+            // Messages arrive on several controller threads, so the log and its line count change
+            // under one lock.
+            lock (this.logLock)
             {
-                this.logStr = DateTime.Now.ToLongTimeString() + " => " + mssg;
-            }
-            else
-            {
-                this.logStr = this.logStr + "\r\n" + DateTime.Now.ToLongTimeString() + " => " + mssg;
+                //populate client log here
+                if (this.logStr.Length == 0)
+                {
+                    this.logStr = DateTime.Now.ToLongTimeString() + " => " + mssg;
+                }
+                else
+                {
+                    this.logStr = this.logStr + "\r\n" + DateTime.Now.ToLongTimeString() + " => " + mssg;
+                }
+
+                //if more than x lines, remove first line
+                if (++this.logLineCntr > 60)
+                {
+                    this.logLineCntr = 60;
+                    int pos = this.logStr.IndexOf('\n');
+                    this.logStr = this.logStr.Remove(0, pos + 1);
+                }
             }
 
-            //if more than x lines, remove first line
-            if (++this.logLineCntr > 60)
-            {
-                this.logLineCntr = 60;
-                int pos = this.logStr.IndexOf('\n');
-                this.logStr = this.logStr.Remove(0, pos + 1);
-            }
-
-            if (this.pluginDialog != null)
+            // A local copy, so the dialog closing after the check cannot null it before the call.
+            BTRemote.WiFiRemoteDialog dialog = this.pluginDialog;
+            if (dialog != null)
             {
                 // The delegate is created once and reused for every later log update.
                 if (this.updatelogDelegate == null)
@@ -448,7 +456,7 @@ namespace WiFi
                 // Messages can arrive on the controller's threads, so the update is marshalled
                 // onto the dialog's dispatcher. Invoke blocks the caller until the dialog thread
                 // has applied it.
-                pluginDialog.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, this.updatelogDelegate, this.logStr);
+                dialog.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, this.updatelogDelegate, this.logStr);
             }
         }
 
@@ -587,10 +595,11 @@ namespace WiFi
         private void OnServerStatusChange([MarshalAs(UnmanagedType.U1)]Boolean online)
         {
             //automatically updates the UI
-            if (this.pluginDialog != null)
+            BTRemote.WiFiRemoteDialog dialog = this.pluginDialog;
+            if (dialog != null)
             {
                 UpdateServerUIDelegate dlgt = new UpdateServerUIDelegate(this.UpdateServerOnlineUIStatus);
-                this.pluginDialog.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, dlgt, online);
+                dialog.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, dlgt, online);
             }
         }
 
@@ -615,10 +624,11 @@ namespace WiFi
                 clientDetails.ScreenWidthPortrait, clientDetails.ScreenHeightPortrait);
             this.saveSettingDelegate("CheckProfileScreenSize", screenSizeStr);
 
-            if (this.pluginDialog != null)
+            BTRemote.WiFiRemoteDialog dialog = this.pluginDialog;
+            if (dialog != null)
             {
                 UpdateClientUIDelegate dlgt = new UpdateClientUIDelegate(this.UpdateClientUI);
-                this.pluginDialog.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, dlgt, clientDetails);
+                dialog.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, dlgt, clientDetails);
             }
             //check the connect counter.  If we need to init then get the device version from the xml
             String cntrStr;
@@ -685,8 +695,7 @@ namespace WiFi
                 // Spaces become dashes so the device name can form part of the file name in the
                 // address.
                 deviceName = deviceName.Replace(" ", "-");
-                XmlTextReader reader = new XmlTextReader(@"http://updates.example/download/pc/wifi-mobile-version-" + deviceName + ".xml");
-                if (reader != null)
+                using (XmlTextReader reader = new XmlTextReader(@"http://updates.example/download/pc/wifi-mobile-version-" + deviceName + ".xml"))
                 {
                     // A null resolver stops the reader from fetching external entities or a DTD
                     // referenced by the document.
@@ -724,10 +733,14 @@ namespace WiFi
 
         /// <summary>
         /// Must run on the dialog's thread. A null clientDetails means the client went offline, and
-        /// the dialog is then shown as having no client.
+        /// the dialog is then shown as having no client. An update that arrives after the dialog
+        /// closed does nothing.
         /// </summary>
         private void UpdateClientUI(ClientDetails clientDetails)
         {
+            if (this.pluginDialog == null)
+                return;
+
             if (clientDetails != null)
             {
                 this.pluginDialog.ShowClientOnline = true;
@@ -778,12 +791,13 @@ namespace WiFi
         private void OnClientOffline()
         {
             //automatically updates the UI
-            if (this.pluginDialog != null)
+            BTRemote.WiFiRemoteDialog dialog = this.pluginDialog;
+            if (dialog != null)
             {
                 UpdateClientUIDelegate dlgt = new UpdateClientUIDelegate(this.UpdateClientUI);
                 // The cast to Object makes the null reach UpdateClientUI as its single argument,
                 // which then shows the client as offline.
-                this.pluginDialog.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, dlgt, (Object)null);
+                dialog.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, dlgt, (Object)null);
             }
         }
     }

@@ -237,13 +237,17 @@ namespace WiFi
 
         /// <summary>
         /// Stops the old timer and makes a new one without starting it. The new one only starts
-        /// when ListenForMessage runs. The old client socket is left as it is, and a new accept is
+        /// when ListenForMessage runs. The old client socket is closed, and a new accept is
         /// posted on the same listener.
         /// </summary>
         public void ReStart()
         {
             if (receiveTimeoutTimer != null)
                 receiveTimeoutTimer.Enabled = false;
+            Socket skt = clientSocket;
+            clientSocket = null;
+            if (skt != null)
+                skt.Close();
             receiveTimeoutTimer = new System.Timers.Timer(6000.0);
             receiveTimeoutTimer.Elapsed += new ElapsedEventHandler(OnReceiveTimeout);
             if (serverSocket != null)
@@ -494,11 +498,13 @@ namespace WiFi
                         for (int ii = 0; ii < hostChars.Length; ii++)
                             buffer[ii + 3] = (byte)hostChars[ii];
 
-                        // Create a client socket
-                        Socket clientSocket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
-                        // Create a destination socket
-                        var destinationAddress = new IPEndPoint(((IPEndPoint)endPoint).Address, serverPort);
-                        clientSocket.SendTo(buffer, bufferSize, SocketFlags.None, destinationAddress);
+                        // Create a client socket, closed once the reply is sent
+                        using (Socket clientSocket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp))
+                        {
+                            // Create a destination socket
+                            var destinationAddress = new IPEndPoint(((IPEndPoint)endPoint).Address, serverPort);
+                            clientSocket.SendTo(buffer, bufferSize, SocketFlags.None, destinationAddress);
+                        }
                     }
                 }
                 catch (Exception e)
