@@ -69,6 +69,7 @@ public class VisibleWindowFinder : IDisposable
             if (checkVsan2)
             {
                 NativeModule.delete(this.windowFinder);
+                this.windowFinder = null;
             }
         }
     }

@@ -63,6 +63,7 @@ namespace Keyboard.Tests
             using (VisibleWindowFinder finder = new VisibleWindowFinder())
             {
                 finder.FindVisibleWindows((process, title, hwnd) => found.Add(process + "|" + title + "|" + (hwnd != 0)));
+                finder.Dispose(); // and once more by using: the native finder is freed once
             }
 
             Assert.Equal(new[] { "notepad|Untitled - Notepad|True", "CALC|Calculator|True", "winword.Exe|Document1|True" }, found);

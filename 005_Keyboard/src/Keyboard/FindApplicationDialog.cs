@@ -175,6 +175,8 @@ namespace Keyboard
 			visibleWindowFoundDelegate = new VisibleWindowFinder.VisibleWindowFoundDelegate(OnVisibleWindowFound);
 			// Due time 0 scans at once, then every 1000 ms.
 			refreshTimer = new System.Threading.Timer(RefreshTmrTick, null, 0, 1000);
+			// The scans stop when the dialog closes, whichever way it is closed.
+			this.Closed += delegate { refreshTimer.Dispose(); };
 			// OK stays disabled until the first selection change, so a fresh dialog cannot return
 			// true with nothing chosen.
 			btnOk.IsEnabled = false;
