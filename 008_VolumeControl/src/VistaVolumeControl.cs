@@ -20,7 +20,7 @@ namespace VolumeControl
         private Timer volumeMonitorTimer;
         private IVistaVolume volumeController;
         private VolumeEventDelegate volumeEventDelegate;
-        private Object volumeCntrlLock;
+        private Object volumeCntrlLock = new Object();
         private int masterVolume;
 
         // global variables to save the volume whilst command is active / removed
@@ -35,8 +35,8 @@ namespace VolumeControl
 
         /// <summary>
         /// Returns true only if a public IVistaVolume type was found and its Initialise returned 0.
-        /// The lock and timer are created only on that path, so the other members need a true
-        /// result before use.
+        /// The timer is created only on that path, so the other members need a true result before
+        /// use; Close may be called either way.
         /// </summary>
         public virtual bool Initialise(VolumeEventDelegate pVolumeEventDelegate)
         {
@@ -60,6 +60,7 @@ namespace VolumeControl
                 try
                 {
                     // load the VistaVolumectrl dynamically when it is requested...(the plugin is late loaded)
+                    AppDomain.CurrentDomain.AssemblyResolve -= MyResolveEventHandler;
                     AppDomain.CurrentDomain.AssemblyResolve += MyResolveEventHandler;
 
                     // Load Assembly at runtime
@@ -326,6 +327,7 @@ namespace VolumeControl
                 pTimer.Stop();
                 this.volumeMonitorTimer = null;
             }
+            AppDomain.CurrentDomain.AssemblyResolve -= MyResolveEventHandler;
 
             if (System.Threading.Monitor.TryEnter(volumeCntrlLock, 200))
             {

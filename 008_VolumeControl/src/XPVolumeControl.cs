@@ -91,7 +91,8 @@ namespace VolumeControl
             // We aren't controlling wave volume now (we could be if volume control is on)
             waveAdjustActive = false;
 
-            // Use the first output port (MODID_MOUT)
+            // Use the first output port (MODID_MOUT); a second Initialise closes the first one's mixer
+            CloseMasterVolume();
             masterVolumeOpen = OpenMasterVolume();
 
             // We aren't controlling master volume now (we could be if volume control is on)
@@ -111,6 +112,8 @@ namespace VolumeControl
             // Other hosts might want to implement volume automatically.  E.g. a computer speaker LCD board
             // could draw a volume bar and update on the fly.  Or, it could even control the system volume
             // with the encoder and automatically intercept system volume changes
+            if (volumeMonitorTimer != null)
+                volumeMonitorTimer.Dispose();
             volumeMonitorTimer = new System.Windows.Forms.Timer();
             // Polls every 300 ms. This is a Windows Forms timer, so ticks run on the thread that
             // started it and need a running message loop there.
@@ -272,6 +275,7 @@ namespace VolumeControl
         {
             // Stop the volume monitor
             volumeMonitorTimer.Stop();
+            volumeMonitorTimer.Dispose();
 
             // Close master volume
             if (mixerHand != IntPtr.Zero)

@@ -158,5 +158,13 @@ namespace VolumeControl.Tests
             XPVolumeControl.waveOutGetVolume(IntPtr.Zero, out uint raw);
             Assert.Equal(0xFF00FF00u, raw);
         }
+
+        [Fact]
+        public void VistaControlWithoutItsVolumeLibraryStillCloses()
+        {
+            VistaVolumeControl vista = new VistaVolumeControl();
+            Assert.False(vista.Initialise(e => { }));
+            vista.Close();
+        }
     }
 }
