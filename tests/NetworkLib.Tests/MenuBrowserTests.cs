@@ -65,7 +65,7 @@ namespace NetworkLib.Tests
         }
 
         [Fact]
-        public void AFullPageGetsTheNextPageRecordAtItsStartAndEndAndRemembersWhereToResume()
+        public void AFullPageGetsTheNextPageRecordOnceAtItsStartAndRemembersWhereToResume()
         {
             // 100 items of 94 bytes: a record is 100 bytes, and 81 records stay under the page budget.
             List<string> items = Enumerable.Range(0, 100).Select(i => i.ToString("D2") + new string('x', 92)).ToList();
@@ -76,9 +76,10 @@ namespace NetworkLib.Tests
             int added = Load(item, data, MenuOutputType.MenuPagedList, ref loaded);
 
             byte[] next = Record(MenuBrowser.nextPageMssg, 4, 0x0102);
-            Assert.Equal(81 + 2, added);
+            Assert.Equal(81 + 1, added);
+            Assert.Equal(next.Length + 81 * 100, data.Count);
             Assert.Equal(next, data.Take(next.Length));
-            Assert.Equal(next, data.Skip(data.Count - next.Length));
+            Assert.Equal(Record(items[80], 2, 0x0102), data.Skip(data.Count - 100));
             Assert.Equal(Record(items[0], 2, 0x0102), data.Skip(next.Length).Take(100));
             Assert.Equal(81, item.PageIndex);
             Assert.Equal(new List<int> { 81 }, item.PageIndexList);

@@ -126,6 +126,8 @@ namespace NetworkLib
                         menuData.Insert(endMarkerIndex, 97);
                         ++numCmndsAdded;
                         *numBytesLoaded += btsArray.Length + 6;
+                        ++index;
+                        continue;
                     }
                     else if (isNextPgCmndEnabled)
                     {
