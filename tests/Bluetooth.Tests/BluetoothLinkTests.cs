@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Linq;
 using System.Reflection;
 using System.Text;
@@ -151,7 +152,10 @@ namespace Bluetooth.Tests
                 Assert.True(host.Start(link));
                 Assert.Equal(Accepted, host.Phone.Request(PhoneFrames.Hello("", "Nokia N95")));
 
+                Stopwatch suspending = Stopwatch.StartNew();
                 host.Power(PowerModes.Suspend);
+                // the link's own reader stops with it: the close does not wait out its 2 s for it
+                Assert.InRange(suspending.ElapsedMilliseconds, 0, 4000);
                 // a read already waiting (at most a second) still ends
                 Thread.Sleep(1500);
                 host.Phone.Send(PhoneFrames.Frame('P'));

@@ -586,6 +586,8 @@ namespace BTRemote
 
             comboBoxComPorts = new ComboBox();
             comboBoxComPorts.Width = 120;
+            // Starts disabled, as Automatic starts checked; the COM Port Checked handler enables it.
+            comboBoxComPorts.IsEnabled = false;
             comboBoxComPorts.SelectionChanged += new SelectionChangedEventHandler(comboBoxComPorts_selectionChanged);
             comboBoxComPorts.Margin = new Thickness(16, 0, 0, 0); 
             comboBoxComPorts.VerticalAlignment = VerticalAlignment.Center;
@@ -980,18 +982,28 @@ namespace BTRemote
         public static System.Windows.Media.ImageSource GetWPFImageSource(System.Drawing.Bitmap bmp)
         {
             // GetHbitmap creates a GDI bitmap handle. CreateBitmapSourceFromHBitmap copies the
-            // pixels, and the handle itself is not released here.
+            // pixels, so the handle and the bitmap, which callers hand over, are released here.
             IntPtr handle = bmp.GetHbitmap();
 
             Int32Rect empty = Int32Rect.Empty;
             // Int32Rect.Empty converts the whole bitmap. (IntPtr)0 passes no palette.
-            return Imaging.CreateBitmapSourceFromHBitmap(
-                    handle,
-                    (IntPtr)0,
-                    empty,
-                    BitmapSizeOptions.FromEmptyOptions());
-
+            try
+            {
+                return Imaging.CreateBitmapSourceFromHBitmap(
+                        handle,
+                        (IntPtr)0,
+                        empty,
+                        BitmapSizeOptions.FromEmptyOptions());
+            }
+            finally
+            {
+                DeleteObject(handle);
+                bmp.Dispose();
+            }
         }
+
+        [System.Runtime.InteropServices.DllImport("gdi32.dll")]
+        private static extern bool DeleteObject(IntPtr hObject);
 
 
         /// <summary>
@@ -1020,8 +1032,8 @@ namespace BTRemote
             {
                 ApplyButtonEnabled = true;
                 radioBtnComPort.IsChecked = false;
-                // Only the Checked handlers change IsEnabled, so the port combo starts enabled
-                // until one of the radio buttons fires.
+                // The port combo is created disabled, since Automatic starts checked without
+                // firing this handler.
                 comboBoxComPorts.IsEnabled = false;
                 // Automatic mode uses the general packet-size list and disables the port combo.
                 // Rebinding can clear the current selection.

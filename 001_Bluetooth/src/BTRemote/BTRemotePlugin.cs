@@ -454,14 +454,16 @@ namespace BTRemote
                 logStr = logStr.Remove(0, n+1);
             }
 
-            if (pluginDialog != null)
+            // The field is read once, because the UI thread clears it when the dialog closes.
+            BTRemoteDialog dialog = pluginDialog;
+            if (dialog != null)
             {
                 if (updatelogDelegate == null)
                     updatelogDelegate = new UpdateClientLogDelegate(UpdateClientLog);
 
                 // Dispatcher.Invoke is synchronous, so the calling thread waits until the dialog
                 // has shown the log.
-                pluginDialog.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, updatelogDelegate, logStr);
+                dialog.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, updatelogDelegate, logStr);
             }
         }
 
@@ -628,10 +630,11 @@ namespace BTRemote
 
             saveSettingDelegate("CheckProfileScreenSize", screenSize); 
 
-            if (pluginDialog != null)
+            BTRemoteDialog dialog = pluginDialog;
+            if (dialog != null)
             {
                 UpdateClientUIDelegate d = new UpdateClientUIDelegate(UpdateClientUI);
-                pluginDialog.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, d, clientDetails);
+                dialog.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, d, clientDetails);
             }
 
             //  Update the "connectCntr" setting
@@ -686,11 +689,13 @@ namespace BTRemote
                 deviceName = deviceName.Replace(" ", "-");
 
                 string blueStack = this.btController.BTStackName.Replace( " ", "-");
-                XmlTextReader textReader = new XmlTextReader("http://www.product-updates.example/download/pc/" + blueStack + "-mobile-version-" + deviceName + ".xml"); 
-                // DTD processing is ignored, so a DOCTYPE in the response is not processed.
-                textReader.DtdProcessing = DtdProcessing.Ignore;
-                if ( textReader != null)
-                    textReader.MoveToContent();
+                using (XmlTextReader textReader = new XmlTextReader("http://www.product-updates.example/download/pc/" + blueStack + "-mobile-version-" + deviceName + ".xml"))
+                {
+                    // DTD processing is ignored, so a DOCTYPE in the response is not processed.
+                    textReader.DtdProcessing = DtdProcessing.Ignore;
+                    if ( textReader != null)
+                        textReader.MoveToContent();
+                }
             }
             catch (Exception)
             {
@@ -720,10 +725,13 @@ namespace BTRemote
 
         /// <summary>
         /// A null clientDetails means the client went offline. The release type also refreshes the
-        /// saved settings. A GA release adds no suffix to the shown version.
+        /// saved settings. A GA release adds no suffix to the shown version. It runs on the UI
+        /// thread, and does nothing once the dialog has closed there.
         /// </summary>
         private void UpdateClientUI(ClientDetails clientDetails)
         {
+            if (pluginDialog == null)
+                return;
             if (clientDetails != null)
             {
                 pluginDialog.ShowClientOnline = true;
@@ -756,10 +764,11 @@ namespace BTRemote
 
         private void OnClientOffline()
         {
-            if (pluginDialog != null)
+            BTRemoteDialog dialog = pluginDialog;
+            if (dialog != null)
             {
                 UpdateClientUIDelegate d = new UpdateClientUIDelegate(UpdateClientUI);
-                pluginDialog.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, d, null);
+                dialog.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, d, null);
             }
         }
 

@@ -68,16 +68,19 @@ namespace Bluetooth.COMPort
         [return: MarshalAs(UnmanagedType.U1)]
         public override bool Close()
         {
-            // This is cleared first so that a timer tick that is already running will not reopen
-            // the port during the close.
-            comPortControlActive = false;
-            serialThread = null;
-
-            if (portMonitorTimer != null)
+            // The flag is cleared and the monitor timer dropped under the lock the tick reopens in,
+            // so a tick that is already running or queued will not reopen the port after the close.
+            lock (this)
             {
+                comPortControlActive = false;
+                serialThread = null;
 
-                portMonitorTimer.Stop();
-                portMonitorTimer = null;
+                if (portMonitorTimer != null)
+                {
+
+                    portMonitorTimer.Stop();
+                    portMonitorTimer = null;
+                }
             }
 
             if (mComPort != null)
@@ -211,14 +214,16 @@ namespace Bluetooth.COMPort
                 }
 
                 // A port that vanishes while it is active is closed. A known port that reappears
-                // is reopened, unless the control is suspended.
+                // is reopened, unless the control is suspended or this tick's timer was closed.
                 if (found == false)
                 {
                     if (comPortControlActive == true)
                         OnPortOffline();
                 }
                 else if ((found == true) && (comPortControlActive == false) && (suspended == false) && comPortName != null)
-                    OpenComPort(comPortName);
+                    lock (this)
+                        if (portMonitorTimer == source)
+                            OpenComPort(comPortName);
             }
         }
 

@@ -171,8 +171,9 @@ namespace Bluetooth.MS
         }
 
         /// <summary>
-        /// Suspend sets the suspended flag before closing synchronously, so CloseClientConnection
-        /// will not start a second asynchronous close during sleep.
+        /// Suspend sets the suspended flag and ends the connection before closing synchronously, so
+        /// CloseClientConnection will not start a second asynchronous close during sleep, and the
+        /// message worker stops before Resume starts the next one.
         /// </summary>
         public override void Suspend()
         {
@@ -181,6 +182,7 @@ namespace Bluetooth.MS
                 btController.StackMessage("Suspending MS stack control...");
 
                 suspended = true;
+                connectionActive = false;
                 CloseConnection();
             }
         }
@@ -311,6 +313,7 @@ namespace Bluetooth.MS
         /// </summary>
         private unsafe void CloseConnectionCallback(IAsyncResult result)
         {
+            ((CloseConnectionDelegate)result.AsyncState).EndInvoke(result);
             btController.StackMessage("Client connection closed.");
 
             if (microsoftStack != null)
