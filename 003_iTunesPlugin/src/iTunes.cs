@@ -166,7 +166,10 @@ namespace iTunesPlugin
             {
                 Assembly a = Assembly.GetExecutingAssembly();
                 Stream stream = a.GetManifestResourceStream("iTunesPlugin.Resources.iTunes16x16.png");
-                Bitmap icon = new Bitmap(stream);
+                // The bitmap needs its stream while it lives, so a copy is returned instead.
+                Bitmap loaded = new Bitmap(stream);
+                Bitmap icon = new Bitmap(loaded);
+                loaded.Dispose();
                 stream.Dispose();
                 return icon;
             }
@@ -546,6 +549,8 @@ namespace iTunesPlugin
         /// <param name="data">Value to be set</param>
         public bool SetStringData(int dataID, string data)
         {
+            bool result = true;
+
             //We are going to load an iTunes playlist
             switch (dataID)
             {
@@ -553,67 +558,77 @@ namespace iTunesPlugin
                     if (!iTunesController.LoadITunesPlaylist(data))
                     {
                         ITunesLogMessage("iTunes plugin failed to load playlist '" + data + "'.", EvriNo.PluginLogCategory.General);
+                        result = false;
                     }
                     break;
                 case 101:
                     if (!iTunesController.LoadPlaylistItem(data))
                     {
                         ITunesLogMessage("iTunes plugin failed to load item '" + data + "'.", EvriNo.PluginLogCategory.General);
+                        result = false;
                     }
                     break;
                 case 104:
                     if (!iTunesController.LoadAlbum(data))
                     {
                         ITunesLogMessage("iTunes plugin failed to load album '" + data + "'.", EvriNo.PluginLogCategory.General);
+                        result = false;
                     }
                     break;
                 case 105:
                     if (!iTunesController.LoadArtist(data))
                     {
                         ITunesLogMessage("iTunes plugin failed to load artist '" + data + "'.", EvriNo.PluginLogCategory.General);
+                        result = false;
                     }
                     break;
                 case 107:
                     if (!iTunesController.LoadPreviewPlaylistAndItem(data))
                     {
                         ITunesLogMessage("iTunes plugin failed to load playlist preview item'" + data + "'.", EvriNo.PluginLogCategory.General);
+                        result = false;
                     }
                     break;
                 case 108:
                     if (!iTunesController.LoadPlaylistPreview(data))
                     {
                         ITunesLogMessage("iTunes plugin failed to load playlist preview '" + data + "'.", EvriNo.PluginLogCategory.General);
+                        result = false;
                     }
                     break;
                 case 109:
                     if (!iTunesController.LoadAlbumPreview(data))
                     {
                         ITunesLogMessage("iTunes plugin failed to load album preview '" + data + "'.", EvriNo.PluginLogCategory.General);
+                        result = false;
                     }
                     break;
                 case 110:
                     if (!iTunesController.LoadArtistPreview(data))
                     {
                         ITunesLogMessage("iTunes plugin failed to load artist preview '" + data + "'.", EvriNo.PluginLogCategory.General);
+                        result = false;
                     }
                     break;
                 case 112:
                     if (!iTunesController.LoadComposerPreview(data))
                     {
                         ITunesLogMessage("iTunes plugin failed to load composer preview '" + data + "'.", EvriNo.PluginLogCategory.General);
+                        result = false;
                     }
                     break;
                 case 111:
                     if (!iTunesController.LoadGenrePreview(data))
                     {
                         ITunesLogMessage("iTunes plugin failed to load genre preview '" + data + "'.", EvriNo.PluginLogCategory.General);
+                        result = false;
                     }
                     break;
                 default:
                     break;
             }
 
-            return true;
+            return result;
         }
 
         /// <summary>
@@ -753,12 +768,13 @@ namespace iTunesPlugin
         {
             try
             {
-                string url = "http://www.plugin-reports.example/download/pc/itunespluginexception-" + message + ".xml";
+                string url = "http://www.plugin-reports.example/download/pc/itunespluginexception-" + Uri.EscapeDataString(message) + ".xml";
                 XmlTextReader reader = new XmlTextReader(url);
                 if (reader != null)
                 {
                     reader.DtdProcessing = DtdProcessing.Ignore;
                     reader.MoveToContent();
+                    reader.Close();
                 }
             }
             catch (Exception)

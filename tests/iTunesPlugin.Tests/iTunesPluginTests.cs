@@ -274,6 +274,21 @@ namespace iTunesPlugin.Tests
         }
 
         [Fact]
+        public void EachSourceDeclaresTheTypeItSends()
+        {
+            Dictionary<int, Type> sent = new Dictionary<int, Type>();
+            plugin.DataSourceEvent += (s, e) => { lock (sent) sent[e.DataID] = e.DataType; };
+            Run(8);
+            plugin.SetStringData(110, "Mila Ford");
+            foreach (DataGroup group in plugin.DataSourceGroups)
+                foreach (DataDescriptor source in group.DataList)
+                {
+                    plugin.RefreshDataSource(source.ID);
+                    lock (sent) if (sent.ContainsKey(source.ID)) Assert.True(source.DataType == sent[source.ID], source.Name + " declares " + source.DataType.Name + ", sends " + sent[source.ID].Name);
+                }
+        }
+
+        [Fact]
         public void ApplicationSourcesTellWhetherITunesIsOpen()
         {
             Expect(22, "False");

@@ -142,8 +142,8 @@ namespace iTunesPlugin.Control
         private bool shutdownRequest;
         private bool iTunesCOMCallsEnabled;
         // object locks
-        private Object PlaylistItemsLock; 
-        private Object PlaylistsLock;
+        private readonly Object PlaylistItemsLock = new Object();
+        private readonly Object PlaylistsLock = new Object();
         // plugin status
         private bool iTunesInstalled;
         private bool iTunesClosing;
@@ -186,7 +186,7 @@ namespace iTunesPlugin.Control
             artistName = "";
             trackName = "";
             trackPosMMSS = "00:00";
-            remainingTrackTime = "00.00";
+            remainingTrackTime = "00:00";
             currentPlaylistName = "";
             albumName = "";
             trackPosInPlaylist = "";
@@ -205,9 +205,6 @@ namespace iTunesPlugin.Control
             libraryPlaylistLength = 0;
             refreshingDataSources = false;
             closingTunesDlg = false;
-            // Each reinitialisation creates fresh lock objects.
-            PlaylistItemsLock = new Object();
-            PlaylistsLock = new Object();
         }
         /// <summary>
         /// Close the controller
@@ -1699,6 +1696,7 @@ namespace iTunesPlugin.Control
                 playerStatusTimer.Stop();
                 iTunesCOMCallsEnabled = false;
                 CloseController();
+                return;
             }
 
             if (iTunesCOMCallsEnabled)
@@ -1871,6 +1869,7 @@ namespace iTunesPlugin.Control
                 {
                     StreamReader vectirReader = new System.IO.StreamReader(resultPath);
                     string newLine = vectirReader.ReadLine();
+                    vectirReader.Close();
                     if ((newLine != "Not installed") && (newLine.Length > 0))
                     {
                         iTunesPath = newLine;

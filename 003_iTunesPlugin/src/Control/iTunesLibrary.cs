@@ -345,11 +345,14 @@ namespace iTunesPlugin.Control
                     {
                         if (playlist.Name.Contains("Vectir Playlist"))
                         {
-                            // A matching playlist that is not an IITUserPlaylist makes the cast
-                            // return null, so the Delete call throws and the loop stops early.
+                            // A matching playlist that is not an IITUserPlaylist, such as a device
+                            // copy, can't be deleted and is passed over.
                             IITUserPlaylist upl = playlist as IITUserPlaylist;
-                            app.Stop();
-                            upl.Delete();
+                            if (upl != null)
+                            {
+                                app.Stop();
+                                upl.Delete();
+                            }
                         }
                     }
                 }

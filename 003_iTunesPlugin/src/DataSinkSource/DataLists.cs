@@ -179,8 +179,8 @@ namespace iTunesPlugin.DataSinkSource
         };
 
         /// <summary>
-        /// Playlist and library list sources. Several entries declare string though their
-        /// descriptions say they supply a list; the declared DataType is what the host reads.
+        /// Playlist and library list sources. Each declares the type it supplies, as the host reads
+        /// the declared DataType.
         /// </summary>
         public static List<DataDescriptor> PlaylistDataSources = new List<DataDescriptor>(){
             new DataDescriptor()
@@ -217,41 +217,40 @@ namespace iTunesPlugin.DataSinkSource
                 ID = 13,
                 Name = "iTunes Artists Source",
                 Description = "Supplies a list of artists in the iTunes library.",
-                DataType = typeof(string)
+                DataType = typeof(List<string>)
             },
             new DataDescriptor()
             {
                 ID = 20,
                 Name = "iTunes Composers Source",
                 Description = "Supplies a list of composers in the iTunes library.",
-                DataType = typeof(string)
+                DataType = typeof(List<string>)
             },
             new DataDescriptor()
             {
                 ID = 19,
                 Name = "iTunes Genres Source",
                 Description = "Supplies a list of genres in the iTunes library.",
-                DataType = typeof(string)
+                DataType = typeof(List<string>)
             },
             new DataDescriptor()
             {
                 ID = 18,
                 Name = "iTunes Playlist Preview source",
                 Description = "A list of items in the selected preview playlist. The parent menu databinding must bind to a playlist preview sink.",
-                DataType = typeof(string)
+                DataType = typeof(List<string>)
             },
             new DataDescriptor()
             {
                 ID = 26,
                 Name = "iTunes Artist Album Preview Source",
                 Description = "A list of albums in the selected artist preview playlist. The parent menu databinding must bind to a artists playlist preview sink.",
-                DataType = typeof(string)
+                DataType = typeof(List<string>)
             }
         };
 
         /// <summary>
-        /// Volume as a number and as text. Both declare int even though the text source is
-        /// described as a formatted string such as 25%.
+        /// Volume as a number and as text, the text a formatted string such as 25%.
         /// </summary>
         public static List<DataDescriptor> VolumeDataSources = new List<DataDescriptor>(){
             new DataDescriptor()
@@ -266,7 +265,7 @@ namespace iTunesPlugin.DataSinkSource
                 ID = 10,
                 Name = "iTunes volume text source",
                 Description = "Text string that holds the iTunes volume formatted as a percentage, i.e. 25%.",
-                DataType = typeof(int)
+                DataType = typeof(string)
             }
         };
 
