@@ -154,8 +154,8 @@ namespace PowerPointPlugin
                         Command(CommandList.ZoomOut, "Zoom out", "Zooms the presentation window out by 10%"),
                     }),
                     new CommandGroup("Pointer", new List<CommandDescriptor>() {
-                        Command(CommandList.LaserPoint, "Pen", "Turns the pointer into a pen"),
-                        Command(CommandList.InkPoint, "Arrow", "Turns the pointer into an arrow"),
+                        Command(CommandList.LaserPoint, "Arrow", "Turns the pointer into an arrow"),
+                        Command(CommandList.InkPoint, "Pen", "Turns the pointer into a pen"),
                         Command(CommandList.EraserPoint, "Hide / show pointer", "Hides the pointer, or shows the last one chosen"),
                     }),
                 };

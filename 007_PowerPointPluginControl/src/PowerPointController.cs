@@ -107,142 +107,151 @@ namespace PowerPointPlugin.Control
                     
                 }
                 
-                if (ppPres != null)
+                try
                 {
-                    // Any command starts the slide show first if it is not running or its window
-                    // is no longer active, so even navigation commands begin a show.
-                    if (ssWindow == null)
+                    if (ppPres != null)
                     {
-                        ssWindow = ppPres.SlideShowSettings.Run();
-                    }
-                    else
-                    {
-                        if (ssWindow.Active == Microsoft.Office.Core.MsoTriState.msoFalse)
+                        // Any command starts the slide show first if it is not running or its window
+                        // is no longer active, so even navigation commands begin a show.
+                        if (ssWindow == null)
                         {
                             ssWindow = ppPres.SlideShowSettings.Run();
                         }
-                    }
-                    if (ssView == null && ssWindow != null)
-                    {
-                        ssView = ssWindow.View;
-                    }
-                    if (ssView != null && ssWindow != null)
-                    {
-                        switch (commandID)
+                        else
                         {
-                            case ((int)CommandList.StartPresentation): 
-                                // The show is already running at this point from the step above,
-                                // so this starts it again from the beginning.
+                            if (ssWindow.Active == Microsoft.Office.Core.MsoTriState.msoFalse)
+                            {
                                 ssWindow = ppPres.SlideShowSettings.Run();
-                                break;
-                            case ((int)CommandList.EndPresentation): 
-                                ssView.Exit();
-                                break;
-                            case ((int)CommandList.NextSlide): 
-                                // Once the show has passed its last slide, "next" closes the
-                                // presentation instead of advancing.
-                                if (ssView.State != PpSlideShowState.ppSlideShowDone)
-                                {
-                                    ssView.Next();
-                                }
-                                else
-                                {
-                                    ppPres.Close();
-                                }
-                                break;
-                            case ((int)CommandList.PreviousSlide): 
-                                ssView.Previous();
-                                break;
-                            case ((int)CommandList.FirstSlide): 
-                                ssView.First();
-                                break;
-                            case ((int)CommandList.LastSlide): 
-                                ssView.Last();
-                                break;
-                            case ((int)CommandList.MinimizePresentation): 
-                                // Despite the command name, this toggles the editing window
-                                // between normal and maximized.
-                                if (ppApp.ActiveWindow.WindowState == PpWindowState.ppWindowNormal)
-                                {
-                                    ppApp.ActiveWindow.WindowState = PpWindowState.ppWindowMaximized;
-                                }
-                                else
-                                {
-                                    ppApp.ActiveWindow.WindowState = PpWindowState.ppWindowNormal;
-                                }
-                                break;
-                            case ((int)CommandList.Blank):
-                                if (ssView.State == PpSlideShowState.ppSlideShowBlackScreen)
-                                {
-                                    // Leaving a black or white screen is done by activating the
-                                    // show window and sending Escape to it, so it depends on that
-                                    // window taking the keyboard focus.
-                                    ppApp.ActivePresentation.SlideShowWindow.Activate();
-                                    System.Windows.Forms.SendKeys.SendWait("{ESC}");
-                                }
-                                else
-                                {
-                                    ssView.State = PpSlideShowState.ppSlideShowBlackScreen;
-                                }
-                                break;
-                            case ((int)CommandList.White):
-                                if (ssView.State == PpSlideShowState.ppSlideShowWhiteScreen)
-                                {
-                                    ppApp.ActivePresentation.SlideShowWindow.Activate();
-                                    System.Windows.Forms.SendKeys.SendWait("{ESC}");
-                                }
-                                else
-                                {
-                                    ssView.State = PpSlideShowState.ppSlideShowWhiteScreen;
-                                }
-                                break;
-                            case ((int)CommandList.ZoomOut):
-                                // Zoom moves in steps of 10 and is kept within 10 to 400: from 15
-                                // zoom-out gives 5 is blocked because 15 is below 20.
-                                if (ppApp.ActiveWindow.View.Zoom >= 20)
-                                {
-                                    ppApp.ActiveWindow.View.Zoom -= 10;
-                                }
-                                break;
-                            case ((int)CommandList.ZoomIn):
-                                if (ppApp.ActiveWindow.View.Zoom <= 390)
-                                {
-                                    ppApp.ActiveWindow.View.Zoom += 10;
-                                }
-                                break;
-                            case ((int)CommandList.LaserPoint):
-                                ssView.PointerType = PpSlideShowPointerType.ppSlideShowPointerPen;
-                                // The chosen pointer is remembered so that un-hiding with
-                                // EraserPoint restores it.
-                                lastPointer = ssView.PointerType;
-                                break;
-                            case ((int)CommandList.InkPoint):
-                                ssView.PointerType = PpSlideShowPointerType.ppSlideShowPointerArrow;
-                                lastPointer = ssView.PointerType;
-                                break;
-                            case ((int)CommandList.EraserPoint):
-                                // EraserPoint toggles between a hidden pointer and the last
-                                // pointer chosen through LaserPoint or InkPoint, which starts as
-                                // the arrow.
-                                if (ssView.PointerType == PpSlideShowPointerType.ppSlideShowPointerAlwaysHidden)
-                                {
-                                    ssView.PointerType = lastPointer;
-                                }
-                                else
-                                {
-                                    ssView.PointerType = PpSlideShowPointerType.ppSlideShowPointerAlwaysHidden;
-                                }
-                                break;
-                            default:
-                                commandRun = false;
-                                break;
+                                ssView = ssWindow.View;
+                            }
+                        }
+                        if (ssView == null && ssWindow != null)
+                        {
+                            ssView = ssWindow.View;
+                        }
+                        if (ssView != null && ssWindow != null)
+                        {
+                            switch (commandID)
+                            {
+                                case ((int)CommandList.StartPresentation): 
+                                    // The show is already running at this point from the step above,
+                                    // so this starts it again from the beginning.
+                                    ssWindow = ppPres.SlideShowSettings.Run();
+                                    ssView = ssWindow.View;
+                                    break;
+                                case ((int)CommandList.EndPresentation): 
+                                    ssView.Exit();
+                                    break;
+                                case ((int)CommandList.NextSlide): 
+                                    // Once the show has passed its last slide, "next" closes the
+                                    // presentation instead of advancing.
+                                    if (ssView.State != PpSlideShowState.ppSlideShowDone)
+                                    {
+                                        ssView.Next();
+                                    }
+                                    else
+                                    {
+                                        ppPres.Close();
+                                    }
+                                    break;
+                                case ((int)CommandList.PreviousSlide): 
+                                    ssView.Previous();
+                                    break;
+                                case ((int)CommandList.FirstSlide): 
+                                    ssView.First();
+                                    break;
+                                case ((int)CommandList.LastSlide): 
+                                    ssView.Last();
+                                    break;
+                                case ((int)CommandList.MinimizePresentation): 
+                                    // Despite the command name, this toggles the editing window
+                                    // between normal and maximized.
+                                    if (ppApp.ActiveWindow.WindowState == PpWindowState.ppWindowNormal)
+                                    {
+                                        ppApp.ActiveWindow.WindowState = PpWindowState.ppWindowMaximized;
+                                    }
+                                    else
+                                    {
+                                        ppApp.ActiveWindow.WindowState = PpWindowState.ppWindowNormal;
+                                    }
+                                    break;
+                                case ((int)CommandList.Blank):
+                                    if (ssView.State == PpSlideShowState.ppSlideShowBlackScreen)
+                                    {
+                                        // Leaving a black or white screen is done by activating the
+                                        // show window and sending Escape to it, so it depends on that
+                                        // window taking the keyboard focus.
+                                        ppApp.ActivePresentation.SlideShowWindow.Activate();
+                                        System.Windows.Forms.SendKeys.SendWait("{ESC}");
+                                    }
+                                    else
+                                    {
+                                        ssView.State = PpSlideShowState.ppSlideShowBlackScreen;
+                                    }
+                                    break;
+                                case ((int)CommandList.White):
+                                    if (ssView.State == PpSlideShowState.ppSlideShowWhiteScreen)
+                                    {
+                                        ppApp.ActivePresentation.SlideShowWindow.Activate();
+                                        System.Windows.Forms.SendKeys.SendWait("{ESC}");
+                                    }
+                                    else
+                                    {
+                                        ssView.State = PpSlideShowState.ppSlideShowWhiteScreen;
+                                    }
+                                    break;
+                                case ((int)CommandList.ZoomOut):
+                                    // Zoom moves in steps of 10 and is kept within 10 to 400: from 15
+                                    // zoom-out gives 5 is blocked because 15 is below 20.
+                                    if (ppApp.ActiveWindow.View.Zoom >= 20)
+                                    {
+                                        ppApp.ActiveWindow.View.Zoom -= 10;
+                                    }
+                                    break;
+                                case ((int)CommandList.ZoomIn):
+                                    if (ppApp.ActiveWindow.View.Zoom <= 390)
+                                    {
+                                        ppApp.ActiveWindow.View.Zoom += 10;
+                                    }
+                                    break;
+                                case ((int)CommandList.LaserPoint):
+                                    ssView.PointerType = PpSlideShowPointerType.ppSlideShowPointerArrow;
+                                    // The chosen pointer is remembered so that un-hiding with
+                                    // EraserPoint restores it.
+                                    lastPointer = ssView.PointerType;
+                                    break;
+                                case ((int)CommandList.InkPoint):
+                                    ssView.PointerType = PpSlideShowPointerType.ppSlideShowPointerPen;
+                                    lastPointer = ssView.PointerType;
+                                    break;
+                                case ((int)CommandList.EraserPoint):
+                                    // EraserPoint toggles between a hidden pointer and the last
+                                    // pointer chosen through LaserPoint or InkPoint, which starts as
+                                    // the arrow.
+                                    if (ssView.PointerType == PpSlideShowPointerType.ppSlideShowPointerAlwaysHidden)
+                                    {
+                                        ssView.PointerType = lastPointer;
+                                    }
+                                    else
+                                    {
+                                        ssView.PointerType = PpSlideShowPointerType.ppSlideShowPointerAlwaysHidden;
+                                    }
+                                    break;
+                                default:
+                                    commandRun = false;
+                                    break;
+                            }
                         }
                     }
+                    // The slide data is published after every command, including unknown ones and ones
+                    // where no presentation was available.
+                    UpdateSlideDataSources();
                 }
-                // The slide data is published after every command, including unknown ones and ones
-                // where no presentation was available.
-                UpdateSlideDataSources();
-                runningCommand = false;
+                finally
+                {
+                    // Reset even when a command throws, or the timer would never refresh again.
+                    runningCommand = false;
+                }
             }
             else
             {
@@ -344,6 +353,12 @@ namespace PowerPointPlugin.Control
             }
 
             string ppTempPath = Path.Combine(vectirPath, "ppImage.png");
+            // The previous image is disposed before it is replaced so its GDI resources are freed.
+            if (slideImage != null)
+            {
+                slideImage.Dispose();
+                slideImage = null;
+            }
             bool exportImage = true;
             try
             {
@@ -829,10 +844,8 @@ namespace PowerPointPlugin.Control
                     string[] files = Directory.GetFiles(pptPath, "*.ppt");
                     foreach (string file in files)
                     {
-                        // The match is a substring test on the full path, so every file whose path
-                        // contains fileName is opened in turn, and the last one opened stays
-                        // current.
-                        if (file.Contains(fileName))
+                        // The name must be the file's whole name, as the file-name list gives it.
+                        if (Path.GetFileName(file) == fileName)
                         {
                             if (CheckPowerPoint())
                             {

@@ -118,14 +118,39 @@ namespace PowerPointPlugin.Tests
         public void PointerCommandsSetPenArrowAndHideRestoresTheLastChosen()
         {
             Open("talk.ppt");
-            Run(CommandList.LaserPoint);
+            Run(CommandList.InkPoint);
             Assert.Equal(PpSlideShowPointerType.ppSlideShowPointerPen, View().PointerType);
             Run(CommandList.EraserPoint);
             Assert.Equal(PpSlideShowPointerType.ppSlideShowPointerAlwaysHidden, View().PointerType);
             Run(CommandList.EraserPoint);
             Assert.Equal(PpSlideShowPointerType.ppSlideShowPointerPen, View().PointerType);
-            Run(CommandList.InkPoint);
+            Run(CommandList.LaserPoint);
             Assert.Equal(PpSlideShowPointerType.ppSlideShowPointerArrow, View().PointerType);
+        }
+
+        [Fact]
+        public void StartingTheShowOfAnotherPresentationDrivesThatShow()
+        {
+            Open("talk.ppt");
+            // The user opens a second presentation in PowerPoint itself.
+            PowerPointApp().Presentations.Open(Path.Combine(folder, "review.ppt"), MsoTriState.msoTrue, MsoTriState.msoFalse, MsoTriState.msoTrue);
+            Run(CommandList.StartPresentation);
+            Run(CommandList.NextSlide);
+            Assert.Equal(2, View().Slide.SlideIndex);
+        }
+
+        [Fact]
+        public void AFailedCommandLeavesTheTimerFollowingTheShow()
+        {
+            File.WriteAllText(Path.Combine(folder, "empty.ppt"), "");
+            Run(CommandList.NextSlide);
+            // A presentation with no slides has no show to run.
+            PowerPointApp().Presentations.Open(Path.Combine(folder, "empty.ppt"), MsoTriState.msoTrue, MsoTriState.msoFalse, MsoTriState.msoTrue);
+            Assert.ThrowsAny<Exception>(() => plugin.RunStandardCommand((int)CommandList.NextSlide));
+            Open("talk.ppt");
+            View().Next();
+            Thread.Sleep(2000);
+            Assert.Equal(2, Index);
         }
 
         [Fact]
@@ -137,6 +162,16 @@ namespace PowerPointPlugin.Tests
             Open("review.ppt");
             Assert.Equal(new[] { "Year in review", "Next year" }, Last(DataSourceList.SlideNames).StringList);
             Assert.Equal(1, Index);
+        }
+
+        [Fact]
+        public void TheSinkOpensOnlyThePresentationWithThatWholeName()
+        {
+            File.WriteAllText(Path.Combine(folder, "smalltalk.ppt"), "Small talk\n");
+            Open("talk.ppt");
+            Open("");
+            Assert.Equal(new[] { "Welcome", "Results", "Questions" }, Last(DataSourceList.SlideNames).StringList);
+            Assert.Equal(new[] { ((int)EventList.ShowBegin).ToString() }, events);
         }
 
         [Fact]
