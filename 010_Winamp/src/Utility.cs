@@ -37,9 +37,10 @@ namespace Winamp
 				return result;
 			}
 			
+			XmlTextReader xmlReader = null;
 			try
 			{
-				XmlTextReader xmlReader = new System.Xml.XmlTextReader(playlistsFile);
+				xmlReader = new System.Xml.XmlTextReader(playlistsFile);
 				if (xmlReader != null)
 				{
 					// Ignore is set so a DOCTYPE in the file neither stops the read nor gets
@@ -60,12 +61,18 @@ namespace Winamp
 							}
 						}
 					}
-					xmlReader.Close();
 				}
 			}
 			catch (Exception)
 			{
 				// ignore
+			}
+			finally
+			{
+				if (xmlReader != null)
+				{
+					xmlReader.Close();
+				}
 			}
 			
 			return result;

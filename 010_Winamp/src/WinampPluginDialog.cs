@@ -26,6 +26,9 @@ namespace Winamp {
 		private NumberOnlyTextBox txtBxPlaylistItems;
 		#endregion
 
+		// Shown in the directory label while no playlist directory is stored; never saved.
+		private const string NoPlaylistDirText = "No playlist directory is set";
+
 		// keep a track of some plugin settings that are accessible from within the dialog
 		private EvriNo.GetSettingDelegate getSettingDelegate;
 		private SaveDialogSettingDelegate saveSettingDelegate;
@@ -290,11 +293,11 @@ namespace Winamp {
 			// shows as unchecked.
 			this.checkBoxMenuLimit.IsChecked = limitLoads == "true";
 
-			// A null directory shows placeholder text in the label. The check in ApplyChanges only
-			// skips an empty label, so whatever the label shows is what gets saved.
+			// A null directory shows placeholder text in the label. ApplyChanges skips an empty
+			// label and the placeholder, so only a stored or chosen directory gets saved.
 			string plDir = getSettingDelegate("PlaylistDir");
 			if (plDir == null)
-				this.lblPlaylistDir.Content = "No playlist directory is set";
+				this.lblPlaylistDir.Content = NoPlaylistDirText;
 			else
 				this.lblPlaylistDir.Content = plDir;
 
@@ -318,7 +321,7 @@ namespace Winamp {
 			}
 
 			// playlist dir
-			if (lblPlaylistDir.Content != null && lblPlaylistDir.Content.ToString().Length > 0) {
+			if (lblPlaylistDir.Content != null && lblPlaylistDir.Content.ToString().Length > 0 && lblPlaylistDir.Content.ToString() != NoPlaylistDirText) {
 				this.saveSettingDelegate("PlaylistDir", lblPlaylistDir.Content.ToString());
 			}
 

@@ -69,8 +69,8 @@ namespace Winamp.MediaLibrary
         }
 
         /// <summary>
-        /// Walks every index entry's field chain in the data file. Only chains that don't contain a
-        /// column or type-1 record become tracks.
+        /// Walks every index entry's field chain in the data file. Only chains that read whole and
+        /// don't contain a column or type-1 record become tracks.
         /// </summary>
         public List<TrackRecord> GetTracks()
         {
@@ -181,6 +181,11 @@ namespace Winamp.MediaLibrary
                     }
                     catch (Exception e)
                     {
+                        // A field that can't be read ends its chain, and the partial record is
+                        // dropped.
+                        lastError = e.Message;
+                        offset = 0;
+                        currentTrack = null;
                     }
                 }
                 while (offset != 0 && dataRecInd++ < 1000);
