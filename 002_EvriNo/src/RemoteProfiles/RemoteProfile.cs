@@ -211,11 +211,16 @@ namespace EvriNo.RemoteProfiles
 
                                 if (System.Threading.Monitor.TryEnter(control.ControlDataAccess, 3000))
                                 {
-                                    control.SetData(data);
-                                    // If SetData throws, this Exit is skipped and the control lock
-                                    // stays held by this thread. The catch below swallows the
-                                    // error.
-                                    System.Threading.Monitor.Exit(control.ControlDataAccess);
+                                    // The control lock is released even when SetData throws; the
+                                    // catch below swallows the error.
+                                    try
+                                    {
+                                        control.SetData(data);
+                                    }
+                                    finally
+                                    {
+                                        System.Threading.Monitor.Exit(control.ControlDataAccess);
+                                    }
                                 }
                             }
                         }
@@ -233,8 +238,14 @@ namespace EvriNo.RemoteProfiles
 
                                 if (System.Threading.Monitor.TryEnter(dlg.ControlDataAccess, 3000))
                                 {
-                                    dlg.SetData(data);
-                                    System.Threading.Monitor.Exit(dlg.ControlDataAccess);
+                                    try
+                                    {
+                                        dlg.SetData(data);
+                                    }
+                                    finally
+                                    {
+                                        System.Threading.Monitor.Exit(dlg.ControlDataAccess);
+                                    }
                                 }
                             }
                         }
