@@ -981,29 +981,17 @@ namespace BTRemote
         /// <returns></returns>
         public static System.Windows.Media.ImageSource GetWPFImageSource(System.Drawing.Bitmap bmp)
         {
-            // GetHbitmap creates a GDI bitmap handle. CreateBitmapSourceFromHBitmap copies the
-            // pixels, so the handle and the bitmap, which callers hand over, are released here.
-            IntPtr handle = bmp.GetHbitmap();
-
-            Int32Rect empty = Int32Rect.Empty;
-            // Int32Rect.Empty converts the whole bitmap. (IntPtr)0 passes no palette.
+            // The control library's conversion copies the pixels and releases the GDI handle it
+            // makes; the bitmap, which callers hand over, is released here.
             try
             {
-                return Imaging.CreateBitmapSourceFromHBitmap(
-                        handle,
-                        (IntPtr)0,
-                        empty,
-                        BitmapSizeOptions.FromEmptyOptions());
+                return Vectir.ControlLib.Utility.Graphics.GetWPFImageSource(bmp);
             }
             finally
             {
-                DeleteObject(handle);
                 bmp.Dispose();
             }
         }
-
-        [System.Runtime.InteropServices.DllImport("gdi32.dll")]
-        private static extern bool DeleteObject(IntPtr hObject);
 
 
         /// <summary>

@@ -9,7 +9,6 @@ using Bitmap = System.Drawing.Bitmap;
 using System.Resources;
 using System.IO;
 using System.Windows.Interop;
-using System.Runtime.InteropServices;
 using System.Text.RegularExpressions;
 using System.Windows.Documents;
 using System.Diagnostics;
@@ -847,25 +846,11 @@ namespace BTRemote
             return RemoteSym;
         }
 
-        [DllImport("gdi32.dll")]
-        private static extern bool DeleteObject(IntPtr hObject);
-
-        // Method to convert a System.Drawing.Bitmap to a WPF System.Windows.Media.ImageSource object.
+        // Method to convert a System.Drawing.Bitmap to a WPF System.Windows.Media.ImageSource object;
+        // the control library's conversion releases the GDI handle it makes.
         public static System.Windows.Media.ImageSource GetWPFImageSource(Bitmap bmp)
         {
-            IntPtr hBitmap = bmp.GetHbitmap();
-            // Int32Rect.Empty converts the whole bitmap.
-            Int32Rect sourceRect = Int32Rect.Empty;
-
-            // The pixels are copied, so the GDI handle is deleted once the source is made.
-            try
-            {
-                return Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, sourceRect, System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
-            }
-            finally
-            {
-                DeleteObject(hBitmap);
-            }
+            return Vectir.ControlLib.Utility.Graphics.GetWPFImageSource(bmp);
         }
 
         private void CheckBoxWiFiEnabled_Checked(object sender, RoutedEventArgs e)
