@@ -18,9 +18,9 @@ namespace EvriNo.RemoteProfiles
                                                 // if not then a default image is provided by the phone
         private bool verticalOrientation;          // If True, the progress bar will operate in a vertical orientation
         /// <summary>
-        /// Despite the comment, this is the bar colour; it defaults to black.
+        /// The bar colour; it defaults to black.
         /// </summary>
-        private Color barColor;                     // Progress bar border color
+        private Color barColor;                     // Progress bar color
 
         private int progressValue;              // Value of the progress bar
 

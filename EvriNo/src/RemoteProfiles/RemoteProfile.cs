@@ -294,7 +294,7 @@ namespace EvriNo.RemoteProfiles
                     setDataBoundMenuLock = new object();
 
                 // If this times out the update is dropped; the try/catch surrounds the call, so an
-                // exception before line 1452 leaves this lock held.
+                // exception before the Exit below leaves this lock held.
                 if (System.Threading.Monitor.TryEnter(setDataBoundMenuLock, 3000))
                 {
                     if (menus != null)
