@@ -3,7 +3,7 @@ using System.Linq;
 using System.Text;
 
 /// <summary>
-/// The phone's messages in the wire format of 006_BTRemote/src/NetworkLib/BTStack.Engine.cs, for the
+/// The phone's messages in the wire format of NetworkLib/src/NetworkLib/BTStack.Engine.cs, for the
 /// tests that play the phone over WiFi or Bluetooth.
 /// </summary>
 public static class PhoneFrames
