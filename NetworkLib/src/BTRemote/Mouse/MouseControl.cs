@@ -12,7 +12,7 @@ namespace BTRemote.Mouse
 
         public static void SetCursorPosition(int x, int y)
         {
-            Module1.SetCursorPos(x, y);
+            NativeMethods.SetCursorPos(x, y);
         }
     }
 }

@@ -2,7 +2,7 @@ using System.Runtime.InteropServices;
 
 namespace BTRemote.Mouse
 {
-    internal static class Module1
+    internal static class NativeMethods
     {
         [DllImport("user32.dll")]
         public static extern bool SetCursorPos(int x, int y);
