@@ -42,7 +42,7 @@ namespace NetworkLib
                     break;
             }
 
-            const int MASK_LEN = 8184;
+            const int MAX_MENU_DATA_LEN = 8184;
 
             int menuLen;
 
@@ -50,13 +50,13 @@ namespace NetworkLib
             
             // Room for the next page text is held back so the next page record can still be added
             // when the page fills.
-            int guard = MASK_LEN - nextPgBytesLen; //if the end of list is reached, guarantee that it tries to add the next/more command, at the end
+            int guard = MAX_MENU_DATA_LEN - nextPgBytesLen; //if the end of list is reached, guarantee that it tries to add the next/more command, at the end
 
             bool isNextPgCmndEnabled = false;
 
             int index;
-            int k;
-            int l;
+            int textPos;
+            int insertPos;
 
             // Resumes from the item where the previous page stopped.
             index = menuItem.PageIndex;
@@ -67,7 +67,7 @@ namespace NetworkLib
                 {
                     btsArray = System.Text.Encoding.UTF8.GetBytes(menuItem.DataBoundItems[index]);
 
-                    int commandsz = (int)btsArray.Length;
+                    int commandsz = btsArray.Length;
 
                     // The 6 covers the five framing bytes and the null terminator. For example,
                     // with nothing loaded and a 13-byte next page text, guard is 8171, so an item
@@ -81,7 +81,6 @@ namespace NetworkLib
                             continue;
                         }
                         isNextPgCmndEnabled = true;
-                        btsArray = System.Text.Encoding.UTF8.GetBytes(nextPageMssg);
 
                         optByte = 4;
                         // Records where the next page starts so the following call resumes there.
@@ -93,37 +92,30 @@ namespace NetworkLib
                         // of the items already added.
                         menuData.Insert(menuDataStartPos, 96); //List objects are allowed to grow and shrink
 
-                        l = menuDataStartPos + 1;
+                        insertPos = menuDataStartPos + 1;
                         btsArray = System.Text.Encoding.UTF8.GetBytes(nextPageMssg);
                         menuLen = btsArray.Length;
-                        k = 0;
+                        textPos = 0;
                         if (0 < menuLen)
                         {
                             // Text longer than 99 bytes is cut to 99.
-                            if (menuLen <= 99)
-                            {
-                            }
-                            else
+                            if (menuLen > 99)
                             {
                                 menuLen = 99;
                             }
                             do
                             {
-                               menuData.Insert(l, btsArray[k]);
-                               l++;
-                               k++;
-                            } while (k < menuLen);
+                               menuData.Insert(insertPos, btsArray[textPos]);
+                               insertPos++;
+                               textPos++;
+                            } while (textPos < menuLen);
                         }
-                        menuData.Insert(l, 0);
-                        int keyCmdIndex = l + 1;
+                        menuData.Insert(insertPos++, 0);
                         // Option byte 4 marks the next page command.
-                        menuData.Insert(keyCmdIndex, 4);
-                        int cmdIdHighIndex = keyCmdIndex + 1;
-                        menuData.Insert(cmdIdHighIndex, (byte)(menuItem.MenuCommandID >> 8));
-                        int cmdIdLowIndex = cmdIdHighIndex + 1;
-                        menuData.Insert(cmdIdLowIndex, (byte)menuItem.MenuCommandID);
-                        int endMarkerIndex = cmdIdLowIndex + 1;
-                        menuData.Insert(endMarkerIndex, 97);
+                        menuData.Insert(insertPos++, 4);
+                        menuData.Insert(insertPos++, (byte)(menuItem.MenuCommandID >> 8));
+                        menuData.Insert(insertPos++, (byte)menuItem.MenuCommandID);
+                        menuData.Insert(insertPos, 97);
                         ++numCmndsAdded;
                         *numBytesLoaded += btsArray.Length + 6;
                         ++index;
@@ -144,16 +136,16 @@ namespace NetworkLib
                     {
                         menuLen = 99;
                     }
-                    k = 0;
+                    textPos = 0;
                     if (0 < menuLen)
                     {
                         do
                         {
-                            menuData.Add(btsArray[k]);
-                            k++;
-                        } while (k < menuLen);
+                            menuData.Add(btsArray[textPos]);
+                            textPos++;
+                        } while (textPos < menuLen);
                     }
-                    menuData.Add((byte)0);
+                    menuData.Add(0);
                     menuData.Add(optByte);
                     menuData.Add((byte)(menuItem.MenuCommandID >> 8));
                     menuData.Add((byte)(menuItem.MenuCommandID));
