@@ -520,9 +520,8 @@ namespace WindowsControl
         {
 
 
-            // The cast is redundant; the data is already a string.
             if (winController != null)
-                return winController.SetStringData(dataID, (string)data);
+                return winController.SetStringData(dataID, data);
 
             return false; 
         }
