@@ -86,7 +86,7 @@ namespace WindowsControl
         {
             get
             {
-                // The plugin reports itself as a packaged plugin.
+                // The plugin reports itself as a system plugin.
                 return PluginType.System;
             }
         }
