@@ -35,8 +35,7 @@ namespace WindowsControl
             PluginVersion = "2.0.0";                                                                     // sets version number 
             // The file's last write time stands in for the build date, so copying or touching the
             // assembly changes what the dialog shows.
-            DateTime BuildDate = File.GetLastWriteTime(Assembly.GetExecutingAssembly().Location);        // gets the write time as the build date!!
-            this.BuildDate = BuildDate;
+            BuildDate = File.GetLastWriteTime(Assembly.GetExecutingAssembly().Location);                 // gets the write time as the build date!!
             DeveloperName = "Zenrimex Technology";                                                     // sets the name of the plugin developer
             // GetPluginImage can return null if the resource is absent, and the dialog then gets
             // no image.
