@@ -33,11 +33,11 @@ namespace VolumeControl
 
             List<DataDescriptor> dataList = new List<DataDescriptor>();
 
-            dataList.Add(new DataDescriptor(0, "Master Volume Source", "Updated whenever the Master volume changes. Range 0-100%", typeof(int)));
+            dataList.Add(new DataDescriptor(DataID.MASTER_VOLUME, "Master Volume Source", "Updated whenever the Master volume changes. Range 0-100%", typeof(int)));
 
             if (!vistaActive) // kludge, we no longer have separate master and wave volume support so don't bother
             {
-                dataList.Add(new DataDescriptor(1, "Wave Volume Source", "Updated whenever the Wave volume changes. Range 0-100%", typeof(int)));
+                dataList.Add(new DataDescriptor(DataID.WAVE_VOLUME, "Wave Volume Source", "Updated whenever the Wave volume changes. Range 0-100%", typeof(int)));
             }
 
             // The group name is empty because there is only one group.
@@ -65,11 +65,11 @@ namespace VolumeControl
 
             List<DataDescriptor> dataList = new List<DataDescriptor>();
 
-            dataList.Add(new DataDescriptor(0, "Master Volume Sink", "Sets the Master volume. Range 0-100%", typeof(int)));
+            dataList.Add(new DataDescriptor(DataID.MASTER_VOLUME, "Master Volume Sink", "Sets the Master volume. Range 0-100%", typeof(int)));
 
             if (!vistaActive) // kludge, we no longer have separate master and wave volume support so don't bother
             {
-                dataList.Add(new DataDescriptor(1, "Wave Volume Sink", "Sets the Wave volume. Range 0-100%", typeof(int)));
+                dataList.Add(new DataDescriptor(DataID.WAVE_VOLUME, "Wave Volume Sink", "Sets the Wave volume. Range 0-100%", typeof(int)));
             }
 
             DataGroup dataGroup = new DataGroup("", dataList);

@@ -350,12 +350,12 @@ namespace VolumeControl
         /// </summary>
         public virtual void RefreshDataSource(int dataID)
         {
-            if (dataID == 0)
+            if (dataID == DataID.MASTER_VOLUME)
             {
                 if (Monitor.TryEnter(volumeCntrlLock, 200))
                 {
                     masterVolume = volumeController.GetMasterVolume();
-                    DataSourceEventArgs e = new DataSourceEventArgs(0, volumeController.GetMasterVolume());
+                    DataSourceEventArgs e = new DataSourceEventArgs(DataID.MASTER_VOLUME, volumeController.GetMasterVolume());
                     volumeEventDelegate(e);
                     Monitor.Exit(volumeCntrlLock);
                 }
@@ -377,7 +377,7 @@ namespace VolumeControl
                 if (newVol != masterVolume)
                 {
                     masterVolume = newVol;
-                    DataSourceEventArgs e = new DataSourceEventArgs(0, newVol);
+                    DataSourceEventArgs e = new DataSourceEventArgs(DataID.MASTER_VOLUME, newVol);
                     volumeEventDelegate(e);
                 }
 
