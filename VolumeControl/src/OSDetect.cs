@@ -7,7 +7,7 @@ namespace VolumeControl
     {
         public static bool IsXPActive
         {
-            get { return true; ; }
+            get { return true; }
         }
 
         public static bool IsVistaActive

@@ -45,7 +45,7 @@ namespace VolumeControl {
             PluginName = "Volume Control Plugin";
             PluginVersion = "2.0.0";
 
-            DateTime lastBuildDate = File.GetLastWriteTime(Assembly.GetExecutingAssembly().Location); ;
+            DateTime lastBuildDate = File.GetLastWriteTime(Assembly.GetExecutingAssembly().Location);
             BuildDate = lastBuildDate;
 
             DeveloperName = "Zenrimex Technology";
