@@ -301,7 +301,7 @@ namespace VolumeControl {
                 && (e.Key != Key.Next)
                 && (e.Key != Key.Prior)
                 && (e.Key != Key.Return) // vertical return
-                && (e.Key != Key.Return) // horizontal return
+                && (e.Key != Key.Enter) // horizontal return
                 && (e.Key != Key.Escape)
                 && (e.Key != Key.Home)
                 && (e.Key != Key.End)))
