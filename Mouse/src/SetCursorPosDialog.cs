@@ -319,7 +319,7 @@ namespace Mouse
 
 			// Any int is written as it stands, with no range check. Values outside -9999..9999 are
 			// only caught when OK is pressed.
-			set { int pos = value; textBoxXPos.Text = pos.ToString(); }
+			set { textBoxXPos.Text = value.ToString(); }
 
 		}
 
@@ -343,7 +343,7 @@ namespace Mouse
 			// int.Parse throws.
 			get { return int.Parse( textBoxYPos.Text ); }
 
-			set { int pos = value; textBoxYPos.Text = pos.ToString(); }
+			set { textBoxYPos.Text = value.ToString(); }
 
 		}
 
