@@ -459,7 +459,7 @@ namespace Mouse
 
 				e.Key == System.Windows.Input.Key.Prior ||
 
-				e.Key == System.Windows.Input.Key.Return || e.Key == System.Windows.Input.Key.Return ||
+				e.Key == System.Windows.Input.Key.Return || e.Key == System.Windows.Input.Key.Enter ||
 
 				e.Key == System.Windows.Input.Key.Escape ||
 
