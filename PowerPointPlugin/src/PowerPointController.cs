@@ -629,9 +629,9 @@ namespace PowerPointPlugin.Control
             {
                 notes = "No notes";
             }
-            int error;
+            int slideNumber;
             // Eliminate crash bug if only slide number in notes - HACK
-            if (Int32.TryParse(notes, out error))
+            if (Int32.TryParse(notes, out slideNumber))
             {
                 notes = "No notes";
             }
@@ -931,8 +931,8 @@ namespace PowerPointPlugin.Control
                 ClearSlideImage();
                 // An empty slide-name list is sent so the remote drops the titles of the show that
                 // ended.
-                DataSourceEventArgs args2 = new DataSourceEventArgs((int)DataSourceList.SlideNames, slideNames);
-                ppDataEventDelegate(args2);
+                DataSourceEventArgs slideNamesArgs = new DataSourceEventArgs((int)DataSourceList.SlideNames, slideNames);
+                ppDataEventDelegate(slideNamesArgs);
                 PluginEventArgs args = new PluginEventArgs(((int)EventList.ShowEnd).ToString());
                 ppEventDelegate(args);
             }
