@@ -682,8 +682,7 @@ namespace PowerPointPlugin.Control
             {
                 if (ssView != null)
                 {
-                    int index = GetSlideIndex();
-                    progressStr = (index).ToString() + " of " + GetSlideCount().ToString();
+                    progressStr = GetSlideIndex().ToString() + " of " + GetSlideCount().ToString();
                 }
             }
             DataSourceEventArgs args = new DataSourceEventArgs((int)DataSourceList.SlideProgress, progressStr);
