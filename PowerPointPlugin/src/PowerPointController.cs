@@ -956,15 +956,12 @@ namespace PowerPointPlugin.Control
             {
                 if (ppPres != null)
                 {
-                    if (ppPres != null)
+                    // The presentation is closed and PowerPoint quit only while the
+                    // application reports itself as active; every error during cleanup is
+                    // ignored so shutdown always finishes.
+                    if (ppApp.Active == Microsoft.Office.Core.MsoTriState.msoTrue)
                     {
-                        // The presentation is closed and PowerPoint quit only while the
-                        // application reports itself as active; every error during cleanup is
-                        // ignored so shutdown always finishes.
-                        if (ppApp.Active == Microsoft.Office.Core.MsoTriState.msoTrue)
-                        {
-                            ppPres.Close();
-                        }
+                        ppPres.Close();
                     }
                 }
                 if (ppApp != null)
