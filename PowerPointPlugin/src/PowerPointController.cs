@@ -201,8 +201,8 @@ namespace PowerPointPlugin.Control
                                     }
                                     break;
                                 case ((int)CommandList.ZoomOut):
-                                    // Zoom moves in steps of 10 and is kept within 10 to 400: from 15
-                                    // zoom-out gives 5 is blocked because 15 is below 20.
+                                    // Zoom moves in steps of 10 and is kept within 10 to 400: from 15,
+                                    // zooming out to 5 is blocked because 15 is below 20.
                                     if (ppApp.ActiveWindow.View.Zoom >= 20)
                                     {
                                         ppApp.ActiveWindow.View.Zoom -= 10;
