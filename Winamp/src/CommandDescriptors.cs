@@ -45,61 +45,61 @@ namespace Winamp
             commandGroups = new List<CommandGroup>();
 
             // Player group
-            List<CommandDescriptor> group1Descriptors = new List<CommandDescriptor>();
+            List<CommandDescriptor> playerDescriptors = new List<CommandDescriptor>();
             // Player ids run 0 to 9. Each group keeps its own id band: Playlists uses 100s, Volume
             // 200s, Window/Visual 300s and File Browser 400s. A new id should stay unique across
             // all groups.
-            group1Descriptors.Add(new CommandDescriptor(0, "Play/Pause", "Plays or pauses the current track", CommandType.Standard, DefaultEnableDelay));
-            group1Descriptors.Add(new CommandDescriptor(8, "Play", "Plays the current track", CommandType.Standard, DefaultEnableDelay)); // Play
-            group1Descriptors.Add(new CommandDescriptor(9, "Pause", "Pauses the current track", CommandType.Standard, DefaultEnableDelay)); // Pause
-            group1Descriptors.Add(new CommandDescriptor(1, "Stop", "Stops playback", CommandType.Standard, DefaultEnableDelay)); // Stop
-            group1Descriptors.Add(new CommandDescriptor(2, "Next Track", "Starts playback of the next track", CommandType.Standard, DefaultEnableDelay));
-            group1Descriptors.Add(new CommandDescriptor(3, "Previous Track", "Starts playback of the previous track", CommandType.Standard, DefaultEnableDelay)); // Prev
-            group1Descriptors.Add(new CommandDescriptor(4, "Forward 10s", "Skips forwards 10s in the current track", CommandType.Standard, DefaultEnableDelay));
-            group1Descriptors.Add(new CommandDescriptor(5, "Back 10s", "Skips back 10 in the current track", CommandType.Standard, DefaultEnableDelay));
-            group1Descriptors.Add(new CommandDescriptor(7, "Toggle Shuffle", "Turns shuffle on or off", CommandType.Standard, DefaultEnableDelay));
-            group1Descriptors.Add(new CommandDescriptor(6, "Toggle Repeat", "Turns repeat on or off", CommandType.Standard, DefaultEnableDelay));
-            CommandGroup group1 = new CommandGroup("Player", group1Descriptors); commandGroups.Add(group1);
+            playerDescriptors.Add(new CommandDescriptor(0, "Play/Pause", "Plays or pauses the current track", CommandType.Standard, DefaultEnableDelay));
+            playerDescriptors.Add(new CommandDescriptor(8, "Play", "Plays the current track", CommandType.Standard, DefaultEnableDelay)); // Play
+            playerDescriptors.Add(new CommandDescriptor(9, "Pause", "Pauses the current track", CommandType.Standard, DefaultEnableDelay)); // Pause
+            playerDescriptors.Add(new CommandDescriptor(1, "Stop", "Stops playback", CommandType.Standard, DefaultEnableDelay)); // Stop
+            playerDescriptors.Add(new CommandDescriptor(2, "Next Track", "Starts playback of the next track", CommandType.Standard, DefaultEnableDelay));
+            playerDescriptors.Add(new CommandDescriptor(3, "Previous Track", "Starts playback of the previous track", CommandType.Standard, DefaultEnableDelay)); // Prev
+            playerDescriptors.Add(new CommandDescriptor(4, "Forward 10s", "Skips forwards 10s in the current track", CommandType.Standard, DefaultEnableDelay));
+            playerDescriptors.Add(new CommandDescriptor(5, "Back 10s", "Skips back 10 in the current track", CommandType.Standard, DefaultEnableDelay));
+            playerDescriptors.Add(new CommandDescriptor(7, "Toggle Shuffle", "Turns shuffle on or off", CommandType.Standard, DefaultEnableDelay));
+            playerDescriptors.Add(new CommandDescriptor(6, "Toggle Repeat", "Turns repeat on or off", CommandType.Standard, DefaultEnableDelay));
+            commandGroups.Add(new CommandGroup("Player", playerDescriptors));
 
             // Playlists group
-            List<CommandDescriptor> group5Descriptors = new List<CommandDescriptor>();
+            List<CommandDescriptor> playlistDescriptors = new List<CommandDescriptor>();
             // DataListbox type: the playlist is chosen when the command is set up rather than when
             // it runs.
-            group5Descriptors.Add(new CommandDescriptor(100, "Load Playlist", "Loads a specified playlist. This is selected when the command is setup.", CommandType.Extended, DefaultEnableDelay));
-            group5Descriptors.Add(new CommandDescriptor(101, "Next Playlist", "Loads the next playlist in the playlist directory set from the Winamp plugin settings tab.", CommandType.Standard, DefaultEnableDelay));
-            group5Descriptors.Add(new CommandDescriptor(102, "Previous Playlist", "Loads the previous playlist in the playlist directory set from the Winamp plugin settings tab.", CommandType.Standard, DefaultEnableDelay));
-            CommandGroup group5 = new CommandGroup("Playlists", group5Descriptors); commandGroups.Add(group5);
+            playlistDescriptors.Add(new CommandDescriptor(100, "Load Playlist", "Loads a specified playlist. This is selected when the command is setup.", CommandType.Extended, DefaultEnableDelay));
+            playlistDescriptors.Add(new CommandDescriptor(101, "Next Playlist", "Loads the next playlist in the playlist directory set from the Winamp plugin settings tab.", CommandType.Standard, DefaultEnableDelay));
+            playlistDescriptors.Add(new CommandDescriptor(102, "Previous Playlist", "Loads the previous playlist in the playlist directory set from the Winamp plugin settings tab.", CommandType.Standard, DefaultEnableDelay));
+            commandGroups.Add(new CommandGroup("Playlists", playlistDescriptors));
 
             // Volume group
-            List<CommandDescriptor> group4Descriptors = new List<CommandDescriptor>();
+            List<CommandDescriptor> volumeDescriptors = new List<CommandDescriptor>();
             // Uses a delay of 0 instead of DefaultEnableDelay, unlike the other commands. Volume
             // Down below does the same.
-            group4Descriptors.Add(new CommandDescriptor(200, "Volume Up", "Adjusts the Winamp volume up", CommandType.Standard, 0));
-            group4Descriptors.Add(new CommandDescriptor(201, "Volume Down", "Adjusts the Winamp volume down", CommandType.Standard, 0));
-            group4Descriptors.Add(new CommandDescriptor(202, "Mute", "Mutes Winamps volume", CommandType.Standard, DefaultEnableDelay));
+            volumeDescriptors.Add(new CommandDescriptor(200, "Volume Up", "Adjusts the Winamp volume up", CommandType.Standard, 0));
+            volumeDescriptors.Add(new CommandDescriptor(201, "Volume Down", "Adjusts the Winamp volume down", CommandType.Standard, 0));
+            volumeDescriptors.Add(new CommandDescriptor(202, "Mute", "Mutes Winamps volume", CommandType.Standard, DefaultEnableDelay));
             // The preset level is chosen at setup, as with Load Playlist.
-            group4Descriptors.Add(new CommandDescriptor(203, "Preset Volume", "Sets Winamps volume to a preset level. The level is selected when the command is setup.", CommandType.Extended, DefaultEnableDelay));
-            CommandGroup group4 = new CommandGroup("Volume", group4Descriptors); commandGroups.Add(group4);
+            volumeDescriptors.Add(new CommandDescriptor(203, "Preset Volume", "Sets Winamps volume to a preset level. The level is selected when the command is setup.", CommandType.Extended, DefaultEnableDelay));
+            commandGroups.Add(new CommandGroup("Volume", volumeDescriptors));
 
             // Window/Visual group
-            List<CommandDescriptor> group2Descriptors = new List<CommandDescriptor>();
-            group2Descriptors.Add(new CommandDescriptor(300, "Toggle Visuals", "Toggles the Winamp Visuals window", CommandType.Standard, DefaultEnableDelay));
+            List<CommandDescriptor> windowDescriptors = new List<CommandDescriptor>();
+            windowDescriptors.Add(new CommandDescriptor(300, "Toggle Visuals", "Toggles the Winamp Visuals window", CommandType.Standard, DefaultEnableDelay));
             // Id 302 is listed before 301, and 305 before 304 below. The display order here is
             // independent of the numeric id.
-            group2Descriptors.Add(new CommandDescriptor(302, "Toggle Full Screen", "Toggles between Full Screen mode and the last display mode", CommandType.Standard, DefaultEnableDelay));
-            group2Descriptors.Add(new CommandDescriptor(301, "Window Min/Max", "Minimises/Maximises the Winamp window", CommandType.Standard, DefaultEnableDelay));
-            group2Descriptors.Add(new CommandDescriptor(303, "Restart Winamp", "Restarts Winamp", CommandType.Standard, DefaultEnableDelay));
-            group2Descriptors.Add(new CommandDescriptor(305, "Open Winamp", "Opens Winamp", CommandType.Standard, DefaultEnableDelay));
-            group2Descriptors.Add(new CommandDescriptor(304, "Close Winamp", "Closes Winamp", CommandType.Standard, DefaultEnableDelay));
-            CommandGroup group2 = new CommandGroup("Window/Visual", group2Descriptors); commandGroups.Add(group2);
+            windowDescriptors.Add(new CommandDescriptor(302, "Toggle Full Screen", "Toggles between Full Screen mode and the last display mode", CommandType.Standard, DefaultEnableDelay));
+            windowDescriptors.Add(new CommandDescriptor(301, "Window Min/Max", "Minimises/Maximises the Winamp window", CommandType.Standard, DefaultEnableDelay));
+            windowDescriptors.Add(new CommandDescriptor(303, "Restart Winamp", "Restarts Winamp", CommandType.Standard, DefaultEnableDelay));
+            windowDescriptors.Add(new CommandDescriptor(305, "Open Winamp", "Opens Winamp", CommandType.Standard, DefaultEnableDelay));
+            windowDescriptors.Add(new CommandDescriptor(304, "Close Winamp", "Closes Winamp", CommandType.Standard, DefaultEnableDelay));
+            commandGroups.Add(new CommandGroup("Window/Visual", windowDescriptors));
 
             // File browser group
-            List<CommandDescriptor> group3Descriptors = new List<CommandDescriptor>();
+            List<CommandDescriptor> fileBrowserDescriptors = new List<CommandDescriptor>();
             // FileBrowser type: the file or folder comes from the file browser menu. 400 plays it
             // and 401 enqueues it.
-            group3Descriptors.Add(new CommandDescriptor(400, "Play in Winamp", "Plays a file or folder selected from the file browser menu in Winamp", CommandType.Extended, DefaultEnableDelay));
-            group3Descriptors.Add(new CommandDescriptor(401, "Enqueue in Winamp", "Enqueues a file or folder selected from the file browser menu in Winamp", CommandType.Extended, DefaultEnableDelay));
-            CommandGroup group3 = new CommandGroup("File Browser", group3Descriptors); commandGroups.Add(group3);
+            fileBrowserDescriptors.Add(new CommandDescriptor(400, "Play in Winamp", "Plays a file or folder selected from the file browser menu in Winamp", CommandType.Extended, DefaultEnableDelay));
+            fileBrowserDescriptors.Add(new CommandDescriptor(401, "Enqueue in Winamp", "Enqueues a file or folder selected from the file browser menu in Winamp", CommandType.Extended, DefaultEnableDelay));
+            commandGroups.Add(new CommandGroup("File Browser", fileBrowserDescriptors));
 
             
         }

@@ -105,63 +105,63 @@ namespace Winamp
             dataSourceGroups = new List<DataGroup>();
 
             // track group 
-            List<DataDescriptor> descriptors = new List<DataDescriptor>();
-            descriptors.Add(new DataDescriptor(DataID.TRACK_POS, "Winamp track position", "Text string that holds the position of the current track formatted as mm:ss", typeof(string)));
+            List<DataDescriptor> trackDescriptors = new List<DataDescriptor>();
+            trackDescriptors.Add(new DataDescriptor(DataID.TRACK_POS, "Winamp track position", "Text string that holds the position of the current track formatted as mm:ss", typeof(string)));
             // Int32 here, whereas TRACK_POS and REMAINING_TRACK_TIME below are mm:ss strings.
-            descriptors.Add(new DataDescriptor(DataID.TRACK_POS_PERCENT, "Winamp percent track position", "Integer value that holds the current Winamp track position as a percentage", typeof(Int32)));
-            descriptors.Add(new DataDescriptor(DataID.REMAINING_TRACK_TIME, "Winamp remaining track time", "Text string that holds the remaining track time for the currently playing track. Formatted as mm:ss.", typeof(string)));
-            descriptors.Add(new DataDescriptor(DataID.TRACK_NAME, "Winamp track name", "Text string that holds the name of the currently playing track", typeof(string)));
-            descriptors.Add(new DataDescriptor(DataID.ARTIST_NAME, "Winamp artist name", "Text string that holds the artist name for the currently playing track", typeof(string)));
-            descriptors.Add(new DataDescriptor(DataID.TRACK_ARTIST_NAME, "Winamp Track-Artist", "Text string that holds the current track and artist names together", typeof(string)));
-            descriptors.Add(new DataDescriptor(DataID.ALBUM_NAME_SOURCE, "Winamp album name", "Text string that holds the album name for the current track.", typeof(string))); 
-            descriptors.Add(new DataDescriptor(DataID.POSITION_IN_PLAYLIST_SOURCE, "Winamp track position in playlist", "Text string that holds the track position in the current playlist. i.e '5 of 12 in Rock'.", typeof(string)));             
-            descriptors.Add(new DataDescriptor(DataID.BIT_RATE_SOURCE, "Winamp track bit rate", "Text string that holds the bit rate of the current track.", typeof(string)));
+            trackDescriptors.Add(new DataDescriptor(DataID.TRACK_POS_PERCENT, "Winamp percent track position", "Integer value that holds the current Winamp track position as a percentage", typeof(Int32)));
+            trackDescriptors.Add(new DataDescriptor(DataID.REMAINING_TRACK_TIME, "Winamp remaining track time", "Text string that holds the remaining track time for the currently playing track. Formatted as mm:ss.", typeof(string)));
+            trackDescriptors.Add(new DataDescriptor(DataID.TRACK_NAME, "Winamp track name", "Text string that holds the name of the currently playing track", typeof(string)));
+            trackDescriptors.Add(new DataDescriptor(DataID.ARTIST_NAME, "Winamp artist name", "Text string that holds the artist name for the currently playing track", typeof(string)));
+            trackDescriptors.Add(new DataDescriptor(DataID.TRACK_ARTIST_NAME, "Winamp Track-Artist", "Text string that holds the current track and artist names together", typeof(string)));
+            trackDescriptors.Add(new DataDescriptor(DataID.ALBUM_NAME_SOURCE, "Winamp album name", "Text string that holds the album name for the current track.", typeof(string))); 
+            trackDescriptors.Add(new DataDescriptor(DataID.POSITION_IN_PLAYLIST_SOURCE, "Winamp track position in playlist", "Text string that holds the track position in the current playlist. i.e '5 of 12 in Rock'.", typeof(string)));             
+            trackDescriptors.Add(new DataDescriptor(DataID.BIT_RATE_SOURCE, "Winamp track bit rate", "Text string that holds the bit rate of the current track.", typeof(string)));
             // The only source whose value type is System.Drawing.Image.
-            descriptors.Add(new DataDescriptor(DataID.ALBUM_ART_SOURCE, "Winamp album artwork", "Album artwork image for the current track if available.", typeof(System.Drawing.Image)));
+            trackDescriptors.Add(new DataDescriptor(DataID.ALBUM_ART_SOURCE, "Winamp album artwork", "Album artwork image for the current track if available.", typeof(System.Drawing.Image)));
 
-            DataGroup group1 = new DataGroup("Track", descriptors);   dataSourceGroups.Add(group1);
+            dataSourceGroups.Add(new DataGroup("Track", trackDescriptors));
 
             
             // playlist group 
-            List<DataDescriptor> descriptors0 = new List<DataDescriptor>();
-            descriptors0.Add(new DataDescriptor(DataID.PLAYLISTS, "Winamp File Playlist Source", "A list of available playlists in the folder specified on the Options tab of the Winamp plugin dialog.", typeof(List<string>)));
-            descriptors0.Add(new DataDescriptor(DataID.MEDIA_LIB_PLAYLIST_SOURCE, "Winamp Media Library Playlist Source", "A list of available playlists in Winamp's media library.", typeof(List<string>)));
-            descriptors0.Add(new DataDescriptor(DataID.PLAYLIST_ITEM_SOURCE, "Winamp Now Playing Source", "A list of items in the current playlist", typeof(List<string>)));
-            descriptors0.Add(new DataDescriptor(DataID.ALBUM_MENU_SOURCE, "Winamp Albums Source", "A list of albums in the Winamp media library", typeof(List<string>)));
-            descriptors0.Add(new DataDescriptor(DataID.ARTIST_MENU_SOURCE, "Winamp Artists Source", "A list of artists in the Winamp media library", typeof(List<string>)));
-            descriptors0.Add(new DataDescriptor(DataID.COMPOSER_MENU_SOURCE, "Winamp Composers Source", "A list of composers in the Winamp media library", typeof(List<string>)));
-            descriptors0.Add(new DataDescriptor(DataID.GENRE_MENU_SOURCE, "Winamp Genres Source", "A list of genres in the Winamp media library", typeof(List<string>)));
+            List<DataDescriptor> playlistDescriptors = new List<DataDescriptor>();
+            playlistDescriptors.Add(new DataDescriptor(DataID.PLAYLISTS, "Winamp File Playlist Source", "A list of available playlists in the folder specified on the Options tab of the Winamp plugin dialog.", typeof(List<string>)));
+            playlistDescriptors.Add(new DataDescriptor(DataID.MEDIA_LIB_PLAYLIST_SOURCE, "Winamp Media Library Playlist Source", "A list of available playlists in Winamp's media library.", typeof(List<string>)));
+            playlistDescriptors.Add(new DataDescriptor(DataID.PLAYLIST_ITEM_SOURCE, "Winamp Now Playing Source", "A list of items in the current playlist", typeof(List<string>)));
+            playlistDescriptors.Add(new DataDescriptor(DataID.ALBUM_MENU_SOURCE, "Winamp Albums Source", "A list of albums in the Winamp media library", typeof(List<string>)));
+            playlistDescriptors.Add(new DataDescriptor(DataID.ARTIST_MENU_SOURCE, "Winamp Artists Source", "A list of artists in the Winamp media library", typeof(List<string>)));
+            playlistDescriptors.Add(new DataDescriptor(DataID.COMPOSER_MENU_SOURCE, "Winamp Composers Source", "A list of composers in the Winamp media library", typeof(List<string>)));
+            playlistDescriptors.Add(new DataDescriptor(DataID.GENRE_MENU_SOURCE, "Winamp Genres Source", "A list of genres in the Winamp media library", typeof(List<string>)));
             // This source depends on a preview sink having been set from the parent menu, for
             // example PREVIEW_ML_PLAYLIST_SINK, PREVIEW_FILE_PLAYLIST_SINK or the album, artist,
             // genre and composer preview sinks.
-            descriptors0.Add(new DataDescriptor(DataID.PLAYLIST_PREVIEW_SOURCE, "Winamp Playlist Preview Source", "A list of items in the selected preview playlist. The parent menu databinding must bind to a playlist preview sink.", typeof(List<string>)));
+            playlistDescriptors.Add(new DataDescriptor(DataID.PLAYLIST_PREVIEW_SOURCE, "Winamp Playlist Preview Source", "A list of items in the selected preview playlist. The parent menu databinding must bind to a playlist preview sink.", typeof(List<string>)));
             // Fed by the artists preview sink in the parent menu binding.
-            descriptors0.Add(new DataDescriptor(DataID.ARTIST_ALBUM_PREVIEW_SOURCE, "Winamp Artist Album Preview Source", "A list of albums in the selected artist preview playlist. The parent menu databinding must bind to a artists playlist preview sink.", typeof(List<string>)));
+            playlistDescriptors.Add(new DataDescriptor(DataID.ARTIST_ALBUM_PREVIEW_SOURCE, "Winamp Artist Album Preview Source", "A list of albums in the selected artist preview playlist. The parent menu databinding must bind to a artists playlist preview sink.", typeof(List<string>)));
 
-            DataGroup group0 = new DataGroup("Playlist", descriptors0);   dataSourceGroups.Add(group0);
+            dataSourceGroups.Add(new DataGroup("Playlist", playlistDescriptors));
 
             // volume group 
 
-            List<DataDescriptor> descriptors1 = new List<DataDescriptor>();
+            List<DataDescriptor> volumeDescriptors = new List<DataDescriptor>();
             // Uses id 0, the same as the volume sink. The source and sink lists are separate, so
             // the shared id does not clash between them.
-            descriptors1.Add(new DataDescriptor(DataID.VOLUME, "Winamp volume integer source", "Integer value that holds the Winamp volume. Range = 0-100.", typeof(Int32)));
-            descriptors1.Add(new DataDescriptor(DataID.VOLUME_TEXT, "Winamp volume text source", "Text string that holds Winamp's volume formatted as a percentage, i.e. 25%.", typeof(string)));
+            volumeDescriptors.Add(new DataDescriptor(DataID.VOLUME, "Winamp volume integer source", "Integer value that holds the Winamp volume. Range = 0-100.", typeof(Int32)));
+            volumeDescriptors.Add(new DataDescriptor(DataID.VOLUME_TEXT, "Winamp volume text source", "Text string that holds Winamp's volume formatted as a percentage, i.e. 25%.", typeof(string)));
             // The balance source (125) and balance sink (11) use different ids, unlike volume,
             // which uses 0 for both.
-            descriptors1.Add(new DataDescriptor(DataID.BALANCE_SOURCE, "Winamp balance source", "Integer value that holds the Winamp sound balance. Range = 0-100.", typeof(Int32)));
+            volumeDescriptors.Add(new DataDescriptor(DataID.BALANCE_SOURCE, "Winamp balance source", "Integer value that holds the Winamp sound balance. Range = 0-100.", typeof(Int32)));
 
-            DataGroup group2 = new DataGroup("Volume", descriptors1);   dataSourceGroups.Add(group2);
+            dataSourceGroups.Add(new DataGroup("Volume", volumeDescriptors));
 
             // application group
-            List<DataDescriptor> descriptors2 = new List<DataDescriptor>();
-            descriptors2.Add(new DataDescriptor(DataID.IS_APP_INSTALLED, "Winamp application installed source", "Boolean set to true if Winamp is installed", typeof(bool)));
-            descriptors2.Add(new DataDescriptor(DataID.IS_APP_OPEN, "Winamp application open source", "Boolean set to true if Winamp is open", typeof(bool)));
-            descriptors2.Add(new DataDescriptor(DataID.IS_APP_OPENING, "Winamp application opening source", "Boolean set to true if Winamp is opening", typeof(bool)));
-            descriptors2.Add(new DataDescriptor(DataID.IS_APP_CLOSING, "Winamp application closing source", "Boolean set to true if Winamp is closing", typeof(bool)));
-            descriptors2.Add(new DataDescriptor(DataID.APP_NAME, "Winamp application name source", "String set to 'Winamp'", typeof(string)));
+            List<DataDescriptor> applicationDescriptors = new List<DataDescriptor>();
+            applicationDescriptors.Add(new DataDescriptor(DataID.IS_APP_INSTALLED, "Winamp application installed source", "Boolean set to true if Winamp is installed", typeof(bool)));
+            applicationDescriptors.Add(new DataDescriptor(DataID.IS_APP_OPEN, "Winamp application open source", "Boolean set to true if Winamp is open", typeof(bool)));
+            applicationDescriptors.Add(new DataDescriptor(DataID.IS_APP_OPENING, "Winamp application opening source", "Boolean set to true if Winamp is opening", typeof(bool)));
+            applicationDescriptors.Add(new DataDescriptor(DataID.IS_APP_CLOSING, "Winamp application closing source", "Boolean set to true if Winamp is closing", typeof(bool)));
+            applicationDescriptors.Add(new DataDescriptor(DataID.APP_NAME, "Winamp application name source", "String set to 'Winamp'", typeof(string)));
 
-            DataGroup group3 = new DataGroup("Application", descriptors2);   dataSourceGroups.Add(group3);
+            dataSourceGroups.Add(new DataGroup("Application", applicationDescriptors));
         }
 
 
@@ -185,35 +185,35 @@ namespace Winamp
             dataSinkGroups = new List<DataGroup>();
                      
             // Declared here but not assigned until the playlist group. The volume group uses its
-            // own descriptors2.
-            List<DataDescriptor> descriptors;
+            // own volumeDescriptors.
+            List<DataDescriptor> playlistDescriptors;
             
 
 
             // volume group
-            List<DataDescriptor> descriptors2 =new List<DataDescriptor>();
-            descriptors2.Add(new DataDescriptor(DataID.VOLUME, "Winamp Volume Sink", "Sets Winamp's volume. Range 0-100%", typeof(Int32)));
-            descriptors2.Add(new DataDescriptor(DataID.BALANCE_SINK, "Winamp Balance Sink", "Sets Winamp's sound balance. Range = 0-100%.", typeof(Int32)));
-            DataGroup group2 = new DataGroup("Volume", descriptors2);   dataSinkGroups.Add(group2);
+            List<DataDescriptor> volumeDescriptors =new List<DataDescriptor>();
+            volumeDescriptors.Add(new DataDescriptor(DataID.VOLUME, "Winamp Volume Sink", "Sets Winamp's volume. Range 0-100%", typeof(Int32)));
+            volumeDescriptors.Add(new DataDescriptor(DataID.BALANCE_SINK, "Winamp Balance Sink", "Sets Winamp's sound balance. Range = 0-100%.", typeof(Int32)));
+            dataSinkGroups.Add(new DataGroup("Volume", volumeDescriptors));
             // playlist group 
-            descriptors = new List<DataDescriptor>();
+            playlistDescriptors = new List<DataDescriptor>();
             // The sink value is a string naming the playlist, presumably one of the entries listed
             // by the matching source.
-            descriptors.Add(new DataDescriptor(DataID.PLAYLIST, "Winamp File Playlist Sink", "Loads a specified playlist file.", typeof(string)));
-            descriptors.Add(new DataDescriptor(DataID.MEDIA_LIB_PLAYLIST_SINK, "Winamp Media Library Playlist Sink", "Loads a specified playlist from Winamp's Media Library.", typeof(string)));
-            descriptors.Add(new DataDescriptor(DataID.PLAYLIST_ITEM_SINK, "Winamp Playlist Item Sink", "Loads a specified item in the current playlist", typeof(string)));
+            playlistDescriptors.Add(new DataDescriptor(DataID.PLAYLIST, "Winamp File Playlist Sink", "Loads a specified playlist file.", typeof(string)));
+            playlistDescriptors.Add(new DataDescriptor(DataID.MEDIA_LIB_PLAYLIST_SINK, "Winamp Media Library Playlist Sink", "Loads a specified playlist from Winamp's Media Library.", typeof(string)));
+            playlistDescriptors.Add(new DataDescriptor(DataID.PLAYLIST_ITEM_SINK, "Winamp Playlist Item Sink", "Loads a specified item in the current playlist", typeof(string)));
             // Each preview sink takes a string selected from its paired list source and fills
             // PLAYLIST_PREVIEW_SOURCE for the child menu level.
-            descriptors.Add(new DataDescriptor(DataID.PREVIEW_ML_PLAYLIST_SINK, "Winamp Media Lib Playlist Preview Sink", "Builds a list of items in a selected media library playlist ready to be previewed at a child menu level from 'Winamp Playlist Preview Source'. Use with 'Winamp Media Library Playlist Source'.", typeof(string)));
-            descriptors.Add(new DataDescriptor(DataID.PREVIEW_FILE_PLAYLIST_SINK, "Winamp File Playlist Preview Sink", "Builds a list of items in a selected file playlist ready to be previewed at a child menu level from 'Winamp Playlist Preview Source'. Use with 'Winamp File Playlist Source'.", typeof(string)));
-            descriptors.Add(new DataDescriptor(DataID.PREVIEW_ALBUMS_SINK, "Winamp Albums Preview Sink", "Builds a list of items in a selected album ready to be previewed at a child menu level from 'Winamp Playlist Preview Source'. Use with 'Winamp Albums Source'.", typeof(string)));
-            descriptors.Add(new DataDescriptor(DataID.PREVIEW_ARTISTS_SINK, "Winamp Artists Preview Sink", "Builds a list of items for a selected artist ready to be previewed at a child menu level from 'Winamp Playlist Preview Source'. Use with 'Winamp Artists Source'.", typeof(string)));
-            descriptors.Add(new DataDescriptor(DataID.PREVIEW_COMPOSERS_SINK, "Winamp Composers Preview Sink", "Builds a list of items for a selected composer ready to be previewed at a child menu level from 'Winamp Playlist Preview Source'. Use with 'Winamp Composers Source'.", typeof(string)));
-            descriptors.Add(new DataDescriptor(DataID.PREVIEW_GENRES_SINK, "Winamp Genres Preview Sink", "Builds a list of items for a selected genre ready to be previewed at a child menu level from 'Winamp Playlist Preview Source'. Use with 'Winamp Genres Source'.", typeof(string)));
+            playlistDescriptors.Add(new DataDescriptor(DataID.PREVIEW_ML_PLAYLIST_SINK, "Winamp Media Lib Playlist Preview Sink", "Builds a list of items in a selected media library playlist ready to be previewed at a child menu level from 'Winamp Playlist Preview Source'. Use with 'Winamp Media Library Playlist Source'.", typeof(string)));
+            playlistDescriptors.Add(new DataDescriptor(DataID.PREVIEW_FILE_PLAYLIST_SINK, "Winamp File Playlist Preview Sink", "Builds a list of items in a selected file playlist ready to be previewed at a child menu level from 'Winamp Playlist Preview Source'. Use with 'Winamp File Playlist Source'.", typeof(string)));
+            playlistDescriptors.Add(new DataDescriptor(DataID.PREVIEW_ALBUMS_SINK, "Winamp Albums Preview Sink", "Builds a list of items in a selected album ready to be previewed at a child menu level from 'Winamp Playlist Preview Source'. Use with 'Winamp Albums Source'.", typeof(string)));
+            playlistDescriptors.Add(new DataDescriptor(DataID.PREVIEW_ARTISTS_SINK, "Winamp Artists Preview Sink", "Builds a list of items for a selected artist ready to be previewed at a child menu level from 'Winamp Playlist Preview Source'. Use with 'Winamp Artists Source'.", typeof(string)));
+            playlistDescriptors.Add(new DataDescriptor(DataID.PREVIEW_COMPOSERS_SINK, "Winamp Composers Preview Sink", "Builds a list of items for a selected composer ready to be previewed at a child menu level from 'Winamp Playlist Preview Source'. Use with 'Winamp Composers Source'.", typeof(string)));
+            playlistDescriptors.Add(new DataDescriptor(DataID.PREVIEW_GENRES_SINK, "Winamp Genres Preview Sink", "Builds a list of items for a selected genre ready to be previewed at a child menu level from 'Winamp Playlist Preview Source'. Use with 'Winamp Genres Source'.", typeof(string)));
             // Meant to follow PLAYLIST_PREVIEW_SOURCE: one string picks both the playlist and the
             // track.
-            descriptors.Add(new DataDescriptor(DataID.PLAYLIST_AND_ITEM_SINK, "Winamp Playlist and Item Sink", "Loads a selected playlist and track. Should be used with 'Winamp Playlist Preview Source'.", typeof(string)));
-            DataGroup group1 = new DataGroup("Playlist", descriptors);   dataSinkGroups.Add(group1);
+            playlistDescriptors.Add(new DataDescriptor(DataID.PLAYLIST_AND_ITEM_SINK, "Winamp Playlist and Item Sink", "Loads a selected playlist and track. Should be used with 'Winamp Playlist Preview Source'.", typeof(string)));
+            dataSinkGroups.Add(new DataGroup("Playlist", playlistDescriptors));
         }
 
     } // DataList

@@ -38,7 +38,7 @@ namespace Winamp
             descriptors.Add(new EventDescriptor(EventID.PLAYBACK_FINISHED, "Playback Finished", "Triggered when playback is finished, i.e. end of playlist"));
 
             // All four events sit in a single group whose name is an empty string.
-            EventGroup group = new EventGroup("", descriptors);   eventGroups.Add(group);
+            eventGroups.Add(new EventGroup("", descriptors));
         }
     }
 }
