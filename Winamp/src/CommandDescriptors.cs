@@ -63,7 +63,7 @@ namespace Winamp
 
             // Playlists group
             List<CommandDescriptor> playlistDescriptors = new List<CommandDescriptor>();
-            // DataListbox type: the playlist is chosen when the command is set up rather than when
+            // Extended command: the playlist is chosen when the command is set up rather than when
             // it runs.
             playlistDescriptors.Add(new CommandDescriptor(100, "Load Playlist", "Loads a specified playlist. This is selected when the command is setup.", CommandType.Extended, DefaultEnableDelay));
             playlistDescriptors.Add(new CommandDescriptor(101, "Next Playlist", "Loads the next playlist in the playlist directory set from the Winamp plugin settings tab.", CommandType.Standard, DefaultEnableDelay));
@@ -95,7 +95,7 @@ namespace Winamp
 
             // File browser group
             List<CommandDescriptor> fileBrowserDescriptors = new List<CommandDescriptor>();
-            // FileBrowser type: the file or folder comes from the file browser menu. 400 plays it
+            // Extended commands: the file or folder comes from the file browser menu. 400 plays it
             // and 401 enqueues it.
             fileBrowserDescriptors.Add(new CommandDescriptor(400, "Play in Winamp", "Plays a file or folder selected from the file browser menu in Winamp", CommandType.Extended, DefaultEnableDelay));
             fileBrowserDescriptors.Add(new CommandDescriptor(401, "Enqueue in Winamp", "Enqueues a file or folder selected from the file browser menu in Winamp", CommandType.Extended, DefaultEnableDelay));

@@ -205,7 +205,7 @@ namespace Winamp
 				}
 			}
 						
-			// Ordinal per-culture string sort of titles; duplicates are kept.
+			// Culture-sensitive string sort of titles; duplicates are kept.
 			result.Sort();
 			
 			return result;

@@ -411,7 +411,7 @@ namespace Winamp {
 					|| (e.Key == Key.Home)
 					|| (e.Key == Key.End);
 			}
-			// Digit keys reach the box only with no modifier held, since line 344 already rejected
+			// Digit keys reach the box only with no modifier held, since the check above already rejected
 			// them otherwise. Any other key is let through unless Shift or no modifier is held and
 			// it is not in the editing/navigation list. So Ctrl or Alt combinations such as Ctrl+C
 			// or Ctrl+V still pass.
