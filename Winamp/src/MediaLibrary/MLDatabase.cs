@@ -102,7 +102,7 @@ namespace Winamp.MediaLibrary
                     {
                         // An absolute seek before every field means leftover bytes from the
                         // previous field never shift the read position.
-                        br.BaseStream.Seek((long)offset, SeekOrigin.Begin);
+                        br.BaseStream.Seek(offset, SeekOrigin.Begin);
                         byte columnID = br.ReadByte();
                         byte fieldType = br.ReadByte();
                         int dataLen = br.ReadInt32();
@@ -114,7 +114,7 @@ namespace Winamp.MediaLibrary
                         int numRecords = br.ReadInt32();
                         switch (fieldType)
                         {
-                            case 0: // column header
+                            case FieldTypes.Column: // column header
                                 ColumnField cf = new ColumnField();
                                 cf.ID = columnID;
                                 // Two header bytes are skipped before the length-prefixed column
@@ -123,7 +123,7 @@ namespace Winamp.MediaLibrary
                                 empty = br.ReadByte();  // unknown
                                 // A one-byte length limits column names to 255 ASCII characters.
                                 byte len = br.ReadByte();
-                                byte[] nameBytes = br.ReadBytes((int)len);
+                                byte[] nameBytes = br.ReadBytes(len);
                                 cf.Name = Encoding.ASCII.GetString(nameBytes);
                                 cf.TypeOfColumn = GetTypeFromName(cf.Name);
                                 currentColumns.Add(cf);
@@ -131,26 +131,26 @@ namespace Winamp.MediaLibrary
                                 // this chain out of the result list.
                                 currentTrack = null;
                                 break;
-                            case 1:
+                            case FieldTypes.Index:
                                 currentTrack = null;
                                 break;
-                            case 2:
-                            case 5:
-                            case 6:
-                            case 7:
-                            case 8:
-                            case 9:
+                            case FieldTypes.Redirector:
+                            case FieldTypes.Boolean:
+                            case FieldTypes.Binary:
+                            case FieldTypes.GUID:
+                            case FieldTypes.Unknown:
+                            case FieldTypes.Float:
                                 // Unhandled field types are skipped by their declared length. The
                                 // next iteration seeks by offset anyway.
-                                br.ReadBytes((int)dataLen);
+                                br.ReadBytes(dataLen);
                                 break;
-                            case 3:
-                            case 12:
+                            case FieldTypes.String:
+                            case FieldTypes.FileName:
                                 bool isUnicode = false;
                                 // String fields carry a 16-bit byte length, so at most 65535 bytes
                                 // are read.
                                 ushort unicodeLen = br.ReadUInt16();
-                                byte[] strbytes = br.ReadBytes((int)unicodeLen);
+                                byte[] strbytes = br.ReadBytes(unicodeLen);
                                 int strByteLen = strbytes.Length;
                                 string strData;
                                 // A leading FF FE byte-order mark marks UTF-16 little-endian text.
@@ -171,9 +171,9 @@ namespace Winamp.MediaLibrary
                                 strData = strData.Trim();
                                 AddStringDataToTrack(columnID, strData, currentTrack, currentColumns);
                                 break;
-                            case 4:
-                            case 10:
-                            case 11:
+                            case FieldTypes.Integer:
+                            case FieldTypes.DateTime:
+                            case FieldTypes.Length:
                                 int intData = br.ReadInt32();
                                 AddIntegerDataToTrack(columnID, intData, currentTrack, currentColumns);
                                 break;
