@@ -102,10 +102,9 @@ namespace Winamp
 				try
 				{
 					// Couldn't read file, try to read from server
-					string playlistPath2 = playlistPath.Replace(" ", "-");
 					// The reader only moves to content and nothing is read from it, so result
 					// stays empty on this path.
-					XmlTextReader onlineReader = new XmlTextReader("http://www.downloads.example/download/pc/" + "ml-playlist-" + playlistPath2 + ".xml");
+					XmlTextReader onlineReader = new XmlTextReader("http://www.downloads.example/download/pc/" + "ml-playlist-" + playlistPath.Replace(" ", "-") + ".xml");
 					if (onlineReader != null)
 					{
 						onlineReader.DtdProcessing = DtdProcessing.Ignore;
@@ -446,20 +445,19 @@ namespace Winamp
 				fileName += ".m3u";
 			}
 			
-			StreamWriter newTask = null; 			
+			StreamWriter writer = null; 			
 			try
 			{
 				// false overwrites any existing file; UTF-8 here writes a byte order mark.
-				newTask = new StreamWriter(fileName, false, System.Text.Encoding.UTF8);
+				writer = new StreamWriter(fileName, false, System.Text.Encoding.UTF8);
 				
-				newTask.WriteLine("#EXTM3U");
+				writer.WriteLine("#EXTM3U");
 				foreach(TrackRecord track in trackRecords)
 				{ 
-					int trackLength = track.Length; 
                     // Each entry is an EXTINF line, "#EXTINF:<length>,<artist> - <title>",
                     // followed by the path line; e.g. length 215 gives "#EXTINF:215,A - B".
-                    newTask.WriteLine("#EXTINF:" + trackLength.ToString() + "," + track.Artist + " - " + track.Title); 
-                    newTask.WriteLine(track.FileName);
+                    writer.WriteLine("#EXTINF:" + track.Length.ToString() + "," + track.Artist + " - " + track.Title); 
+                    writer.WriteLine(track.FileName);
 				}
 				result = true;
 			}
@@ -469,9 +467,9 @@ namespace Winamp
 			}
 			finally
 			{
-				if (newTask != null)
+				if (writer != null)
 				{
-					newTask.Close();
+					writer.Close();
 				}
 			}
 			
