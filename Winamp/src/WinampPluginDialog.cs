@@ -342,13 +342,11 @@ namespace Winamp {
 
 				if (retVal == true)
 				{
-					int currVolStepValue = volAmt;
 					// The parsed integer is written back, not the raw text, so an entry like "04"
 					// is stored as "4".
-					this.saveSettingDelegate("VolumeStepSize", currVolStepValue.ToString());
+					this.saveSettingDelegate("VolumeStepSize", volAmt.ToString());
 
-					int currMaxPlaylistItemValue = maxPlaylistItems;
-					this.saveSettingDelegate("MaxPlaylistItems", currMaxPlaylistItemValue.ToString());
+					this.saveSettingDelegate("MaxPlaylistItems", maxPlaylistItems.ToString());
 
 					// IsChecked is a nullable bool; anything but true, including null, is saved as
 					// "false".
