@@ -395,13 +395,13 @@ namespace Winamp
         /// <summary>
         /// The method demultiplexing the PluginLogEvent delegate (VB6 compatibility).
         /// </summary>
-        /// <param name="wndw"></param>
+        /// <param name="sender"></param>
         /// <param name="evArgs"></param>
-        protected virtual void raise_PluginLogEvent(object wndw, PluginLogEventArgs evArgs)
+        protected virtual void raise_PluginLogEvent(object sender, PluginLogEventArgs evArgs)
         {
             if (PluginLogEvent != null)
             {
-                PluginLogEvent(wndw, evArgs);
+                PluginLogEvent(sender, evArgs);
             }
         }
         #endregion
