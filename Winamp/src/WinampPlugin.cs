@@ -515,10 +515,7 @@ namespace Winamp
                 case DataID.PLAYLIST:
 
                     // Load the playlist
-                    if (winampController.LoadPlaylist(data, true))
-                    {
-                    }
-                    else
+                    if (!winampController.LoadPlaylist(data, true))
                     {
                         // The raw input is put into the log text so the failed value can be seen.
                         WinampLogMessage("Failed to load file playlist '" + data + "'", PluginLogCategory.Error);
@@ -529,10 +526,7 @@ namespace Winamp
                 case DataID.PLAYLIST_ITEM_SINK:
 
                     // Load the playlist
-                    if (winampController.LoadPlaylistItem(data))
-                    {
-                    }
-                    else
+                    if (!winampController.LoadPlaylistItem(data))
                     {
                         WinampLogMessage("Failed to load playlist item '" + data + "'", PluginLogCategory.Error);
                     }
@@ -542,10 +536,7 @@ namespace Winamp
                 case DataID.MEDIA_LIB_PLAYLIST_SINK:
 
                     // Load the playlist
-                    if (winampController.LoadMLPlaylist(data, true))
-                    {
-                    }
-                    else
+                    if (!winampController.LoadMLPlaylist(data, true))
                     {
                         WinampLogMessage("Failed to load media library playlist '" + data + "'", PluginLogCategory.Error);
                     }
@@ -555,10 +546,7 @@ namespace Winamp
                 case DataID.PLAYLIST_AND_ITEM_SINK:
 
                     // Load the playlist
-                    if (winampController.LoadPreviewPlaylistAndItem(data))
-                    {
-                    }
-                    else
+                    if (!winampController.LoadPreviewPlaylistAndItem(data))
                     {
                         WinampLogMessage("Failed to load playlist preview item '" + data + "'", PluginLogCategory.Error);
                     }
@@ -569,10 +557,7 @@ namespace Winamp
 
                     // Load the playlist
                     WinampLogMessage("Loading ML playlist preview for '" + data + "'", PluginLogCategory.General);
-                    if (winampController.LoadMLPlaylistPreview(data))
-                    {
-                    }
-                    else
+                    if (!winampController.LoadMLPlaylistPreview(data))
                     {
                         WinampLogMessage("Failed to load ML playlist preview '" + data + "'", PluginLogCategory.Error);
                     }
@@ -583,10 +568,7 @@ namespace Winamp
 
                     // Load the playlist
                     WinampLogMessage("Loading file playlist preview for '" + data + "'", PluginLogCategory.General);
-                    if (winampController.LoadFilePlaylistPreview(data))
-                    {
-                    }
-                    else
+                    if (!winampController.LoadFilePlaylistPreview(data))
                     {
                         WinampLogMessage("Failed to load File playlist preview '" + data + "'", PluginLogCategory.Error);
                     }
@@ -597,10 +579,7 @@ namespace Winamp
 
                     // Load the playlist
                     WinampLogMessage("Loading album preview for '" + data + "'", PluginLogCategory.General);
-                    if (winampController.LoadAlbumPlaylistPreview(data))
-                    {
-                    }
-                    else
+                    if (!winampController.LoadAlbumPlaylistPreview(data))
                     {
                         WinampLogMessage("Failed to load album preview '" + data + "'", PluginLogCategory.Error);
                     }
@@ -611,10 +590,7 @@ namespace Winamp
 
                     // Load the playlist
                     WinampLogMessage("Loading artist preview for '" + data + "'", PluginLogCategory.General);
-                    if (winampController.LoadArtistPlaylistPreview(data))
-                    {
-                    }
-                    else
+                    if (!winampController.LoadArtistPlaylistPreview(data))
                     {
                         WinampLogMessage("Failed to load artist preview '" + data + "'", PluginLogCategory.Error);
                     }
@@ -625,10 +601,7 @@ namespace Winamp
 
                     // Load the playlist
                     WinampLogMessage("Loading genre preview for '" + data + "'", PluginLogCategory.General);
-                    if (winampController.LoadGenrePlaylistPreview(data))
-                    {
-                    }
-                    else
+                    if (!winampController.LoadGenrePlaylistPreview(data))
                     {
                         WinampLogMessage("Failed to load genre preview '" + data + "'", PluginLogCategory.Error);
                     }
@@ -639,10 +612,7 @@ namespace Winamp
 
                     // Load the playlist
                     WinampLogMessage("Loading composer preview for '" + data + "'", PluginLogCategory.General);
-                    if (winampController.LoadComposerPlaylistPreview(data))
-                    {
-                    }
-                    else
+                    if (!winampController.LoadComposerPlaylistPreview(data))
                     {
                         WinampLogMessage("Failed to load composer preview '" + data + "'", PluginLogCategory.Error);
                     }
