@@ -203,8 +203,7 @@ namespace WiFi
                         clientSocket.Send(message, startPos, endPos, SocketFlags.None);
                         startPos += endPos;
                     }
-                    int totLen = message.Length;
-                    serverMessageDelegate(totLen.ToString() + " bytes sent");
+                    serverMessageDelegate(message.Length.ToString() + " bytes sent");
                     result = true;
                 }
                 catch (Exception e)
@@ -355,7 +354,7 @@ namespace WiFi
                 Socket skt = clientSocket;
                 if (skt != null)
                 {
-                    string remoteIPAddress = ((IPEndPoint)skt.RemoteEndPoint).ToString();
+                    string remoteIPAddress = skt.RemoteEndPoint.ToString();
                     clientIPAddress = remoteIPAddress;
                     serverMessageDelegate(String.Format("Received Connection from {0}", remoteIPAddress));
                     clientResult = new ClientResult();
@@ -473,8 +472,7 @@ namespace WiFi
         {
             if (!closingSockets)
             {
-                EndPoint endPoint = null;
-                endPoint = new IPEndPoint(0, 0);
+                EndPoint endPoint = new IPEndPoint(0, 0);
 
                 Socket udpSocket = (Socket)result.AsyncState;
                 try
@@ -499,11 +497,11 @@ namespace WiFi
                             buffer[ii + 3] = (byte)hostChars[ii];
 
                         // Create a client socket, closed once the reply is sent
-                        using (Socket clientSocket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp))
+                        using (Socket replySocket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp))
                         {
                             // Create a destination socket
                             var destinationAddress = new IPEndPoint(((IPEndPoint)endPoint).Address, serverPort);
-                            clientSocket.SendTo(buffer, bufferSize, SocketFlags.None, destinationAddress);
+                            replySocket.SendTo(buffer, bufferSize, SocketFlags.None, destinationAddress);
                         }
                     }
                 }
@@ -516,9 +514,9 @@ namespace WiFi
                 try
                 {
                     // Receive more data
-                    EndPoint endPoint2 = udpBindEndPoint;
+                    EndPoint nextEndPoint = udpBindEndPoint;
                     var asyncBuffer = recBuffer;
-                    udpReceiveSocket.BeginReceiveFrom(asyncBuffer, 0, asyncBuffer.Length, SocketFlags.None, ref endPoint2,
+                    udpReceiveSocket.BeginReceiveFrom(asyncBuffer, 0, asyncBuffer.Length, SocketFlags.None, ref nextEndPoint,
                         new AsyncCallback(UDPMessageReceivedCallback), udpReceiveSocket);
                 }
                 catch (Exception e)
