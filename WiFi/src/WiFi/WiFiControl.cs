@@ -202,7 +202,7 @@ namespace WiFi
         [return: MarshalAs(UnmanagedType.U1)]
         public bool StartServer(string portNumber, [MarshalAs(UnmanagedType.U1)] bool autoStart)
         {
-            string versionMessage, errorMessage;
+            string multipleAddressMessage, errorMessage;
             bool result = false;
             hostNameActive = true;
             this.portNumber = portNumber;
@@ -222,10 +222,10 @@ namespace WiFi
             }
             catch(MultipleIpAddressException)
             {
-                versionMessage = "Multiple IP addresses found for hostname. Please use manual IP address setting and select correct network IP address.";
+                multipleAddressMessage = "Multiple IP addresses found for hostname. Please use manual IP address setting and select correct network IP address.";
                 if(!autoStart)
-                    VectirMessageBoxes.ShowWarning(versionMessage);
-                btController.StackMessage(versionMessage);
+                    VectirMessageBoxes.ShowWarning(multipleAddressMessage);
+                btController.StackMessage(multipleAddressMessage);
             }
             catch(Exception e)
             {
