@@ -187,8 +187,7 @@ namespace WiFi
                     // decript it one way
                     for (int i = 0; i < arrPw.Length; i++)
                     {
-                        char a = arrPw[i];
-                        arrPw[i] = (char)((int)(a) - 1);
+                        arrPw[i] = (char)(arrPw[i] - 1);
                     }
 
                     // swap the array
@@ -452,9 +451,7 @@ namespace WiFi
 		public virtual bool IsPasswordEnabled()
 		{
 
-			string usePasswordText;
-
-			usePasswordText = this.getSettingDelegate("WiFiPwEnabled");
+			string usePasswordText = this.getSettingDelegate("WiFiPwEnabled");
 
 			bool usePassword = false;
 
@@ -466,10 +463,8 @@ namespace WiFi
 
 		public virtual string GetPassword()
 		{
-			string encrypted;
-            encrypted = this.getSettingDelegate("WiFiH");
-			string decrypted = DecryptPassword(encrypted);
-			return decrypted;
+			string encrypted = this.getSettingDelegate("WiFiH");
+			return DecryptPassword(encrypted);
 		}
 
 		// WiFi plugin doesnt have to worry about PocketPC sleep issues
