@@ -234,7 +234,7 @@ namespace WiFi
             this.pluginDialog.ShowDialog();
 
             //dispose of the dialog
-            System.IDisposable disposableDialog = (object)this.pluginDialog as System.IDisposable;
+            System.IDisposable disposableDialog = this.pluginDialog as System.IDisposable;
             if (disposableDialog != null)
             {
                 disposableDialog.Dispose();
@@ -718,10 +718,10 @@ namespace WiFi
         {
             // This reads the controller's Client, so it assumes a client is connected when a
             // profile is requested.
-            Size portraitSize = new Size((Double)this.wifiController.Client.ScreenWidthPortrait,
-                (Double)this.wifiController.Client.ScreenHeightPortrait);
-            Size landscapeSize = new Size((Double)this.wifiController.Client.ScreenWidthLandscape,
-                (Double)this.wifiController.Client.ScreenHeightLandscape);
+            Size portraitSize = new Size(this.wifiController.Client.ScreenWidthPortrait,
+                this.wifiController.Client.ScreenHeightPortrait);
+            Size landscapeSize = new Size(this.wifiController.Client.ScreenWidthLandscape,
+                this.wifiController.Client.ScreenHeightLandscape);
             RemoteProfile remoteProfile = this.getProfileDelegateL(profileName, portraitSize, landscapeSize);
             if (remoteProfile == null)
             {
@@ -778,9 +778,7 @@ namespace WiFi
                 this.pluginDialog.MidletVersion = mver;
 
                 this.pluginDialog.MIDPVersion = clientDetails.MIDPVersion;
-                String sz = clientDetails.ScreenWidthPortrait + "x" + clientDetails.ScreenHeightPortrait;
-
-                this.pluginDialog.ScreenSize = sz;
+                this.pluginDialog.ScreenSize = clientDetails.ScreenWidthPortrait + "x" + clientDetails.ScreenHeightPortrait;
             }
             else
             {
