@@ -210,15 +210,12 @@ namespace BTRemote
         {
             this.PluginName = "WiFi Remote Control Plugin";
 
-            var f = Assembly.GetExecutingAssembly().GetName().Version;
+            var assemblyVersion = Assembly.GetExecutingAssembly().GetName().Version;
 
-            string version = f.Major + "." + f.Minor + "." + f.Build;
-
-            this.PluginVersion = version;
+            this.PluginVersion = assemblyVersion.Major + "." + assemblyVersion.Minor + "." + assemblyVersion.Build;
             
             // The build date shown is the assembly file's last write time.
-            DateTime dt = File.GetLastWriteTime(Assembly.GetExecutingAssembly().Location);
-            this.BuildDate = dt;
+            this.BuildDate = File.GetLastWriteTime(Assembly.GetExecutingAssembly().Location);
 
             this.DeveloperName = "Zenrimex Technology";
             this.PluginImage = GetOfflineImage();
@@ -834,16 +831,14 @@ namespace BTRemote
         {
             ResourceManager res_man = new ResourceManager("WiFi.ResourceImg", Assembly.GetExecutingAssembly());
 
-            Bitmap RemoteSym = (Bitmap)res_man.GetObject("wifi-48x48");
-            return RemoteSym;
+            return (Bitmap)res_man.GetObject("wifi-48x48");
         }
 
         private Bitmap GetOnlineImage()
         {
             ResourceManager res_man = new ResourceManager("WiFi.ResourceImg", Assembly.GetExecutingAssembly());
 
-            Bitmap RemoteSym = (Bitmap)res_man.GetObject("wifi-48x48");
-            return RemoteSym;
+            return (Bitmap)res_man.GetObject("wifi-48x48");
         }
 
         // Method to convert a System.Drawing.Bitmap to a WPF System.Windows.Media.ImageSource object;
