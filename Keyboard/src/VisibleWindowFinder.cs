@@ -27,10 +27,7 @@ public class VisibleWindowFinder : IDisposable
 
     private unsafe void ReleaseWindowFinder()
     {
-        bool checkVsan;
-
-        checkVsan = (this.windowFinder != null);
-        if (checkVsan)
+        if (this.windowFinder != null)
         {
             NativeModule.delete(this.windowFinder);
         }
@@ -38,7 +35,7 @@ public class VisibleWindowFinder : IDisposable
 
     private unsafe void OnVisibleWindowFound(char* lptstrProcessName, char* lptstrWindowName, HWND__* hwnd)
     {
-        if ((this.visibleWindowFoundDelegate != null))
+        if (this.visibleWindowFoundDelegate != null)
         {
             string processName, windowName;
 
@@ -63,10 +60,7 @@ public class VisibleWindowFinder : IDisposable
     {
         if (disposing)
         {
-            bool checkVsan2;
-
-            checkVsan2 = (this.windowFinder != null);
-            if (checkVsan2)
+            if (this.windowFinder != null)
             {
                 NativeModule.delete(this.windowFinder);
                 this.windowFinder = null;
