@@ -199,30 +199,30 @@ namespace Keyboard {
 
 		public virtual event PluginEventHandler PluginEvent;
 
-		protected virtual void raise_PluginEvent(object value0, PluginEventArgs value1) {
+		protected virtual void raise_PluginEvent(object sender, PluginEventArgs e) {
 			// The handler is copied first so that another thread unsubscribing between the null
 			// check and the call cannot cause a null call.
 			var handler = this.PluginEvent;
 			if (handler != null) {
-				handler(value0, value1);
+				handler(sender, e);
 			}
 		}
 
 		public virtual event DataSourceEventHandler DataSourceEvent;
 
-		protected virtual void raise_DataSourceEvent(object value0, DataSourceEventArgs value1) {
+		protected virtual void raise_DataSourceEvent(object sender, DataSourceEventArgs e) {
 			var handler = this.DataSourceEvent;
 			if (handler != null) {
-				handler(value0, value1);
+				handler(sender, e);
 			}
 		}
 
 		public virtual event PluginLogEventHandler PluginLogEvent;
 
-		protected virtual void raise_PluginLogEvent(object value0, PluginLogEventArgs value1) {
+		protected virtual void raise_PluginLogEvent(object sender, PluginLogEventArgs e) {
 			var handler = this.PluginLogEvent;
 			if (handler != null) {
-				handler(value0, value1);
+				handler(sender, e);
 			}
 		}
 
