@@ -229,16 +229,14 @@ namespace Keyboard {
 		public virtual System.Collections.Generic.List<global::EvriNo.DataGroup> DataSourceGroups
 		{
 			get {
-                System.Collections.Generic.List<global::EvriNo.DataGroup> dataGroups = null;
-				return dataGroups;
+				return null;
 			}
 		}
 
 		public virtual System.Collections.Generic.List<global::EvriNo.DataGroup> DataSinkGroups
 		{
 			get {
-                System.Collections.Generic.List<global::EvriNo.DataGroup> dataGroups = null;
-				return dataGroups;
+				return null;
 			}
 		}
 
