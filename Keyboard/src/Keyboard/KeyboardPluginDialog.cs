@@ -14,12 +14,10 @@ namespace Keyboard
             
             //Have to convert Version into string
             System.Version Version = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version;
-            string PluginVersion = Version.Major + "." + Version.Minor + "." + Version.Build;
-            this.PluginVersion = PluginVersion;
+            this.PluginVersion = Version.Major + "." + Version.Minor + "." + Version.Build;
             // Uses the assembly file's last write time as the build date, so copying or re-saving
             // the file changes the date shown.
-            DateTime BuildDate = System.IO.File.GetLastWriteTime(System.Reflection.Assembly.GetExecutingAssembly().Location);
-            this.BuildDate = BuildDate;
+            this.BuildDate = System.IO.File.GetLastWriteTime(System.Reflection.Assembly.GetExecutingAssembly().Location);
             this.DeveloperName = "Zenrimex Technology";
             this.PluginImage = GetPluginImage();
 
