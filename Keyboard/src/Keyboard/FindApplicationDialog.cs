@@ -212,7 +212,7 @@ namespace Keyboard
                 int index = listBoxApplications.SelectedIndex;
                 if (index > 0 && processNames.Count > 0)
                 {
-                    return processNames[(index - 1)];
+                    return processNames[index - 1];
                 }
                 return "";
 			}
@@ -258,17 +258,17 @@ namespace Keyboard
 			stackPanel.Orientation = System.Windows.Controls.Orientation.Horizontal;
 			stackPanel.VerticalAlignment = System.Windows.VerticalAlignment.Center;
 			stackPanel.HorizontalAlignment = System.Windows.HorizontalAlignment.Left;
-			System.Windows.Controls.TextBlock block1 = new System.Windows.Controls.TextBlock();
-			block1.Text = processName;
-			block1.Width = 160;
-			System.Windows.Controls.TextBlock block2 = new System.Windows.Controls.TextBlock();
-			block2.HorizontalAlignment = System.Windows.HorizontalAlignment.Stretch;
-			block2.Text = windowName;
+			System.Windows.Controls.TextBlock processNameBlock = new System.Windows.Controls.TextBlock();
+			processNameBlock.Text = processName;
+			processNameBlock.Width = 160;
+			System.Windows.Controls.TextBlock windowNameBlock = new System.Windows.Controls.TextBlock();
+			windowNameBlock.HorizontalAlignment = System.Windows.HorizontalAlignment.Stretch;
+			windowNameBlock.Text = windowName;
 			// A width of 290 beside the 160-wide process column keeps each row within the 460-wide
 			// list box.
-			block2.Width = 290;
-			stackPanel.Children.Add(block1);
-			stackPanel.Children.Add(block2);
+			windowNameBlock.Width = 290;
+			stackPanel.Children.Add(processNameBlock);
+			stackPanel.Children.Add(windowNameBlock);
 			stackPanel.Margin = new System.Windows.Thickness(0);
 
 			System.Windows.Controls.ListBoxItem lbi = new System.Windows.Controls.ListBoxItem();
