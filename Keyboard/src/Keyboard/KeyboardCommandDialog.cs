@@ -408,10 +408,10 @@ namespace Keyboard
 							// that follows is then ignored.
 
 							textBoxKeyStrokes.Text += "LeftAlt-Down";
-							// 164 is the Win32 virtual-key code for left Alt, and flag 2 marks a
-							// key-up. The resulting release is then skipped through ignoreAltUp,
+							// 164 is the Win32 virtual-key code for left Alt, and KEYEVENTF_KEYUP
+							// marks a key-up. The resulting release is then skipped through ignoreAltUp,
 							// so one physical Alt press yields a single LeftAlt-Down.
-							NativeMethods.keybd_event(164, 0, 2, 0);
+							NativeMethods.keybd_event(164, 0, KeyboardController.KEYEVENTF_KEYUP, 0);
 							this.ignoreAltUp = true;
 							break;
 						case Key.RightAlt:
