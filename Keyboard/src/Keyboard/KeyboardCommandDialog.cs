@@ -604,9 +604,8 @@ namespace Keyboard
 		private void btnFindProcess_Click(object sender, RoutedEventArgs e)
 		{
             FindApplicationDialog fd = new FindApplicationDialog();
-			bool? bRef = fd.ShowDialog();
 
-			if ((bool)bRef)
+			if ((bool)fd.ShowDialog())
 			{
 				textBoxProcess.Text = fd.SelectedProcess;
 			}
