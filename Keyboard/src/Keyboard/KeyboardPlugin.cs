@@ -11,7 +11,7 @@ namespace Keyboard {
 	using EvriNo.RemoteProfiles;
 
 	/// <summary>
-	/// Output plugin that exposes a single extended command, ID 0 ("Keyboard macro"), and hands all
+	/// System plugin that exposes a single extended command, ID 0 ("Keyboard macro"), and hands all
 	/// of its work to KeyboardController.
 	/// </summary>
 	public class KeyboardPlugin : global::EvriNo.IVectir
