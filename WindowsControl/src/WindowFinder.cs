@@ -63,10 +63,10 @@ public unsafe struct WindowFinder
 /// <summary>
 /// Frees what WindowFinder.Create allocated, as the C++ delete operator did.
 /// </summary>
-internal static class Module1
+internal static class NativeModule
 {
-    public static unsafe void delete(void* p)
+    public static unsafe void delete(void* pointer)
     {
-        Marshal.FreeHGlobal((IntPtr)p);
+        Marshal.FreeHGlobal((IntPtr)pointer);
     }
 }

@@ -41,7 +41,7 @@ unsafe private void ReleaseWindowFinder() {
     this.windowFinder =
       ((WindowFinder*)0);
 
-    Module1.delete(((void*)(finder)));
+    NativeModule.delete(((void*)(finder)));
   }
 }
 // Hooks into the WindowFinder C++ static callback
@@ -73,7 +73,7 @@ unsafe protected virtual void Dispose(
       this.windowFinder =
         ((WindowFinder*)0);
 
-      Module1.delete(((void*)(finder)));
+      NativeModule.delete(((void*)(finder)));
     }
   }
 }
