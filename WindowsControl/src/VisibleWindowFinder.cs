@@ -35,19 +35,18 @@ unsafe public void FindVisibleWindows(VisibleWindowFoundDelegate visibleWindowFo
 /// deletes twice.
 /// </summary>
 unsafe private void ReleaseWindowFinder() {
-  WindowFinder* finder = (WindowFinder*)(this.windowFinder);
+  WindowFinder* finder = this.windowFinder;
 
-  if ((finder != null)) {
-    this.windowFinder =
-      ((WindowFinder*)0);
+  if (finder != null) {
+    this.windowFinder = null;
 
-    NativeModule.delete(((void*)(finder)));
+    NativeModule.delete(finder);
   }
 }
 // Hooks into the WindowFinder C++ static callback
 unsafe private void OnVisibleWindowFound(char* lptstrProcessName, HWND__* hwnd) {
   // The delegate is checked first so no string is built when nobody listens.
-  if (((object)(this.visibleWindowFoundDelegate)) != ((object)(null))) {
+  if (this.visibleWindowFoundDelegate != null) {
     string processName = new string(lptstrProcessName);
     // Only the first ".exe" or ".EXE" is cut, along with everything after it, so "app.exe" becomes
     // "app"; mixed case such as ".Exe" is left as it stands.
@@ -67,13 +66,12 @@ unsafe private void OnVisibleWindowFound(char* lptstrProcessName, HWND__* hwnd) 
 unsafe protected virtual void Dispose(
   [MarshalAsAttribute(UnmanagedType.U1)] bool disposing) {
   if (disposing) {
-    WindowFinder* finder = (WindowFinder*)(this.windowFinder);
+    WindowFinder* finder = this.windowFinder;
 
-    if ((finder != null)) {
-      this.windowFinder =
-        ((WindowFinder*)0);
+    if (finder != null) {
+      this.windowFinder = null;
 
-      NativeModule.delete(((void*)(finder)));
+      NativeModule.delete(finder);
     }
   }
 }
