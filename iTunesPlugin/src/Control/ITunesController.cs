@@ -239,7 +239,7 @@ namespace iTunesPlugin.Control
             Boolean result = true;
 
             // commands that don't require a connection to iTunes
-            if (commandID == (int)CommandID.OPEN_ITUNES)
+            if (commandID == CommandID.OPEN_ITUNES)
             {
                 // The open command is ignored while the state is Opening or Open. It always
                 // reports success because the launch happens asynchronously.
@@ -269,68 +269,68 @@ namespace iTunesPlugin.Control
                     switch (commandID)
                     {
                         // general iTunes commands
-                        case (int)CommandID.CLOSE_ITUNES:
+                        case CommandID.CLOSE_ITUNES:
                             // The app reference is dropped after Quit so that later calls do not
                             // use the released COM object.
                             app.Quit();
                             app = null;
                             break;
-                        case (int)CommandID.MUTE:
+                        case CommandID.MUTE:
                             app.Mute = !app.Mute;
                             break;
-                        case (int)CommandID.TOGGLE_REPEAT:
+                        case CommandID.TOGGLE_REPEAT:
                             ToggleRepeat();
                             break;
-                        case (int)CommandID.TOGGLE_SHUFFLE:
+                        case CommandID.TOGGLE_SHUFFLE:
                             ToggleShuffle();
                             break;
-                        case (int)CommandID.PLAY_PAUSE:
+                        case CommandID.PLAY_PAUSE:
                             app.PlayPause();
                             break;
-                        case (int)CommandID.PLAY:
+                        case CommandID.PLAY:
                             app.Play();
                             break;
-                        case (int)CommandID.PAUSE:
+                        case CommandID.PAUSE:
                             app.Pause();
                             break;
-                        case (int)CommandID.STOP:
+                        case CommandID.STOP:
                             app.Stop();
                             break;
-                        case (int)CommandID.NEXT_TRACK:
+                        case CommandID.NEXT_TRACK:
                             app.NextTrack();
                             break;
-                        case (int)CommandID.PREVIOUS_TRACK:
+                        case CommandID.PREVIOUS_TRACK:
                             app.PreviousTrack();
                             break;
-                        case (int)CommandID.FWD_10S:
+                        case CommandID.FWD_10S:
                             // The player position is in seconds, so this moves 10 seconds. The
                             // value written back is whatever iTunes accepts for that position.
                             app.PlayerPosition = app.PlayerPosition + 10;
                             break;
-                        case (int)CommandID.BACK_10S:
+                        case CommandID.BACK_10S:
                             app.PlayerPosition = app.PlayerPosition - 10;
                             break;
-                        case (int)CommandID.PREVIOUS_PLAYLIST:
+                        case CommandID.PREVIOUS_PLAYLIST:
                             LoadPreviousPlaylist();
                             break;
-                        case (int)CommandID.NEXT_PLAYLIST:
+                        case CommandID.NEXT_PLAYLIST:
                             LoadNextPlaylist();
                             break;
-                        case (int)CommandID.WINDOW_MIN_RESTORE:
+                        case CommandID.WINDOW_MIN_RESTORE:
                             // The visibility toggle works by minimizing or restoring the browser
                             // window, not by hiding it.
                             app.BrowserWindow.Minimized = !app.BrowserWindow.Minimized;
                             break;
-                        case (int)CommandID.WINDOW_MAX_RESTORE:
+                        case CommandID.WINDOW_MAX_RESTORE:
                             app.BrowserWindow.Maximized = !app.BrowserWindow.Maximized;
                             break;                        
-                        case (int)CommandID.FULL_SCREEN_ON_OFF:
+                        case CommandID.FULL_SCREEN_ON_OFF:
                             ToggleFullScreen();
                             break;
-                        case (int)CommandID.VOLUME_UP:
+                        case CommandID.VOLUME_UP:
                             AdjustVolume(true);
                             break;
-                        case (int)CommandID.VOLUME_DOWN:
+                        case CommandID.VOLUME_DOWN:
                             AdjustVolume(false);
                             break;
 
@@ -367,7 +367,7 @@ namespace iTunesPlugin.Control
                 {
                     switch (commandID)
                     {
-                        case (int)CommandID.LOAD_PLAYLIST:
+                        case CommandID.LOAD_PLAYLIST:
                             // A missing or empty payload does nothing, but the command still
                             // reports success.
                             if (payload != null)
@@ -379,7 +379,7 @@ namespace iTunesPlugin.Control
                             }
 
                             break;
-                        case (int)CommandID.PRESET_VOLUME:
+                        case CommandID.PRESET_VOLUME:
                             if (payload != null)
                             {
                                 if (payload.Count > 0)
@@ -421,11 +421,11 @@ namespace iTunesPlugin.Control
         {
             ExtendedCommand result = null;
 
-            if (commandID == (int)CommandID.PRESET_VOLUME)
+            if (commandID == CommandID.PRESET_VOLUME)
             {
                 result = GetPresetVolumeCommand(null);
             }
-            else if (commandID == (int)CommandID.LOAD_PLAYLIST)
+            else if (commandID == CommandID.LOAD_PLAYLIST)
             {
                 result = GetLoadPlaylistCommand(null);
             }
@@ -439,11 +439,11 @@ namespace iTunesPlugin.Control
         {
             ExtendedCommand result = null;
 
-            if (commandID == (int)CommandID.PRESET_VOLUME)
+            if (commandID == CommandID.PRESET_VOLUME)
             {
                 result = GetPresetVolumeCommand(existingCommand);
             }
-            else if (commandID == (int)CommandID.LOAD_PLAYLIST)
+            else if (commandID == CommandID.LOAD_PLAYLIST)
             {                
                 result = GetLoadPlaylistCommand(existingCommand);
             }
@@ -581,85 +581,85 @@ namespace iTunesPlugin.Control
 
             switch (dataID)
             {
-                case (int)DataID.ACTIVE_PLAYLIST_NAME_SOURCE:
-                    eventArgs = new DataSourceEventArgs((int)DataID.ACTIVE_PLAYLIST_NAME_SOURCE, currentPlaylistName);
+                case DataID.ACTIVE_PLAYLIST_NAME_SOURCE:
+                    eventArgs = new DataSourceEventArgs(DataID.ACTIVE_PLAYLIST_NAME_SOURCE, currentPlaylistName);
                     break;
-                case (int)DataID.ARTIST_NAME_SOURCE:
-                    eventArgs = new DataSourceEventArgs((int)DataID.ARTIST_NAME_SOURCE, artistName);
+                case DataID.ARTIST_NAME_SOURCE:
+                    eventArgs = new DataSourceEventArgs(DataID.ARTIST_NAME_SOURCE, artistName);
                     break;
-                case (int)DataID.PLAYER_PLAYLIST_SOURCE:
+                case DataID.PLAYER_PLAYLIST_SOURCE:
                     // The playlist source publishes its own event, so eventArgs stays null here.
                     RefreshITunesPlaylistSource();
                     break;
-                case (int)DataID.PLAYLIST_ITEMS_SOURCE:
+                case DataID.PLAYLIST_ITEMS_SOURCE:
                     // The item source is refreshed on a pool thread, which publishes its own
                     // event. That leaves eventArgs null here, so nothing is sent from this method.
                     playlistitemsRefreshMethodDelegate.BeginInvoke(null, null);
                     break;                    
-                case (int)DataID.TRACK_ARTIST_NAME_SOURCE:
+                case DataID.TRACK_ARTIST_NAME_SOURCE:
                     temp = trackName;
                     if (artistName.Length > 0)
                     {
                         temp += " - " + artistName;
                     }
-                    eventArgs = new DataSourceEventArgs((int)DataID.TRACK_ARTIST_NAME_SOURCE, temp);
+                    eventArgs = new DataSourceEventArgs(DataID.TRACK_ARTIST_NAME_SOURCE, temp);
                     break;
-                case (int)DataID.TRACK_NAME_SOURCE:
-                    eventArgs = new DataSourceEventArgs((int)DataID.TRACK_NAME_SOURCE, trackName);
+                case DataID.TRACK_NAME_SOURCE:
+                    eventArgs = new DataSourceEventArgs(DataID.TRACK_NAME_SOURCE, trackName);
                     break;
-                case (int)DataID.TRACK_POS_MMSS_SOURCE:
-                    eventArgs = new DataSourceEventArgs((int)DataID.TRACK_POS_MMSS_SOURCE, trackPosMMSS);
+                case DataID.TRACK_POS_MMSS_SOURCE:
+                    eventArgs = new DataSourceEventArgs(DataID.TRACK_POS_MMSS_SOURCE, trackPosMMSS);
                     break;
-                case (int)DataID.TRACK_POS_PERCENT_SOURCE:
-                    eventArgs = new DataSourceEventArgs((int)DataID.TRACK_POS_PERCENT_SOURCE, trackPosPercent);
+                case DataID.TRACK_POS_PERCENT_SOURCE:
+                    eventArgs = new DataSourceEventArgs(DataID.TRACK_POS_PERCENT_SOURCE, trackPosPercent);
                     break;
-                case (int)DataID.REMAINING_TRACK_TIME:
-                    eventArgs = new DataSourceEventArgs((int)DataID.REMAINING_TRACK_TIME, remainingTrackTime);
+                case DataID.REMAINING_TRACK_TIME:
+                    eventArgs = new DataSourceEventArgs(DataID.REMAINING_TRACK_TIME, remainingTrackTime);
                     break;
-                case (int)DataID.VOLUME_SOURCE:
-                    eventArgs = new DataSourceEventArgs((int)DataID.VOLUME_SOURCE, volume);
+                case DataID.VOLUME_SOURCE:
+                    eventArgs = new DataSourceEventArgs(DataID.VOLUME_SOURCE, volume);
                     break;
-                case (int)DataID.VOLUME_TEXT:
-                    eventArgs = new DataSourceEventArgs((int)DataID.VOLUME_TEXT, volume.ToString() + "%");
+                case DataID.VOLUME_TEXT:
+                    eventArgs = new DataSourceEventArgs(DataID.VOLUME_TEXT, volume.ToString() + "%");
                     break;
-                case (int)DataID.ALBUM_ART_SOURCE:
-                    eventArgs = new DataSourceEventArgs((int)DataID.ALBUM_ART_SOURCE, albumArtImage);
+                case DataID.ALBUM_ART_SOURCE:
+                    eventArgs = new DataSourceEventArgs(DataID.ALBUM_ART_SOURCE, albumArtImage);
                     break;
-                case (int)DataID.ALBUM_NAME_SOURCE:
-                    eventArgs = new DataSourceEventArgs((int)DataID.ALBUM_NAME_SOURCE, albumName);
+                case DataID.ALBUM_NAME_SOURCE:
+                    eventArgs = new DataSourceEventArgs(DataID.ALBUM_NAME_SOURCE, albumName);
                     break;
-                case (int)DataID.POSITION_IN_PLAYLIST_SOURCE:
-                    eventArgs = new DataSourceEventArgs((int)DataID.POSITION_IN_PLAYLIST_SOURCE, trackPosInPlaylist);
+                case DataID.POSITION_IN_PLAYLIST_SOURCE:
+                    eventArgs = new DataSourceEventArgs(DataID.POSITION_IN_PLAYLIST_SOURCE, trackPosInPlaylist);
                     break;
-                 case (int)DataID.BIT_RATE_SOURCE:
-                    eventArgs = new DataSourceEventArgs((int)DataID.BIT_RATE_SOURCE, bitRate);
+                case DataID.BIT_RATE_SOURCE:
+                    eventArgs = new DataSourceEventArgs(DataID.BIT_RATE_SOURCE, bitRate);
                     break;
-                case (int)DataID.ALBUM_MENU_SOURCE:
-                    eventArgs = new DataSourceEventArgs((int)DataID.ALBUM_MENU_SOURCE, albumNames);
+                case DataID.ALBUM_MENU_SOURCE:
+                    eventArgs = new DataSourceEventArgs(DataID.ALBUM_MENU_SOURCE, albumNames);
                     break;
-                case (int)DataID.ARTIST_MENU_SOURCE:
-                    eventArgs = new DataSourceEventArgs((int)DataID.ARTIST_MENU_SOURCE, artists);
+                case DataID.ARTIST_MENU_SOURCE:
+                    eventArgs = new DataSourceEventArgs(DataID.ARTIST_MENU_SOURCE, artists);
                     break;
-                case (int)DataID.COMPOSER_MENU_SOURCE:
-                    eventArgs = new DataSourceEventArgs((int)DataID.COMPOSER_MENU_SOURCE, composers);
+                case DataID.COMPOSER_MENU_SOURCE:
+                    eventArgs = new DataSourceEventArgs(DataID.COMPOSER_MENU_SOURCE, composers);
                     break;
-                case (int)DataID.GENRE_MENU_SOURCE:
-                    eventArgs = new DataSourceEventArgs((int)DataID.GENRE_MENU_SOURCE, genres);
+                case DataID.GENRE_MENU_SOURCE:
+                    eventArgs = new DataSourceEventArgs(DataID.GENRE_MENU_SOURCE, genres);
                     break;
-                case (int)DataID.IS_APP_INSTALLED:
-                    eventArgs = new DataSourceEventArgs((int)DataID.IS_APP_INSTALLED, iTunesInstalled);
+                case DataID.IS_APP_INSTALLED:
+                    eventArgs = new DataSourceEventArgs(DataID.IS_APP_INSTALLED, iTunesInstalled);
                     break;
-                case (int)DataID.IS_APP_OPEN:
-                    eventArgs = new DataSourceEventArgs((int)DataID.IS_APP_OPEN, IsITunesRunning());
+                case DataID.IS_APP_OPEN:
+                    eventArgs = new DataSourceEventArgs(DataID.IS_APP_OPEN, IsITunesRunning());
                     break;
-                case (int)DataID.IS_APP_OPENING:
-                    eventArgs = new DataSourceEventArgs((int)DataID.IS_APP_OPENING, appState == ApplicationState.Opening);
+                case DataID.IS_APP_OPENING:
+                    eventArgs = new DataSourceEventArgs(DataID.IS_APP_OPENING, appState == ApplicationState.Opening);
                     break;
-                case (int)DataID.IS_APP_CLOSING:
-                    eventArgs = new DataSourceEventArgs((int)DataID.IS_APP_CLOSING, appState == ApplicationState.Closing);
+                case DataID.IS_APP_CLOSING:
+                    eventArgs = new DataSourceEventArgs(DataID.IS_APP_CLOSING, appState == ApplicationState.Closing);
                     break;
-                case (int)DataID.APP_NAME:
-                    eventArgs = new DataSourceEventArgs((int)DataID.APP_NAME, "iTunes");
+                case DataID.APP_NAME:
+                    eventArgs = new DataSourceEventArgs(DataID.APP_NAME, "iTunes");
                     break;
             }
 
@@ -781,7 +781,7 @@ namespace iTunesPlugin.Control
         }
         private void ToggleFullScreen()
         {
-            IntPtr window = (IntPtr)0;
+            IntPtr window = IntPtr.Zero;
             
             //Get a handle to the iTunes application.
             Process[] iTunesProcesses = Process.GetProcessesByName("iTunes");
@@ -793,15 +793,15 @@ namespace iTunesPlugin.Control
                 window = iTunesProcesses[0].MainWindowHandle;
             }
 
-            if (window != (IntPtr)0)
+            if (window != IntPtr.Zero)
             {
                 SetForegroundWindow(window);
                 // Keys go to whichever window has focus, so iTunes is brought to the front first.
                 // The sequence is Ctrl down, F down, F up, Ctrl up, producing a single Ctrl+F.
-                keybd_event(VK_LCONTROL, 0, 0, (UIntPtr)0);
-                keybd_event(VK_F, 0, 0, (UIntPtr)0);
-                keybd_event(VK_F, 0, KEYEVENTF_KEYUP, (UIntPtr)0);
-                keybd_event(VK_LCONTROL, 0, KEYEVENTF_KEYUP, (UIntPtr)0);
+                keybd_event(VK_LCONTROL, 0, 0, UIntPtr.Zero);
+                keybd_event(VK_F, 0, 0, UIntPtr.Zero);
+                keybd_event(VK_F, 0, KEYEVENTF_KEYUP, UIntPtr.Zero);
+                keybd_event(VK_LCONTROL, 0, KEYEVENTF_KEYUP, UIntPtr.Zero);
             }
         }
         public void RefreshITunesPlaylistSource()
@@ -869,7 +869,7 @@ namespace iTunesPlugin.Control
 
                 // Even when the COM calls fail, the last known limited list is still published, so
                 // the host always receives a value.
-                DataSourceEventArgs e = new DataSourceEventArgs((int)DataID.PLAYER_PLAYLIST_SOURCE, limitedPlaylistNames);
+                DataSourceEventArgs e = new DataSourceEventArgs(DataID.PLAYER_PLAYLIST_SOURCE, limitedPlaylistNames);
                 itunesDataEventDelegate(e);
 
                 Monitor.Exit(PlaylistsLock);
@@ -1039,16 +1039,16 @@ namespace iTunesPlugin.Control
                 }
             }
 
-            DataSourceEventArgs e = new DataSourceEventArgs((int)DataID.ALBUM_MENU_SOURCE, albumNames);
+            DataSourceEventArgs e = new DataSourceEventArgs(DataID.ALBUM_MENU_SOURCE, albumNames);
             itunesDataEventDelegate(e);
 
-            e = new DataSourceEventArgs((int)DataID.ARTIST_MENU_SOURCE, artists);
+            e = new DataSourceEventArgs(DataID.ARTIST_MENU_SOURCE, artists);
             itunesDataEventDelegate(e);
 
-            e = new DataSourceEventArgs((int)DataID.COMPOSER_MENU_SOURCE, composers);
+            e = new DataSourceEventArgs(DataID.COMPOSER_MENU_SOURCE, composers);
             itunesDataEventDelegate(e);
 
-            e = new DataSourceEventArgs((int)DataID.GENRE_MENU_SOURCE, genres);
+            e = new DataSourceEventArgs(DataID.GENRE_MENU_SOURCE, genres);
             itunesDataEventDelegate(e);
         }
         public void RefreshITunesPlaylistItemsSource()
@@ -1112,7 +1112,7 @@ namespace iTunesPlugin.Control
                 }
 
                 // Even if reading the playlist throws, the previous item list is published.
-                DataSourceEventArgs e = new DataSourceEventArgs((int)DataID.PLAYLIST_ITEMS_SOURCE, playlistItemNames);
+                DataSourceEventArgs e = new DataSourceEventArgs(DataID.PLAYLIST_ITEMS_SOURCE, playlistItemNames);
                 itunesDataEventDelegate(e);
 
                 Monitor.Exit(PlaylistItemsLock);
@@ -1193,7 +1193,7 @@ namespace iTunesPlugin.Control
 
             if (albumArtImage != null)
             {
-                DataSourceEventArgs artArgs = new DataSourceEventArgs((int)DataID.ALBUM_ART_SOURCE, albumArtImage);
+                DataSourceEventArgs artArgs = new DataSourceEventArgs(DataID.ALBUM_ART_SOURCE, albumArtImage);
                 itunesDataEventDelegate(artArgs);
             }
         }
@@ -1307,7 +1307,7 @@ namespace iTunesPlugin.Control
             playlistPreviewSource = PlaylistPreviewSource.Playlist;
             playlistPreviewName = playlist;
                         
-            DataSourceEventArgs e = new DataSourceEventArgs((int)DataID.PLAYLIST_PREVIEW_SOURCE, playlistPreviewItems);
+            DataSourceEventArgs e = new DataSourceEventArgs(DataID.PLAYLIST_PREVIEW_SOURCE, playlistPreviewItems);
             itunesDataEventDelegate(e);
 
             return true;
@@ -1319,7 +1319,7 @@ namespace iTunesPlugin.Control
             playlistPreviewSource = PlaylistPreviewSource.Album;
             playlistPreviewName = album;
             
-            DataSourceEventArgs e = new DataSourceEventArgs((int)DataID.PLAYLIST_PREVIEW_SOURCE, playlistPreviewItems);
+            DataSourceEventArgs e = new DataSourceEventArgs(DataID.PLAYLIST_PREVIEW_SOURCE, playlistPreviewItems);
             itunesDataEventDelegate(e);
             
             return true;
@@ -1335,10 +1335,10 @@ namespace iTunesPlugin.Control
             playlistPreviewName = artist;
 
             // For artists, the album list is published before the track preview.
-            DataSourceEventArgs af = new DataSourceEventArgs((int)DataID.ARTIST_ALBUM_PREVIEW_SOURCE, artistAlbumPreviewItems);
+            DataSourceEventArgs af = new DataSourceEventArgs(DataID.ARTIST_ALBUM_PREVIEW_SOURCE, artistAlbumPreviewItems);
             itunesDataEventDelegate(af);
 
-            DataSourceEventArgs e = new DataSourceEventArgs((int)DataID.PLAYLIST_PREVIEW_SOURCE, playlistPreviewItems);
+            DataSourceEventArgs e = new DataSourceEventArgs(DataID.PLAYLIST_PREVIEW_SOURCE, playlistPreviewItems);
             itunesDataEventDelegate(e);
             
             return true;
@@ -1350,7 +1350,7 @@ namespace iTunesPlugin.Control
             playlistPreviewSource = PlaylistPreviewSource.Composer;
             playlistPreviewName = composer;
             
-            DataSourceEventArgs e = new DataSourceEventArgs((int)DataID.PLAYLIST_PREVIEW_SOURCE, playlistPreviewItems);
+            DataSourceEventArgs e = new DataSourceEventArgs(DataID.PLAYLIST_PREVIEW_SOURCE, playlistPreviewItems);
             itunesDataEventDelegate(e);
             
             return true;
@@ -1362,7 +1362,7 @@ namespace iTunesPlugin.Control
             playlistPreviewSource = PlaylistPreviewSource.Genre;
             playlistPreviewName = genre;
             
-            DataSourceEventArgs e = new DataSourceEventArgs((int)DataID.PLAYLIST_PREVIEW_SOURCE, playlistPreviewItems);
+            DataSourceEventArgs e = new DataSourceEventArgs(DataID.PLAYLIST_PREVIEW_SOURCE, playlistPreviewItems);
             itunesDataEventDelegate(e);
                         
             return true;
@@ -1511,26 +1511,26 @@ namespace iTunesPlugin.Control
         {
             // IDs without a case in RefreshDataSource, such as DisplayPreview, publish
             // nothing.
-            RefreshDataSource((int)DataID.PLAYER_PLAYLIST_SOURCE);
-            RefreshDataSource((int)DataID.PLAYLIST_ITEMS_SOURCE);
-            RefreshDataSource((int)DataID.VOLUME_SOURCE);
-            RefreshDataSource((int)DataID.TRACK_POS_MMSS_SOURCE);
-            RefreshDataSource((int)DataID.TRACK_POS_PERCENT_SOURCE);
-            RefreshDataSource((int)DataID.TRACK_NAME_SOURCE);
-            RefreshDataSource((int)DataID.ARTIST_NAME_SOURCE);
-            RefreshDataSource((int)DataID.TRACK_ARTIST_NAME_SOURCE);
-            RefreshDataSource((int)DataID.ACTIVE_PLAYLIST_NAME_SOURCE);
-            RefreshDataSource((int)DataID.VOLUME_TEXT);
-            RefreshDataSource((int)DataID.REMAINING_TRACK_TIME);
-            RefreshDataSource((int)DataID.ALBUM_MENU_SOURCE);
-            RefreshDataSource((int)DataID.ARTIST_MENU_SOURCE);
-            RefreshDataSource((int)DataID.COMPOSER_MENU_SOURCE);
-            RefreshDataSource((int)DataID.ALBUM_ART_SOURCE);
-            RefreshDataSource((int)DataID.ALBUM_NAME_SOURCE);
-            RefreshDataSource((int)DataID.POSITION_IN_PLAYLIST_SOURCE);
-            RefreshDataSource((int)DataID.BIT_RATE_SOURCE);
-            RefreshDataSource((int)DataID.PLAYLIST_PREVIEW_SOURCE);
-            RefreshDataSource((int)DataID.GENRE_MENU_SOURCE);
+            RefreshDataSource(DataID.PLAYER_PLAYLIST_SOURCE);
+            RefreshDataSource(DataID.PLAYLIST_ITEMS_SOURCE);
+            RefreshDataSource(DataID.VOLUME_SOURCE);
+            RefreshDataSource(DataID.TRACK_POS_MMSS_SOURCE);
+            RefreshDataSource(DataID.TRACK_POS_PERCENT_SOURCE);
+            RefreshDataSource(DataID.TRACK_NAME_SOURCE);
+            RefreshDataSource(DataID.ARTIST_NAME_SOURCE);
+            RefreshDataSource(DataID.TRACK_ARTIST_NAME_SOURCE);
+            RefreshDataSource(DataID.ACTIVE_PLAYLIST_NAME_SOURCE);
+            RefreshDataSource(DataID.VOLUME_TEXT);
+            RefreshDataSource(DataID.REMAINING_TRACK_TIME);
+            RefreshDataSource(DataID.ALBUM_MENU_SOURCE);
+            RefreshDataSource(DataID.ARTIST_MENU_SOURCE);
+            RefreshDataSource(DataID.COMPOSER_MENU_SOURCE);
+            RefreshDataSource(DataID.ALBUM_ART_SOURCE);
+            RefreshDataSource(DataID.ALBUM_NAME_SOURCE);
+            RefreshDataSource(DataID.POSITION_IN_PLAYLIST_SOURCE);
+            RefreshDataSource(DataID.BIT_RATE_SOURCE);
+            RefreshDataSource(DataID.PLAYLIST_PREVIEW_SOURCE);
+            RefreshDataSource(DataID.GENRE_MENU_SOURCE);
         }
         /// <summary>
         /// Check whether an iTunes process is running and update the application state
@@ -1631,18 +1631,18 @@ namespace iTunesPlugin.Control
                 // own AlbumArt event.
                 RefreshArtworkSource(track.Artwork);
 
-                itunesDataEventDelegate(new DataSourceEventArgs((int)DataID.TRACK_NAME_SOURCE, trackName));
-                itunesDataEventDelegate(new DataSourceEventArgs((int)DataID.ARTIST_NAME_SOURCE, artistName));
+                itunesDataEventDelegate(new DataSourceEventArgs(DataID.TRACK_NAME_SOURCE, trackName));
+                itunesDataEventDelegate(new DataSourceEventArgs(DataID.ARTIST_NAME_SOURCE, artistName));
 
                 string trackAndArtist = trackName;
                 if (artistName.Length > 0)
                 {
                     trackAndArtist += " - " + artistName;
                 }
-                itunesDataEventDelegate(new DataSourceEventArgs((int)DataID.TRACK_ARTIST_NAME_SOURCE, trackAndArtist));
-                itunesDataEventDelegate(new DataSourceEventArgs((int)DataID.ALBUM_NAME_SOURCE, albumName));
-                itunesDataEventDelegate(new DataSourceEventArgs((int)DataID.BIT_RATE_SOURCE, bitRate));
-                itunesDataEventDelegate(new DataSourceEventArgs((int)DataID.POSITION_IN_PLAYLIST_SOURCE, trackPosInPlaylist));
+                itunesDataEventDelegate(new DataSourceEventArgs(DataID.TRACK_ARTIST_NAME_SOURCE, trackAndArtist));
+                itunesDataEventDelegate(new DataSourceEventArgs(DataID.ALBUM_NAME_SOURCE, albumName));
+                itunesDataEventDelegate(new DataSourceEventArgs(DataID.BIT_RATE_SOURCE, bitRate));
+                itunesDataEventDelegate(new DataSourceEventArgs(DataID.POSITION_IN_PLAYLIST_SOURCE, trackPosInPlaylist));
             }
             catch (Exception mssg)
             {
@@ -1656,10 +1656,10 @@ namespace iTunesPlugin.Control
             {
                 volume = iVolume;
 
-                DataSourceEventArgs e = new DataSourceEventArgs((int)DataID.VOLUME_SOURCE, volume);
+                DataSourceEventArgs e = new DataSourceEventArgs(DataID.VOLUME_SOURCE, volume);
                 itunesDataEventDelegate(e);
 
-                e = new DataSourceEventArgs((int)DataID.VOLUME_TEXT, volume.ToString() + "%");
+                e = new DataSourceEventArgs(DataID.VOLUME_TEXT, volume.ToString() + "%");
                 itunesDataEventDelegate(e);
             }
         }
@@ -1745,7 +1745,7 @@ namespace iTunesPlugin.Control
                             {
                                 currentPlaylistName = newPlaylistName;
 
-                                DataSourceEventArgs temp = new DataSourceEventArgs((int)DataID.ACTIVE_PLAYLIST_NAME_SOURCE, currentPlaylistName);
+                                DataSourceEventArgs temp = new DataSourceEventArgs(DataID.ACTIVE_PLAYLIST_NAME_SOURCE, currentPlaylistName);
                                 itunesDataEventDelegate(temp);
 
                                 playlistitemsRefreshMethodDelegate.BeginInvoke(null, null);                                
@@ -1806,7 +1806,7 @@ namespace iTunesPlugin.Control
             // flood the host. The cached value is updated either way.
             if (trackPosTemp != trackPosMMSS)
             {
-                DataSourceEventArgs mmPosArgs = new DataSourceEventArgs((int)DataID.TRACK_POS_MMSS_SOURCE, trackPosTemp);
+                DataSourceEventArgs mmPosArgs = new DataSourceEventArgs(DataID.TRACK_POS_MMSS_SOURCE, trackPosTemp);
                 itunesDataEventDelegate(mmPosArgs);
             }
                         
@@ -1827,7 +1827,7 @@ namespace iTunesPlugin.Control
 
             if (valTemp != trackPosPercent)
             {
-                DataSourceEventArgs prPosArgs = new DataSourceEventArgs((int)DataID.TRACK_POS_PERCENT_SOURCE, valTemp);
+                DataSourceEventArgs prPosArgs = new DataSourceEventArgs(DataID.TRACK_POS_PERCENT_SOURCE, valTemp);
                 itunesDataEventDelegate(prPosArgs);
             }
             
@@ -1843,7 +1843,7 @@ namespace iTunesPlugin.Control
 
             if (timeLeftTemp != remainingTrackTime)
             {
-                DataSourceEventArgs leftArgs = new DataSourceEventArgs((int)DataID.REMAINING_TRACK_TIME, timeLeftTemp);
+                DataSourceEventArgs leftArgs = new DataSourceEventArgs(DataID.REMAINING_TRACK_TIME, timeLeftTemp);
                 itunesDataEventDelegate(leftArgs);
             }
             
