@@ -453,7 +453,7 @@ namespace iTunesPlugin.Control
         private ExtendedCommand GetLoadPlaylistCommand(ExtendedCommand existingCommand)
         {
             ExtendedCommand result = null;
-            List<CommandPayload> existingPayload = null;
+            List<CommandPayload> payload = null;
 
             if (IsITunesRunning() == false)
             {
@@ -503,13 +503,13 @@ namespace iTunesPlugin.Control
                 if (dlg.ShowDialog() == true)
                 {
                     result = new ExtendedCommand();
-                    existingPayload = new List<CommandPayload>(1);
+                    payload = new List<CommandPayload>(1);
 
                     CommandPayload playlist = new CommandPayload();
                     playlist.StringData = dlg.SelectedItem;
-                    existingPayload.Insert(0, playlist);
+                    payload.Insert(0, playlist);
 
-                    result.Payload = existingPayload;
+                    result.Payload = payload;
                     result.Name = "playlist - " + playlist.StringData;
 
                     if (existingCommand != null)
@@ -526,7 +526,7 @@ namespace iTunesPlugin.Control
         private ExtendedCommand GetPresetVolumeCommand(ExtendedCommand existingCommand)
         {
             ExtendedCommand result = null;
-            List<CommandPayload> existingPayload = null;
+            List<CommandPayload> payload = null;
 
             PresetVolumeDialog dlg = new PresetVolumeDialog();
             dlg.Title = "iTunes Preset Volume";
@@ -545,13 +545,13 @@ namespace iTunesPlugin.Control
             if (dlg.ShowDialog() == true)
             {
                 result = new ExtendedCommand();
-                existingPayload = new List<CommandPayload>(1);
+                payload = new List<CommandPayload>(1);
 
                 CommandPayload volume = new CommandPayload();
                 volume.IntegerData = dlg.Volume;
-                existingPayload.Insert(0, volume);
+                payload.Insert(0, volume);
 
-                result.Payload = existingPayload;
+                result.Payload = payload;
                 // Example name: "Preset volume - 40%".
                 result.Name = "Preset volume - " + dlg.Volume.ToString() + "%";
 
@@ -577,7 +577,7 @@ namespace iTunesPlugin.Control
             }
             
             DataSourceEventArgs eventArgs = null;
-            string temp = null;
+            string trackAndArtist = null;
 
             switch (dataID)
             {
@@ -597,12 +597,12 @@ namespace iTunesPlugin.Control
                     playlistitemsRefreshMethodDelegate.BeginInvoke(null, null);
                     break;                    
                 case DataID.TRACK_ARTIST_NAME_SOURCE:
-                    temp = trackName;
+                    trackAndArtist = trackName;
                     if (artistName.Length > 0)
                     {
-                        temp += " - " + artistName;
+                        trackAndArtist += " - " + artistName;
                     }
-                    eventArgs = new DataSourceEventArgs(DataID.TRACK_ARTIST_NAME_SOURCE, temp);
+                    eventArgs = new DataSourceEventArgs(DataID.TRACK_ARTIST_NAME_SOURCE, trackAndArtist);
                     break;
                 case DataID.TRACK_NAME_SOURCE:
                     eventArgs = new DataSourceEventArgs(DataID.TRACK_NAME_SOURCE, trackName);
@@ -932,16 +932,16 @@ namespace iTunesPlugin.Control
                         {                           
                             if ((track.Album != null) && (track.Album.Trim().Length > 0))
                             {
-                                string trackName = track.Album;
+                                string name = track.Album;
                                 // Names are cut to 99 characters before de-duplication, so two
                                 // long names that share their first 99 characters collapse into
                                 // one entry.
-                                if (trackName.Length > 99)
+                                if (name.Length > 99)
                                 {
-                                    trackName = trackName.Remove(99);
+                                    name = name.Remove(99);
                                 }
 
-                                if (tempAlbumNames.Contains(trackName) == false)
+                                if (tempAlbumNames.Contains(name) == false)
                                 {
                                     // The counter advances only for new distinct names, and adding
                                     // stops once the limit is reached. The kept set is therefore
@@ -949,58 +949,58 @@ namespace iTunesPlugin.Control
                                     // first ones, because sorting happens afterwards.
                                     if (nAlbums++ < maxPlaylistItems)
                                     {
-                                        tempAlbumNames.Add(trackName);
+                                        tempAlbumNames.Add(name);
                                     }
                                 }
                             }
 
                             if ((track.Artist != null) && (track.Artist.Trim().Length > 0))
                             {
-                                string trackName = track.Artist;
-                                if (trackName.Length > 99)
+                                string name = track.Artist;
+                                if (name.Length > 99)
                                 {
-                                    trackName = trackName.Remove(99);
+                                    name = name.Remove(99);
                                 }
 
-                                if (tempArtists.Contains(trackName) == false)
+                                if (tempArtists.Contains(name) == false)
                                 {
                                     if (nArtists++ < maxPlaylistItems)
                                     {
-                                        tempArtists.Add(trackName);
+                                        tempArtists.Add(name);
                                     }
                                 }
                             }
 
                             if ((track.Composer != null) && (track.Composer.Trim().Length > 0))
                             {
-                                string trackName = track.Composer;
-                                if (trackName.Length > 99)
+                                string name = track.Composer;
+                                if (name.Length > 99)
                                 {
-                                    trackName = trackName.Remove(99);
+                                    name = name.Remove(99);
                                 }
 
-                                if (tempComposers.Contains(trackName) == false)
+                                if (tempComposers.Contains(name) == false)
                                 {
                                     if (nComposers++ < maxPlaylistItems)
                                     {
-                                        tempComposers.Add(trackName);
+                                        tempComposers.Add(name);
                                     }
                                 }
                             }
 
                             if ((track.Genre != null) && (track.Genre.Trim().Length > 0))
                             {
-                                string trackName = track.Genre;
-                                if (trackName.Length > 99)
+                                string name = track.Genre;
+                                if (name.Length > 99)
                                 {
-                                    trackName = trackName.Remove(99);
+                                    name = name.Remove(99);
                                 }
 
-                                if (tempGenres.Contains(trackName) == false)
+                                if (tempGenres.Contains(name) == false)
                                 {
                                     if (nGenres++ < maxPlaylistItems)
                                     {
-                                        tempGenres.Add(trackName);
+                                        tempGenres.Add(name);
                                     }
                                 }
                             }
@@ -1199,9 +1199,7 @@ namespace iTunesPlugin.Control
         }
         private void LoadDefaultAlbumArt()
         {
-            Assembly a = Assembly.GetExecutingAssembly();
-
-            Stream myStream = a.GetManifestResourceStream("iTunesPlugin.Resources.AlbumArtDefault.jpg");
+            Stream myStream = Assembly.GetExecutingAssembly().GetManifestResourceStream("iTunesPlugin.Resources.AlbumArtDefault.jpg");
             Image artFromResources = Image.FromStream(myStream);
 
             // Image.FromStream needs its stream to stay open for the life of the image. The deep
@@ -1335,8 +1333,7 @@ namespace iTunesPlugin.Control
             playlistPreviewName = artist;
 
             // For artists, the album list is published before the track preview.
-            DataSourceEventArgs af = new DataSourceEventArgs(DataID.ARTIST_ALBUM_PREVIEW_SOURCE, artistAlbumPreviewItems);
-            itunesDataEventDelegate(af);
+            itunesDataEventDelegate(new DataSourceEventArgs(DataID.ARTIST_ALBUM_PREVIEW_SOURCE, artistAlbumPreviewItems));
 
             DataSourceEventArgs e = new DataSourceEventArgs(DataID.PLAYLIST_PREVIEW_SOURCE, playlistPreviewItems);
             itunesDataEventDelegate(e);
@@ -1745,8 +1742,7 @@ namespace iTunesPlugin.Control
                             {
                                 currentPlaylistName = newPlaylistName;
 
-                                DataSourceEventArgs temp = new DataSourceEventArgs(DataID.ACTIVE_PLAYLIST_NAME_SOURCE, currentPlaylistName);
-                                itunesDataEventDelegate(temp);
+                                itunesDataEventDelegate(new DataSourceEventArgs(DataID.ACTIVE_PLAYLIST_NAME_SOURCE, currentPlaylistName));
 
                                 playlistitemsRefreshMethodDelegate.BeginInvoke(null, null);                                
                             }
@@ -1798,9 +1794,9 @@ namespace iTunesPlugin.Control
 
             // Minutes are not padded and seconds are padded to two digits. For example, 125 s
             // gives "2:05" and 3725 s gives "62:05".
-            int membersPosMin = (int)playerPosition / 60;
-            int membersPosSec = (int)playerPosition % 60;
-            string trackPosTemp = membersPosMin.ToString() + ":" + membersPosSec.ToString("00");
+            int minutes = (int)playerPosition / 60;
+            int seconds = (int)playerPosition % 60;
+            string trackPosTemp = minutes.ToString() + ":" + seconds.ToString("00");
 
             // An event is raised only when the formatted text changes, so sub-second ticks do not
             // flood the host. The cached value is updated either way.
@@ -1837,9 +1833,9 @@ namespace iTunesPlugin.Control
             // example, 240 - 90 = 150 s, shown as "2:30".
             valTemp = (int)fullLength - (int)playerPosition;
 
-            membersPosMin = valTemp / 60;
-            membersPosSec = valTemp % 60;
-            string timeLeftTemp = membersPosMin.ToString() + ":" + membersPosSec.ToString("00");
+            minutes = valTemp / 60;
+            seconds = valTemp % 60;
+            string timeLeftTemp = minutes.ToString() + ":" + seconds.ToString("00");
 
             if (timeLeftTemp != remainingTrackTime)
             {
