@@ -27,9 +27,9 @@ namespace iTunesPlugin
         #region Variables
 
         /*      PLUGIN ELEMENTS. DO NOT EDIT!      */
-        private PluginEventHandler mainPluginEvent;
-        private DataSourceEventHandler dataSourceEvent;
-        private PluginLogEventHandler logEvent;
+        private event PluginEventHandler mainPluginEvent;
+        private event DataSourceEventHandler dataSourceEvent;
+        private event PluginLogEventHandler logEvent;
 
         private GetSettingDelegate getSettingDelegate = null;
         private SaveSettingDelegate saveSettingDelegate = null;
@@ -164,8 +164,7 @@ namespace iTunesPlugin
         {
             get
             {
-                Assembly a = Assembly.GetExecutingAssembly();
-                Stream stream = a.GetManifestResourceStream("iTunesPlugin.Resources.iTunes16x16.png");
+                Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream("iTunesPlugin.Resources.iTunes16x16.png");
                 // The bitmap needs its stream while it lives, so a copy is returned instead.
                 Bitmap loaded = new Bitmap(stream);
                 Bitmap icon = new Bitmap(loaded);
@@ -186,7 +185,7 @@ namespace iTunesPlugin
             string prePlaylistItems = getSettingDelegate("MaxPlaylistItems");
             string preLimitMenus = getSettingDelegate("LimitMenuItems");
             
-            ((System.Windows.Window)dialog).ShowDialog();
+            dialog.ShowDialog();
 
             string postPlaylistItems = getSettingDelegate("MaxPlaylistItems");
             string postLimitMenus = getSettingDelegate("LimitMenuItems");
@@ -351,27 +350,11 @@ namespace iTunesPlugin
         {
             add
             {
-                PluginEventHandler handler = this.mainPluginEvent;
-                PluginEventHandler handler2;
-                do
-                {
-                    handler2 = handler;
-                    PluginEventHandler handler3 = (PluginEventHandler)System.Delegate.Combine(handler2, value);
-                    handler = System.Threading.Interlocked.CompareExchange<PluginEventHandler>(ref this.mainPluginEvent, handler3, handler2);
-                }
-                while (handler != handler2);
+                mainPluginEvent += value;
             }
             remove
             {
-                PluginEventHandler handler = this.mainPluginEvent;
-                PluginEventHandler handler2;
-                do
-                {
-                    handler2 = handler;
-                    PluginEventHandler handler3 = (PluginEventHandler)System.Delegate.Remove(handler2, value);
-                    handler = System.Threading.Interlocked.CompareExchange<PluginEventHandler>(ref this.mainPluginEvent, handler3, handler2);
-                }
-                while (handler != handler2);
+                mainPluginEvent -= value;
             }
         }
 
@@ -382,27 +365,11 @@ namespace iTunesPlugin
         {
             add
             {
-                DataSourceEventHandler handler = this.dataSourceEvent;
-                DataSourceEventHandler handler2;
-                do
-                {
-                    handler2 = handler;
-                    DataSourceEventHandler handler3 = (DataSourceEventHandler)System.Delegate.Combine(handler2, value);
-                    handler = System.Threading.Interlocked.CompareExchange<DataSourceEventHandler>(ref this.dataSourceEvent, handler3, handler2);
-                }
-                while (handler != handler2);
+                dataSourceEvent += value;
             }
             remove
             {
-                DataSourceEventHandler handler = this.dataSourceEvent;
-                DataSourceEventHandler handler2;
-                do
-                {
-                    handler2 = handler;
-                    DataSourceEventHandler handler3 = (DataSourceEventHandler)System.Delegate.Remove(handler2, value);
-                    handler = System.Threading.Interlocked.CompareExchange<DataSourceEventHandler>(ref this.dataSourceEvent, handler3, handler2);
-                }
-                while (handler != handler2);
+                dataSourceEvent -= value;
             }
         }
 
@@ -413,27 +380,11 @@ namespace iTunesPlugin
         {
             add
             {
-                PluginLogEventHandler handler = this.logEvent;
-                PluginLogEventHandler handler2;
-                do
-                {
-                    handler2 = handler;
-                    PluginLogEventHandler handler3 = (PluginLogEventHandler)System.Delegate.Combine(handler2, value);
-                    handler = System.Threading.Interlocked.CompareExchange<PluginLogEventHandler>(ref this.logEvent, handler3, handler2);
-                }
-                while (handler != handler2);
+                logEvent += value;
             }
             remove
             {
-                PluginLogEventHandler handler = this.logEvent;
-                PluginLogEventHandler handler2;
-                do
-                {
-                    handler2 = handler;
-                    PluginLogEventHandler handler3 = (PluginLogEventHandler)System.Delegate.Remove(handler2, value);
-                    handler = System.Threading.Interlocked.CompareExchange<PluginLogEventHandler>(ref this.logEvent, handler3, handler2);
-                }
-                while (handler != handler2);
+                logEvent -= value;
             }
         }
 
