@@ -466,7 +466,7 @@ namespace iTunesPlugin
             {
                 switch (dataID)
                 {
-                    case 102:
+                    case DataID.VOLUME_SINK:
                         result = iTunesController.SetVolume(data);
                         break;
                     default:
@@ -505,70 +505,70 @@ namespace iTunesPlugin
             //We are going to load an iTunes playlist
             switch (dataID)
             {
-                case 100:
+                case DataID.PLAYLIST_SINK:
                     if (!iTunesController.LoadITunesPlaylist(data))
                     {
                         ITunesLogMessage("iTunes plugin failed to load playlist '" + data + "'.", EvriNo.PluginLogCategory.General);
                         result = false;
                     }
                     break;
-                case 101:
+                case DataID.PLAYLIST_ITEMS_SINK:
                     if (!iTunesController.LoadPlaylistItem(data))
                     {
                         ITunesLogMessage("iTunes plugin failed to load item '" + data + "'.", EvriNo.PluginLogCategory.General);
                         result = false;
                     }
                     break;
-                case 104:
+                case DataID.ALBUM_SINK:
                     if (!iTunesController.LoadAlbum(data))
                     {
                         ITunesLogMessage("iTunes plugin failed to load album '" + data + "'.", EvriNo.PluginLogCategory.General);
                         result = false;
                     }
                     break;
-                case 105:
+                case DataID.ARTIST_SINK:
                     if (!iTunesController.LoadArtist(data))
                     {
                         ITunesLogMessage("iTunes plugin failed to load artist '" + data + "'.", EvriNo.PluginLogCategory.General);
                         result = false;
                     }
                     break;
-                case 107:
+                case DataID.PLAYLIST_AND_ITEM_SINK:
                     if (!iTunesController.LoadPreviewPlaylistAndItem(data))
                     {
                         ITunesLogMessage("iTunes plugin failed to load playlist preview item'" + data + "'.", EvriNo.PluginLogCategory.General);
                         result = false;
                     }
                     break;
-                case 108:
+                case DataID.PREVIEW_PLAYLIST_SINK:
                     if (!iTunesController.LoadPlaylistPreview(data))
                     {
                         ITunesLogMessage("iTunes plugin failed to load playlist preview '" + data + "'.", EvriNo.PluginLogCategory.General);
                         result = false;
                     }
                     break;
-                case 109:
+                case DataID.PREVIEW_ALBUMS_SINK:
                     if (!iTunesController.LoadAlbumPreview(data))
                     {
                         ITunesLogMessage("iTunes plugin failed to load album preview '" + data + "'.", EvriNo.PluginLogCategory.General);
                         result = false;
                     }
                     break;
-                case 110:
+                case DataID.PREVIEW_ARTISTS_SINK:
                     if (!iTunesController.LoadArtistPreview(data))
                     {
                         ITunesLogMessage("iTunes plugin failed to load artist preview '" + data + "'.", EvriNo.PluginLogCategory.General);
                         result = false;
                     }
                     break;
-                case 112:
+                case DataID.PREVIEW_COMPOSERS_SINK:
                     if (!iTunesController.LoadComposerPreview(data))
                     {
                         ITunesLogMessage("iTunes plugin failed to load composer preview '" + data + "'.", EvriNo.PluginLogCategory.General);
                         result = false;
                     }
                     break;
-                case 111:
+                case DataID.PREVIEW_GENRES_SINK:
                     if (!iTunesController.LoadGenrePreview(data))
                     {
                         ITunesLogMessage("iTunes plugin failed to load genre preview '" + data + "'.", EvriNo.PluginLogCategory.General);

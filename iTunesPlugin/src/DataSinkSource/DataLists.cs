@@ -7,8 +7,8 @@ namespace iTunesPlugin.DataSinkSource
 {
     /// <summary>
     /// Static catalogue of data sinks the plugin accepts and data sources it publishes. Sink and
-    /// source IDs are matched against literals, so each value must stay unique within its kind and
-    /// stable across releases.
+    /// source IDs are the DataID constants the handlers match, so each value must stay unique
+    /// within its kind and stable across releases.
     /// </summary>
     public class DataLists
     {
@@ -22,7 +22,7 @@ namespace iTunesPlugin.DataSinkSource
         public static List<DataDescriptor> VolumeDataSinks = new List<DataDescriptor>(){
             new DataDescriptor()
             {
-                ID = 102,
+                ID = DataID.VOLUME_SINK,
                 Name = "iTunes Volume Sink",
                 Description = "Sets the iTunes volume. Range 0 - 100%",
                 DataType = typeof(int)
@@ -36,63 +36,63 @@ namespace iTunesPlugin.DataSinkSource
             new DataDescriptor()
             {
                 // Playlist sink takes a playlist name as produced by the playlists source, ID 0.
-                ID = 100,
+                ID = DataID.PLAYLIST_SINK,
                 Name = "iTunes Playlist Sink",
                 Description = "Opens a specified iTunes playlist. Use with the iTunes playlist source.",
                 DataType = typeof(string)
             },
             new DataDescriptor()
             {
-                ID = 101,
+                ID = DataID.PLAYLIST_ITEMS_SINK,
                 Name = "iTunes Playlist Items sink",
                 Description = "Sets an item in the current playlist. Use with the iTunes playlist items source.",
                 DataType = typeof(string)
             },
             new DataDescriptor()
             {
-                ID = 104,
+                ID = DataID.ALBUM_SINK,
                 Name = "iTunes Album Sink",
                 Description = "Plays all tracks in the iTunes library for the specified album.",
                 DataType = typeof(string)
             },
             new DataDescriptor()
             {
-                ID = 108,
+                ID = DataID.PREVIEW_PLAYLIST_SINK,
                 Name = "iTunes Playlist Preview Sink",
                 Description = "Builds a list of items in a selected playlist ready to be previewed at a child menu level from 'iTunes Playlist Preview Source'. Use with 'iTunes Playlist Source'.",
                 DataType = typeof(string)
             },
             new DataDescriptor()
             {
-                ID = 109,
+                ID = DataID.PREVIEW_ALBUMS_SINK,
                 Name = "iTunes Album Preview Sink",
                 Description = "Builds a list of items in a selected album ready to be previewed at a child menu level from 'iTunes Playlist Preview Source'. Use with 'iTunes Albums Source'.",
                 DataType = typeof(string)
             },
             new DataDescriptor()
             {
-                ID = 110,
+                ID = DataID.PREVIEW_ARTISTS_SINK,
                 Name = "iTunes Artist Preview Sink",
                 Description = "Builds a list of items for a selected artist ready to be previewed at a child menu level from 'iTunes Playlist Preview Source'. Use with 'iTunes Artists Source'.",
                 DataType = typeof(string)
             },
             new DataDescriptor()
             {
-                ID = 112,
+                ID = DataID.PREVIEW_COMPOSERS_SINK,
                 Name = "iTunes Composer Preview Sink",
                 Description = "Builds a list of items for a selected composer ready to be previewed at a child menu level from 'iTunes Playlist Preview Source'. Use with 'iTunes Composers Source'.",
                 DataType = typeof(string)
             },
             new DataDescriptor()
             {
-                ID = 111,
+                ID = DataID.PREVIEW_GENRES_SINK,
                 Name = "iTunes Genre Preview Sink",
                 Description = "Builds a list of items for a selected genre ready to be previewed at a child menu level from 'iTunes Playlist Preview Source'. Use with 'iTunes Genres Source'.",
                 DataType = typeof(string)
             },
             new DataDescriptor()
             {
-                ID = 107,
+                ID = DataID.PLAYLIST_AND_ITEM_SINK,
                 Name = "iTunes Playlist and Item Sink",
                 Description = "Loads a selected playlist and track. Should be used with 'iTunes Playlist Preview Source'.",
                 DataType = typeof(string)
@@ -108,70 +108,70 @@ namespace iTunesPlugin.DataSinkSource
             {
                 // Position as mm:ss text, for example 125 seconds shows as 02:05. The percent
                 // source beside it gives the same position as 0 to 100.
-                ID = 3,
+                ID = DataID.TRACK_POS_MMSS_SOURCE,
                 Name = "iTunes track position (mm:ss)",
                 Description = "Text string that holds the position of the current track formatted as mm:ss",
                 DataType = typeof(string)
             },
             new DataDescriptor()
             {
-                ID = 4,
+                ID = DataID.TRACK_POS_PERCENT_SOURCE,
                 Name = "iTunes track position (percent)",
                 Description = "Integer value that holds the percentage track position. Range = 0-100.",
                 DataType = typeof(int)
             },
             new DataDescriptor()
             {
-                ID = 11,
+                ID = DataID.REMAINING_TRACK_TIME,
                 Name = "iTunes remaining track time",
                 Description = "Text string that holds the remaining track time for the currently playing track. Formatted as mm:ss.",
                 DataType = typeof(string)
             },
             new DataDescriptor()
             {
-                ID = 5,
+                ID = DataID.TRACK_NAME_SOURCE,
                 Name = "iTunes track name",
                 Description = "Text string that holds the name of the current track.",
                 DataType = typeof(string)
             },
             new DataDescriptor()
             {
-                ID = 6,
+                ID = DataID.ARTIST_NAME_SOURCE,
                 Name = "iTunes artist name",
                 Description = "Text string that holds the artist name for the current track.",
                 DataType = typeof(string)
             },
             new DataDescriptor()
             {
-                ID = 7,
+                ID = DataID.TRACK_ARTIST_NAME_SOURCE,
                 Name = "iTunes track-artist name",
                 Description = "Text string that holds the track and artist names (track-artist) for the current track.",
                 DataType = typeof(string)
             },
             new DataDescriptor()
             {
-                ID = 15,
+                ID = DataID.ALBUM_NAME_SOURCE,
                 Name = "iTunes album name",
                 Description = "Text string that holds the album name for the current track.",
                 DataType = typeof(string)
             },
             new DataDescriptor()
             {
-                ID = 16,
+                ID = DataID.POSITION_IN_PLAYLIST_SOURCE,
                 Name = "iTunes track position in playlist",
                 Description = "Text string that holds the track position in the current playlist. i.e '5 of 12 in Rock'.",
                 DataType = typeof(string)
             },
             new DataDescriptor()
             {
-                ID = 17,
+                ID = DataID.BIT_RATE_SOURCE,
                 Name = "iTunes track bit rate",
                 Description = "Text string that holds the bit rate of the current track.",
                 DataType = typeof(string)
             },
             new DataDescriptor()
             {
-                ID = 14,
+                ID = DataID.ALBUM_ART_SOURCE,
                 Name = "iTunes album artwork",
                 Description = "Album artwork image for the current track if available.",
                 DataType = typeof(System.Drawing.Image)
@@ -186,63 +186,63 @@ namespace iTunesPlugin.DataSinkSource
             new DataDescriptor()
             {
                 // Output of this source feeds the playlist sink, ID 100.
-                ID = 0,
+                ID = DataID.PLAYER_PLAYLIST_SOURCE,
                 Name = "iTunes Playlists Source",
                 Description = "Supplies a list of available iTunes playlists",
                 DataType = typeof(List<string>)
             },
             new DataDescriptor()
             {
-                ID = 1,
+                ID = DataID.PLAYLIST_ITEMS_SOURCE,
                 Name = "iTunes Now Playing Source",
                 Description = "Supplies a list of items in the current playlist",
                 DataType = typeof(List<string>)
             },
             new DataDescriptor()
             {
-                ID= 8,
+                ID = DataID.ACTIVE_PLAYLIST_NAME_SOURCE,
                 Name = "iTunes Playlist Name",
                 Description = "The name of the current playlist.",
                 DataType = typeof(string)
             },
             new DataDescriptor()
             {
-                ID = 12,
+                ID = DataID.ALBUM_MENU_SOURCE,
                 Name = "iTunes Albums Source",
                 Description = "Supplies a list of albums in the iTunes library.",
                 DataType = typeof(List<string>)
             },
             new DataDescriptor()
             {
-                ID = 13,
+                ID = DataID.ARTIST_MENU_SOURCE,
                 Name = "iTunes Artists Source",
                 Description = "Supplies a list of artists in the iTunes library.",
                 DataType = typeof(List<string>)
             },
             new DataDescriptor()
             {
-                ID = 20,
+                ID = DataID.COMPOSER_MENU_SOURCE,
                 Name = "iTunes Composers Source",
                 Description = "Supplies a list of composers in the iTunes library.",
                 DataType = typeof(List<string>)
             },
             new DataDescriptor()
             {
-                ID = 19,
+                ID = DataID.GENRE_MENU_SOURCE,
                 Name = "iTunes Genres Source",
                 Description = "Supplies a list of genres in the iTunes library.",
                 DataType = typeof(List<string>)
             },
             new DataDescriptor()
             {
-                ID = 18,
+                ID = DataID.PLAYLIST_PREVIEW_SOURCE,
                 Name = "iTunes Playlist Preview source",
                 Description = "A list of items in the selected preview playlist. The parent menu databinding must bind to a playlist preview sink.",
                 DataType = typeof(List<string>)
             },
             new DataDescriptor()
             {
-                ID = 26,
+                ID = DataID.ARTIST_ALBUM_PREVIEW_SOURCE,
                 Name = "iTunes Artist Album Preview Source",
                 Description = "A list of albums in the selected artist preview playlist. The parent menu databinding must bind to a artists playlist preview sink.",
                 DataType = typeof(List<string>)
@@ -255,14 +255,14 @@ namespace iTunesPlugin.DataSinkSource
         public static List<DataDescriptor> VolumeDataSources = new List<DataDescriptor>(){
             new DataDescriptor()
             {
-                ID = 2,
+                ID = DataID.VOLUME_SOURCE,
                 Name = "iTunes volume source",
                 Description = "Integer value that holds the iTunes volume. Range 0 - 100",
                 DataType = typeof(int)
             },
             new DataDescriptor()
             {
-                ID = 10,
+                ID = DataID.VOLUME_TEXT,
                 Name = "iTunes volume text source",
                 Description = "Text string that holds the iTunes volume formatted as a percentage, i.e. 25%.",
                 DataType = typeof(string)
@@ -277,35 +277,35 @@ namespace iTunesPlugin.DataSinkSource
             new DataDescriptor()
             {
                 // Installed is separate from open: iTunes can be installed but closed.
-                ID = 21,
+                ID = DataID.IS_APP_INSTALLED,
                 Name = "iTunes application installed source",
                 Description = "Boolean set to true if iTunes is installed",
                 DataType = typeof(bool)
             },
             new DataDescriptor()
             {
-                ID = 22,
+                ID = DataID.IS_APP_OPEN,
                 Name = "iTunes application open source",
                 Description = "Boolean set to true if iTunes is open",
                 DataType = typeof(bool)
             },
             new DataDescriptor()
             {
-                ID = 23,
+                ID = DataID.IS_APP_OPENING,
                 Name = "iTunes application opening source",
                 Description = "Boolean set to true if iTunes is opening",
                 DataType = typeof(bool)
             },
             new DataDescriptor()
             {
-                ID = 24,
+                ID = DataID.IS_APP_CLOSING,
                 Name = "iTunes application closing source",
                 Description = "Boolean set to true if iTunes is closing",
                 DataType = typeof(bool)
             },
             new DataDescriptor()
             {
-                ID = 25,
+                ID = DataID.APP_NAME,
                 Name = "iTunes application name source",
                 Description = "Text string set to 'iTunes'",
                 DataType = typeof(string)
