@@ -7,11 +7,11 @@ namespace iTunesPlugin.Commands
     public class CommandID
     {
         // Playback commands
-        public const int PLAY_PAUSE = 0;
         /// <summary>
         /// Playback IDs occupy 0 to 9. PLAY and PAUSE take 8 and 9 rather than sitting next to
         /// PLAY_PAUSE.
         /// </summary>
+        public const int PLAY_PAUSE = 0;
         public const int STOP = 1;
         public const int NEXT_TRACK = 2;
         public const int PREVIOUS_TRACK = 3;
@@ -30,19 +30,19 @@ namespace iTunesPlugin.Commands
         public const int PREVIOUS_PLAYLIST = 102;
 
         // Volume commands
-        public const int VOLUME_UP = 200;
         /// <summary>
         /// Volume IDs start at 200.
         /// </summary>
+        public const int VOLUME_UP = 200;
         public const int VOLUME_DOWN = 201;
         public const int MUTE = 202;
         public const int PRESET_VOLUME = 203;
 
         // Window commands
-        public const int WINDOW_MIN_RESTORE = 301;
         /// <summary>
         /// Window IDs start at 301; 304 is left unused between FULL_SCREEN_ON_OFF and CLOSE_ITUNES.
         /// </summary>
+        public const int WINDOW_MIN_RESTORE = 301;
         public const int WINDOW_MAX_RESTORE = 302;
         public const int FULL_SCREEN_ON_OFF = 303;
         public const int CLOSE_ITUNES = 305;

@@ -113,8 +113,8 @@ namespace iTunesPlugin.Commands
         public static List<CommandDescriptor> PlaylistCommands = new List<CommandDescriptor>(){
             new CommandDescriptor()
             {
-                // UTILITY type marks a command whose target playlist is chosen when the command is
-                // set up, unlike the NORMAL entries that need no extra parameter.
+                // Extended type marks a command whose target playlist is chosen when the command is
+                // set up, unlike the Standard entries that need no extra parameter.
                 ID = CommandID.LOAD_PLAYLIST,
                 Name = "Load Playlist",
                 Description = "Loads a specified playlist. This is selected when the command is setup.",

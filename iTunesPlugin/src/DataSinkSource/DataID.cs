@@ -9,11 +9,11 @@ namespace iTunesPlugin.DataSinkSource
         //
         // DataSources
         //
-        public const int PLAYER_PLAYLIST_SOURCE = 0;
         /// <summary>
         /// Each value must stay unique and unchanged, since other code refers to these numbers. Add
         /// new sources below 100.
         /// </summary>
+        public const int PLAYER_PLAYLIST_SOURCE = 0;
         public const int PLAYLIST_ITEMS_SOURCE = 1;
         public const int VOLUME_SOURCE = 2;
         public const int TRACK_POS_MMSS_SOURCE = 3;
@@ -44,11 +44,11 @@ namespace iTunesPlugin.DataSinkSource
         //
         // DataSinks
         //
-        public const int PLAYLIST_SINK = 100;
         /// <summary>
         /// Add new sinks after 112. Renumbering would break any stored or external references to
         /// these IDs.
         /// </summary>
+        public const int PLAYLIST_SINK = 100;
         public const int PLAYLIST_ITEMS_SINK = 101;
         public const int VOLUME_SINK = 102;
         public const int FILE_PLAYLIST_SINK = 103;

@@ -106,7 +106,7 @@ namespace iTunesPlugin.DataSinkSource
         public static List<DataDescriptor> TrackDataSources = new List<DataDescriptor>(){
             new DataDescriptor()
             {
-                // Position as mm:ss text, for example 125 seconds shows as 02:05. The percent
+                // Position as mm:ss text, for example 125 seconds shows as 2:05. The percent
                 // source beside it gives the same position as 0 to 100.
                 ID = DataID.TRACK_POS_MMSS_SOURCE,
                 Name = "iTunes track position (mm:ss)",
