@@ -301,13 +301,13 @@ namespace iTunesPlugin
         void ITunesDialog_CancelButtonClicked(object sender, RoutedEventArgs e)
         {
             if (this.ApplyButtonEnabled)
+            {
                 if (VectirMessageBoxes.ShowWarningYesNo("There are unsaved changes on the dialog. Are you sure you wish to cancel?") == MessageBoxResult.Yes)
                 {
                     this.DialogResult = false;
                     this.Close();
                 }
-                else
-                { }
+            }
             else
                 this.Close();
         }
