@@ -18,10 +18,10 @@ namespace Bluetooth.MS
             packetReceivedDelegate = new PacketReceivedDelegate(OnPacketReceived);
             clientOfflineDelegate = new ClientOfflineDelegate(OnClientOffline);
             messageCompleteDelegate = new MessageCompleteDelegate(OnMessageComplete);
-            gch = GCHandle.Alloc(messageCallbackDelegate);
-            gch2 = GCHandle.Alloc(packetReceivedDelegate);
-            gch3 = GCHandle.Alloc(clientOfflineDelegate);
-            gch4 = GCHandle.Alloc(messageCompleteDelegate);
+            messageCallbackHandle = GCHandle.Alloc(messageCallbackDelegate);
+            packetReceivedHandle = GCHandle.Alloc(packetReceivedDelegate);
+            clientOfflineHandle = GCHandle.Alloc(clientOfflineDelegate);
+            messageCompleteHandle = GCHandle.Alloc(messageCompleteDelegate);
 
             microsoftStack = MicrosoftStack_Create(messageCallbackDelegate, packetReceivedDelegate, clientOfflineDelegate, messageCompleteDelegate);
             if (microsoftStack == null || !MicrosoftStack_Init(microsoftStack, 0u))

@@ -18,10 +18,10 @@ namespace Bluetooth.MS
         public ClientOfflineDelegate clientOfflineDelegate;
         public MessageCompleteDelegate messageCompleteDelegate;
 
-        GCHandle gch = new GCHandle();
-        GCHandle gch2 = new GCHandle();
-        GCHandle gch3 = new GCHandle();
-        GCHandle gch4 = new GCHandle();
+        GCHandle messageCallbackHandle = new GCHandle();
+        GCHandle packetReceivedHandle = new GCHandle();
+        GCHandle clientOfflineHandle = new GCHandle();
+        GCHandle messageCompleteHandle = new GCHandle();
 
         public MicrosoftControl(IBTController pBtController)
         {
@@ -79,17 +79,17 @@ namespace Bluetooth.MS
 
             messageThread = null;
 
-            if (gch.IsAllocated == true)
-                gch.Free();
+            if (messageCallbackHandle.IsAllocated == true)
+                messageCallbackHandle.Free();
 
-            if (gch2.IsAllocated == true)
-                gch2.Free();
+            if (packetReceivedHandle.IsAllocated == true)
+                packetReceivedHandle.Free();
 
-            if (gch3.IsAllocated == true)
-                gch3.Free();
+            if (clientOfflineHandle.IsAllocated == true)
+                clientOfflineHandle.Free();
 
-            if (gch4.IsAllocated == true)
-                gch4.Free();
+            if (messageCompleteHandle.IsAllocated == true)
+                messageCompleteHandle.Free();
 
             return true;
         }

@@ -18,10 +18,10 @@ namespace Bluetooth.Widcomm
             packetReceivedDelegate = new PacketReceivedDelegate(OnPacketReceived);
             clientOfflineDelegate = new ClientOfflineDelegate(OnClientOffline);
             messageCompleteDelegate = new MessageCompleteDelegate(OnMessageComplete);
-            gch = GCHandle.Alloc(messageCallbackDelegate);
-            gch2 = GCHandle.Alloc(packetReceivedDelegate);
-            gch3 = GCHandle.Alloc(clientOfflineDelegate);
-            gch4 = GCHandle.Alloc(messageCompleteDelegate);
+            messageCallbackHandle = GCHandle.Alloc(messageCallbackDelegate);
+            packetReceivedHandle = GCHandle.Alloc(packetReceivedDelegate);
+            clientOfflineHandle = GCHandle.Alloc(clientOfflineDelegate);
+            messageCompleteHandle = GCHandle.Alloc(messageCompleteDelegate);
 
             widcommStack = WidcommStackRfcomm_Create(messageCallbackDelegate, packetReceivedDelegate, clientOfflineDelegate, messageCompleteDelegate);
             if (widcommStack == null || !WidcommStackRfconn_Init(widcommStack, 0))
@@ -45,14 +45,14 @@ namespace Bluetooth.Widcomm
                 btController.StackMessage("Widcomm stack controller closed");
             }
 
-            if (gch.IsAllocated == true)
-                gch.Free();
-            if (gch2.IsAllocated == true)
-                gch2.Free();
-            if (gch3.IsAllocated == true)
-                gch3.Free();
-            if (gch4.IsAllocated == true)
-                gch4.Free();
+            if (messageCallbackHandle.IsAllocated == true)
+                messageCallbackHandle.Free();
+            if (packetReceivedHandle.IsAllocated == true)
+                packetReceivedHandle.Free();
+            if (clientOfflineHandle.IsAllocated == true)
+                clientOfflineHandle.Free();
+            if (messageCompleteHandle.IsAllocated == true)
+                messageCompleteHandle.Free();
 
             return true;
         }

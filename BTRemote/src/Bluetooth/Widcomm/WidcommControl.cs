@@ -17,10 +17,10 @@ namespace Bluetooth.Widcomm
         public ClientOfflineDelegate clientOfflineDelegate;
         public MessageCompleteDelegate messageCompleteDelegate;
 
-        GCHandle gch = new GCHandle();
-        GCHandle gch2 = new GCHandle();
-        GCHandle gch3 = new GCHandle();
-        GCHandle gch4 = new GCHandle();
+        GCHandle messageCallbackHandle = new GCHandle();
+        GCHandle packetReceivedHandle = new GCHandle();
+        GCHandle clientOfflineHandle = new GCHandle();
+        GCHandle messageCompleteHandle = new GCHandle();
 
         /// <summary>
         /// Only records the controller and marks no client connected. No native stack is created
