@@ -78,8 +78,8 @@ namespace Bluetooth.MS
         [DllImport(StackDll)]
         private static extern unsafe void MicrosoftStack_Close(MicrosoftStack* stack);
 
-        [DllImport(StackDll, EntryPoint = "MicrosoftStack_Delete")]
-        private static extern unsafe void delete(MicrosoftStack* stack);
+        [DllImport(StackDll)]
+        private static extern unsafe void MicrosoftStack_Delete(MicrosoftStack* stack);
 
         [DllImport("ws2_32.dll")]
         private static extern int WSACleanup();

@@ -66,7 +66,7 @@ namespace Bluetooth.MS
                 // The native stack is deleted only after Winsock cleanup. The pointer is then
                 // nulled so later calls treat the stack as absent.
                 if (microsoftStack != null)
-                    delete(microsoftStack);
+                    MicrosoftStack_Delete(microsoftStack);
                 microsoftStack = null;
                 btController.StackMessage("MS stack controller closed");
             }
