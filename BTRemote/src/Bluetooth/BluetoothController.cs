@@ -406,9 +406,9 @@ namespace Bluetooth
         {
             Assembly myAssembly = null;
             String plugPath;
-            String assembly2 = "NetworkLib";
+            String networkLibName = "NetworkLib";
 
-            if (args.Name.IndexOf(assembly2) != -1)
+            if (args.Name.IndexOf(networkLibName) != -1)
             {
                 plugPath = System.IO.Path.GetDirectoryName(Application.ExecutablePath);
                 plugPath = plugPath + "\\Plugins\\Hardware\\";
