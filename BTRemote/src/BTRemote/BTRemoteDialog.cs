@@ -334,13 +334,13 @@ namespace BTRemote
             btAddress.HorizontalAlignment = HorizontalAlignment.Left;
             btAddress.Margin = new Thickness(8, 1, 1, 1);
 
-            StackPanel btStack = new StackPanel();
-            btStack.Orientation = Orientation.Horizontal;
-            btStack.Children.Add(btAddressHeader);
-            btStack.Children.Add(btAddress);
+            StackPanel btAddressStack = new StackPanel();
+            btAddressStack.Orientation = Orientation.Horizontal;
+            btAddressStack.Children.Add(btAddressHeader);
+            btAddressStack.Children.Add(btAddress);
 
-            clientGrid.Children.Add(btStack);
-            Grid.SetRow(btStack, 2);
+            clientGrid.Children.Add(btAddressStack);
+            Grid.SetRow(btAddressStack, 2);
 
 
             midletVersionHeader = new TextBlock();
