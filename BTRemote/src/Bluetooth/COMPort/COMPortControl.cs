@@ -116,7 +116,7 @@ namespace Bluetooth.COMPort
         }
 
         /// <summary>
-        /// Reopens at 230400, the same rate as BAUD_RATE.
+        /// Reopens at BAUD_RATE, the same rate as OpenComPort.
         /// </summary>
         public override void Reboot()
         {
@@ -125,7 +125,7 @@ namespace Bluetooth.COMPort
                 mComPort.ClosePort();
 
                 if (comPortName != null)
-                    mComPort.OpenPort(comPortName, 230400);
+                    mComPort.OpenPort(comPortName, BAUD_RATE);
             }
         }
 
