@@ -56,8 +56,6 @@ namespace Bluetooth
         [return: MarshalAs(UnmanagedType.U1)]
         public Boolean StartCOMPortConnection(String portName)
         {
-            Boolean result = true;
-
             Bluetooth.COMPort.COMPortControl com;
             BTStack stack;
             Boolean r = false;
@@ -90,13 +88,13 @@ namespace Bluetooth
             if (com != null)
             {
                 r = com.OpenComPort(portName);
-                if (r == result)
+                if (r)
                 {
                     // The stack name only labels the connection for display. It is chosen by
                     // probing which other stack is present.
-                    if (Bluetooth.BlueSoleil.BlueSoleilTest.IsBlueSoleilActive() == result)
+                    if (Bluetooth.BlueSoleil.BlueSoleilTest.IsBlueSoleilActive())
                         btStackName = "BlueSoleil - COM Port connection required";
-                    else if (Bluetooth.Toshiba.ToshibaTest.IsToshibaActive() == result)
+                    else if (Bluetooth.Toshiba.ToshibaTest.IsToshibaActive())
                         btStackName = "Toshiba - COM Port connection required";
                     else
                         btStackName = "Microsoft or Widcomm using COM Port";

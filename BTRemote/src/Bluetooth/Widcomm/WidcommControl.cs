@@ -70,14 +70,12 @@ namespace Bluetooth.Widcomm
         /// </summary>
         public override unsafe void Reboot()
         {
-            Boolean result = true;
-
             if (widcommStack != null)
             {
                 btController.StackMessage("Re-initialising BT");
                 WidcommStackRfconn_Close(widcommStack);
                 Thread.Sleep(1000);
-                if (WidcommStackRfconn_Init(widcommStack, 0) == result)
+                if (WidcommStackRfconn_Init(widcommStack, 0))
                     btController.StackMessage("Waiting for a new connection...");
                 else
                     btController.StackMessage("Failed to re-initialise BT");
