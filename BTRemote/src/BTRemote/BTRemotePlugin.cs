@@ -665,8 +665,7 @@ namespace BTRemote
                     del.BeginInvoke(n + "-" + clientDetails.DeviceName, null, null);
                 }
 
-                int n1 = n;
-                saveSettingDelegate("connectCntr", n1.ToString());
+                saveSettingDelegate("connectCntr", n.ToString());
             }
 
             saveSettingDelegate("mobileVersion", clientDetails.MidletVersion);

@@ -150,23 +150,17 @@ namespace Bluetooth.MS
 
         public override unsafe void SetPacketSize(int size)
         {
-            MicrosoftStack* msPointer;
-
             if (microsoftStack != null)
             {
-                msPointer = microsoftStack;
-                msPointer->bTPacketSize = size;
+                microsoftStack->bTPacketSize = size;
             }
         }
 
         public override unsafe void SetFlowControl([MarshalAs(UnmanagedType.U1)] Boolean value)
         {
-            MicrosoftStack* msPointer;
-
             if (microsoftStack != null)
             {
-                msPointer = microsoftStack;
-                msPointer->flowControl = value;
+                microsoftStack->flowControl = value;
             }
         }
 
