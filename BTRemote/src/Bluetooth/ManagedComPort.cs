@@ -116,7 +116,7 @@ namespace Bluetooth
                     {
                         // The read is synchronous because no overlapped structure is passed. A
                         // read that succeeds but returns zero bytes still counts as a failed read.
-                        if (ReadFile(fileHandle, (void*)inputBuffer, (uint)maxResponseSize, numBytesRead, null) != 0)
+                        if (ReadFile(fileHandle, inputBuffer, (uint)maxResponseSize, numBytesRead, null) != 0)
                         {
                             if (*numBytesRead > 0)
                                 readStatus = true;
@@ -138,8 +138,7 @@ namespace Bluetooth
         {
             if (comPort != null)
             {
-                Byte val = (comPort->comPort == 0) ? (Byte) 0 : (Byte) 1;
-                if (val != 0)
+                if (comPort->comPort != 0)
                     return true;
             }
 
